@@ -1,0 +1,15 @@
+using System;
+using System.Runtime.Serialization;
+
+/// <summary>
+/// ホーム石情報取得のレスポンス
+/// </summary>
+[Serializable]
+public class HomeGetStoneResponse : ResponseBase
+{
+    /// <summary>
+    /// 魔法石
+    /// </summary>
+    [DataMember(Name = "home")]
+    public UserGetStoneModel[] home;
+}

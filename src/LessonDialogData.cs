@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UniRx;
+using Layout;
+using TMPro;
+using Extensions;
+
+/// <summary>
+/// Payload carrying the lesson model to a lesson dialog.
+/// </summary>
+public class LessonDialogData : ReceivableDataBase
+{
+    public LessonModel model;
+}
