@@ -19,8 +19,9 @@ public class ApplicationSettings : SingletonMonoBehaviour<ApplicationSettings>
     /// </summary>
     private static bool _isInitialized;
 
-    void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         if (!_isInitialized)
         {
             _isInitialized = true;

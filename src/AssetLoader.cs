@@ -150,12 +150,12 @@ public class AssetLoader : SingletonMonoBehaviour<AssetLoader>
     /// <typeparam name="TImage"></typeparam>
     /// <param name="filePath"></param>
     /// <param name="size"></param>
-    /// <param name="image"></param>
+    /// <param name="banner"></param>
     /// <returns></returns>
 
-    public IObservable<Unit> SetTextureAsObservable<TImage>(string filePath, ImageSize size, TImage image)  where TImage : Component
+    public IObservable<Unit> SetTextureAsObservable<TImage>(string filePath, ImageSize size = ImageSize.UnSpecified, TImage banner = null)  where TImage : Component
     {
-        return Observable.FromCoroutine<Unit>(observer => AssetBundleManager.Instance.Load(observer, filePath, size,image));
+        return Observable.FromCoroutine<Unit>(observer => AssetBundleManager.Instance.Load(observer, filePath, size,banner));
     }
 
     /// <summary>

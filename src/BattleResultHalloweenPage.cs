@@ -14,7 +14,7 @@ public class BattleResultHalloweenPageData : ReceivableDataBase {
     public bool winner;
 }
 
-public class BattleResultHalloweenPage : PagePresenter, Assets.IDataReceiver
+public class BattleResultHalloweenPage : PagePresenter, IDataReceiver
 {
     /// <summary>
     /// Reward names of this many characters or more get a line break before the quantity.

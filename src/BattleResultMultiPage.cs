@@ -17,7 +17,7 @@ public class BattleResultMultiPageData : ReceivableDataBase
 /// Ranked match experience page. The first pass animates experience and opens the level-up page.
 /// The second pass shows the level after the battle and routes to the next result page.
 /// </summary>
-public class BattleResultMustiPage : PagePresenter, IDataReceiver
+public class BattleResultMultiPage : PagePresenter, IDataReceiver
 {
     [SerializeField]
     UI_Button _next = default;

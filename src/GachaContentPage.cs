@@ -417,7 +417,7 @@ public class GachaContentPage : PagePresenter, IRightNavigationParts, IHelpParts
                 SingletonMonoBehaviour<UIManager>.Instance.HideDialog();
                 if (dialog.decisionType == DecisionType.Yes)
                 {
-                    SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.ShopTop, isOverride: false);
+                    SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.ShopTop, isAdditive: true);
                 }
                 isTask = false;
             }
@@ -488,10 +488,10 @@ public class GachaContentPage : PagePresenter, IRightNavigationParts, IHelpParts
                             {
                                 case 3:
                                 case 4:
-                                    SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.CardList, isOverride: false, cardlistData);
+                                    SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.CardList, isAdditive: true, cardlistData);
                                     break;
                                 default:
-                                    SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.CardList, isOverride: true, cardlistData);
+                                    SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.CardList, isAdditive: false, cardlistData);
                                     break;
                             }
                             // The effect starts after the result page is shown. The busy flag is
@@ -557,7 +557,7 @@ public class GachaContentPage : PagePresenter, IRightNavigationParts, IHelpParts
             SingletonMonoBehaviour<UIManager>.Instance.HideDialog();
             if (dialog.decisionType == DecisionType.Yes)
             {
-                SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.ShopTop, isOverride: false);
+                SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.ShopTop, isAdditive: true);
             }
             isTask = false;
             yield break;
@@ -648,7 +648,7 @@ public class GachaContentPage : PagePresenter, IRightNavigationParts, IHelpParts
         // bought offer shows as disabled, and then clears the flag.
         if (dialogDeck.decisionType == DecisionType.Yes)
         {
-            SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.DeckTop, isOverride: false);
+            SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.DeckTop, isAdditive: true);
         }
         else
         {
@@ -661,7 +661,7 @@ public class GachaContentPage : PagePresenter, IRightNavigationParts, IHelpParts
     {
         // Balances and items are loaded before the page shows, because the detail filters and cost
         // checks read the user's item counts.
-        ObservableYieldInstruction<CurrencyResponse> api = ObservableClient.Get<CurrencyResponse>("currencies?embed=items", isPrecheckRun: true);
+        ObservableYieldInstruction<CurrencyResponse> api = ObservableClient.Get<CurrencyResponse>("currencies?embed=items", true);
         yield return api;
         SingletonMonoBehaviour<UserDataRepository>.Instance.currencies = api.Result.Currencies;
         SingletonMonoBehaviour<UserDataRepository>.Instance.items = api.Result.Items;

@@ -112,11 +112,11 @@ public class GachaContentPageDetailItem : UnityEngine.MonoBehaviour
                         {
                             // Only the multi-draw layout shows the extra count taken from
                             // AddCountNum.
-                            var addCount =  UnityEngine.JsonUtility.FromJson<AddCountNum>(model.AddCountNum.Replace("[", string.Empty).Replace("]", string.Empty)).num;
+                            var addCount2 =  UnityEngine.JsonUtility.FromJson<AddCountNum>(model.AddCountNum.Replace("[", string.Empty).Replace("]", string.Empty)).num;
                             var obj = transform.Find("Multiple").gameObject;
                             obj.SetActive(true);
                             obj.transform.Find("Count").GetComponent<TextMeshProUGUI>().text = (isExecOnce) ? 1.ToString() : model.GetMaxExecDrawNumber().ToString();
-                            obj.transform.Find("Add").GetComponent<TextMeshProUGUI>().text   = $"{addCount}";
+                            obj.transform.Find("Add").GetComponent<TextMeshProUGUI>().text   = $"{addCount2}";
                             obj.transform.Find("Num").GetComponent<TextMeshProUGUI>().text   = (isExecOnce) ? model.Num.ToString() : (model.GetMaxExecDrawNumber() * model.Num).ToString();
                         }
 

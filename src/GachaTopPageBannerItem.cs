@@ -75,7 +75,7 @@ public class GachaTopPageBannerItem : MonoBehaviour, IScrollItem
 		// back.
 		positon = _ticket.transform.localPosition;
 		_ticket.SetActive (false);
-		if (UserDataRepository.Instance.gachaTopPageDisplayType == GachaTopPageDisplayType.Premium)
+		if (UserDataRepository.Instance.gachaTopPageDisplayType == GachaTopPage.DisplayType.Gacha)
 		{
 			// Premium mode lists only type 1 gachas; count must be within that filtered array.
 			this._gachaModelCache = UserDataRepository.Instance.gachas.Where (x => x.Type == 1).ToArray () [count];

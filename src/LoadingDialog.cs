@@ -1,3 +1,4 @@
+using System;
 using Common;
 using UniRx;
 using UnityEngine;

@@ -284,7 +284,7 @@ public static class ObservableClient
     /// <param name="data"></param>
     /// <param name="throwOnError"></param>
     /// <returns></returns>
-    public static ObservableYieldInstruction<TModel> Post<TModel>(string uri, Dictionary<string, string> data,
+    public static ObservableYieldInstruction<TModel> Post<TModel>(string uri, Dictionary<string, string> data = null,
         bool throwOnError = false) where TModel : ResponseBase
     {
         return
@@ -373,7 +373,7 @@ public static class ObservableClient
     /// <param name="eventId"></param>
     /// <returns></returns>
     public static ObservableYieldInstruction<Battle.BattleResponse> CreateBattleAsync (
-        BattleType battleType, string battleTargetId, string eventId = null)
+        BattleType battleType, string battleTargetId = null, string eventId = null)
     {
         // The base path and query are built before GetUri, so any gz=dl parameter comes after the
         // trailing "&" of BuildURL.

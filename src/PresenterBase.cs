@@ -101,7 +101,7 @@ public abstract class PresenterBase : MonoBehaviourBase
     /// <summary>
     /// This mirrors Show: a running show is force-completed, then the hide sequence plays.
     /// </summary>
-    public virtual void Hide(bool withAnimation)
+    public virtual void Hide(bool withAnimation = true)
     {
         if (_showSeqCache != null && _showSeqCache.IsPlaying() && !_showSeqCache.IsComplete())
         {

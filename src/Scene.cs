@@ -7,6 +7,7 @@ public enum Scene
     Home,
     Battle,
     Adventure,
+    EndAdventure,
 }
 
 public delegate void PowerupEffectFinishCallBack();

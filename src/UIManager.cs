@@ -168,7 +168,7 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
     // ページを表示する
     private IEnumerator ShowPageTask(Page page, bool isAdditive, ReceivableDataBase data)
     {
-        if (page == Page.None)
+        if (page == Page.UnSpecified)
         {
             yield break;
         }
@@ -300,7 +300,7 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
     }
 
     // PagePresenterを表示するタスクを開始する
-    public void ShowPage(Page page, bool isAdditive, ReceivableDataBase data)
+    public void ShowPage(Page page, bool isAdditive = true, ReceivableDataBase data = null)
     {
         StartCoroutine(ShowPageTask(page, isAdditive, data));
     }
@@ -332,7 +332,7 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
     /// <returns>The dialog.</returns>
     /// <param name="dialog">Dialog.</param>
     /// <param name="data">Data.</param>
-    public DialogPresenter ShowDialog(Dialog dialog, ReceivableDataBase data, bool IsOverlay = false)
+    public DialogPresenter ShowDialog(Dialog dialog, ReceivableDataBase data = null, bool IsOverlay = false)
     {
         _isDialogChanging = true;
         using (Disposable.Create(() => _isDialogChanging = false))

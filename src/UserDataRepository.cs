@@ -32,12 +32,12 @@ public class UserDataRepository : SingletonMonoBehaviour<UserDataRepository>
 
     // 一人用
     // ストーリー一覧ページ
-    public SoloStoryListPage.DisplayType soloStoryListPageDisplayType = SoloStoryListPage.DisplayType.Main;
+    public SoloStoryListPage.DisplayType soloStoryListPageDisplayType = SoloStoryListPage.DisplayType.Chapter;
 
     // カード強化ページ
     public UserPartnerModel editingPartner = null;
     public UserCostumeModel editingCostume = null;
-    public SoloPartnerPage.DisplayType soloPartnerPageDisplayType = SoloPartnerPage.DisplayType.Main;
+    public Sifas.EnumDefine.SoloPartnerPageDisplayType soloPartnerPageDisplayType = Sifas.EnumDefine.SoloPartnerPageDisplayType.Main;
 
     // エモート
     public EmoteModel[] emoteModel;
@@ -86,13 +86,14 @@ public class UserDataRepository : SingletonMonoBehaviour<UserDataRepository>
     public string editingString;
 
     // カードソート
-    public SortCategory displaySortCategory = SortCategory.RARITY;
-    public OrderCategory displayOrderCategory = OrderCategory.DESC;
+    public SortCategory displaySortCategory = SortCategory.Rarity;
+    public OrderCategory displayOrderCategory = OrderCategory.Desc;
 
     public TronResponse displayingNotifications;
     public UserGachaContentModel displayingGachaContent;
 
     public int isEventPageType;
+    public static class IsEventPageType { public const int Solo = 0; }
 
 
     public enum LastPage_Type : int

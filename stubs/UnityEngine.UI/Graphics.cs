@@ -30,6 +30,7 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public bool raycastTarget = true;
         public virtual Material material { get; set; }
+        public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform ?? (RectTransform)gameObject.AddComponent(typeof(RectTransform));
         public Canvas canvas => GetComponentInParent<Canvas>();
         public virtual void SetAllDirty() { }
@@ -54,6 +55,7 @@ namespace UnityEngine.UI
         public TextAnchor alignment;
         public bool supportRichText = true;
         public bool resizeTextForBestFit;
+        public int resizeTextMaxSize = 40;
         public float lineSpacing = 1f;
         public HorizontalWrapMode horizontalOverflow;
         public VerticalWrapMode verticalOverflow;
@@ -78,13 +80,14 @@ namespace UnityEngine.UI
         public int fillOrigin;
         public bool preserveAspect;
         public float alphaHitTestMinimumThreshold;
+        public override Texture mainTexture => m_Sprite?.texture;
     }
 
     public class RawImage : MaskableGraphic
     {
         [SerializeField] private Texture m_Texture;
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public Texture mainTexture => m_Texture;
+        public override Texture mainTexture => m_Texture;
         public Rect uvRect = new Rect(0, 0, 1, 1);
     }
 }

@@ -105,7 +105,7 @@ namespace UnityEngine.UI
         public float size = 0.2f;
     }
 
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content;
@@ -129,6 +129,7 @@ namespace UnityEngine.UI
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
+        public virtual void OnScroll(PointerEventData data) { }
     }
 
     public class InputField : Selectable

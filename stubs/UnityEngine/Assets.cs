@@ -49,21 +49,24 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly System.Collections.Generic.Dictionary<string, object> _values = new System.Collections.Generic.Dictionary<string, object>();
+        private readonly System.Collections.Generic.Dictionary<int, object> _values = new System.Collections.Generic.Dictionary<int, object>();
         public Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source?.shader; }
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public void SetFloat(string name, float value) => _values[name] = value;
-        public float GetFloat(string name) => _values.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInt(string name, int value) => _values[name] = value;
-        public void SetColor(string name, Color value) => _values[name] = value;
-        public Color GetColor(string name) => _values.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
-        public void SetTexture(string name, Texture value) => _values[name] = value;
-        public Texture GetTexture(string name) => _values.TryGetValue(name, out var v) ? v as Texture : null;
-        public void SetVector(string name, Vector4 value) => _values[name] = value;
+        private static int Id(string name) => Shader.PropertyToID(name);
+        public void SetFloat(string name, float value) => _values[Id(name)] = value;
+        public float GetFloat(string name) => _values.TryGetValue(Id(name), out var v) && v is float f ? f : 0f;
+        public void SetInt(string name, int value) => _values[Id(name)] = value;
+        public void SetColor(string name, Color value) => SetColor(Id(name), value);
+        public void SetColor(int nameID, Color value) => _values[nameID] = value;
+        public Color GetColor(string name) => GetColor(Id(name));
+        public Color GetColor(int nameID) => _values.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
+        public void SetTexture(string name, Texture value) => _values[Id(name)] = value;
+        public Texture GetTexture(string name) => _values.TryGetValue(Id(name), out var v) ? v as Texture : null;
+        public void SetVector(string name, Vector4 value) => _values[Id(name)] = value;
         public bool HasProperty(string name) => true;
     }
 

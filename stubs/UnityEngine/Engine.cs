@@ -20,6 +20,8 @@ namespace UnityEngine
         public static readonly Dictionary<string, Action<string>> SceneBuilders = new Dictionary<string, Action<string>>();
         public static event Action OnUpdate, OnLateUpdate;
         public static bool quitRequested;
+        /// <summary>Outside work in flight (HTTP requests); while any is, a frame takes a frame's real time.</summary>
+        internal static int pendingIO;
         internal static readonly List<Object> pendingDestroy = new List<Object>();
         internal static bool loading;
         private static readonly List<Component> _loadingAdded = new List<Component>();
@@ -70,7 +72,7 @@ namespace UnityEngine
             foreach (var o in pendingDestroy.ToArray()) DestroyNow(o);
             pendingDestroy.Clear();
             if (_pendingScene != null) { var s = _pendingScene; _pendingScene = null; LoadSceneNow(s); }
-            Thread.Sleep(1);
+            Thread.Sleep(Volatile.Read(ref pendingIO) > 0 ? 16 : 1);
         }
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Tick(); }

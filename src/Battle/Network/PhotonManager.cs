@@ -65,8 +65,9 @@ namespace Battle.Network
         private int handshakeRetryCount = 0;                            // hangdshakeのリトライ回数
 
 
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             var obj = Instantiate(rpcPrefab, this.transform);
             view = obj.GetComponentInChildren<MessageRPCView>();
             SetupRPCCallback();
@@ -460,7 +461,7 @@ namespace Battle.Network
                     }
 
                     SingletonMonoBehaviour<UIManager>.Instance.HideDialog();
-                    var connectNetworkDialog = (SingleDialog)SingletonMonoBehaviour<UIManager>.Instance.ShowDialog(Dialog.Single, new SingleDialogData { text = errMsg, errorCode = 0 }, canClose: false);
+                    var connectNetworkDialog = (SingleDialog)SingletonMonoBehaviour<UIManager>.Instance.ShowDialog(Dialog.Single, new SingleDialogData { text = errMsg, errorCode = 0 }, false);
                     connectNetworkDialog.SetSelfCloseFLG(true);
                     return;
                 }));

@@ -9,6 +9,8 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
+        protected virtual void OnEnable() { current = this; }
+        public int pixelDragThreshold { get; set; } = 10;
         public GameObject currentSelectedGameObject { get; private set; }
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
     }

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+
+namespace Player
+{
+    /// <summary>
+    /// Starts the game: loads the Title scene and runs the frame loop, taking commands from standard input
+    /// (tap PATH, text PATH VALUE, wait SECONDS, dump [PATH], quit) until quit or the end of input.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+
+            // The game's server stand-in runs beside the player unless GAME_API_URI points elsewhere.
+            GameServer.Server server = null;
+            if (Environment.GetEnvironmentVariable("GAME_API_URI") == null)
+            {
+                server = GameServer.Server.Start();
+                Environment.SetEnvironmentVariable("GAME_API_URI", server.ApiUri);
+                Environment.SetEnvironmentVariable("GAME_STORAGE_URI", server.StorageUri);
+            }
+
+            SceneTable.Register();
+            Engine.LoadSceneNow("Title");
+            float waitUntil = 0;
+            while (!Engine.quitRequested)
+            {
+                Engine.Tick();
+                if (Time.time < waitUntil) continue;
+                if (lines.IsCompleted) break;
+                if (!lines.TryTake(out var command)) continue;
+                var result = Run(command.Trim(), ref waitUntil);
+                if (result != null) Console.WriteLine(result);
+            }
+            server?.Dispose();
+            return 0;
+        }
+
+        private static string Run(string command, ref float waitUntil)
+        {
+            var parts = command.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return null;
+            var arg = parts.Length > 1 ? parts[1].Trim() : null;
+            switch (parts[0])
+            {
+                case "tap": return Commands.Tap(arg ?? "");
+                case "text":
+                    var pv = (arg ?? "").Split(' ', 2);
+                    return Commands.Text(pv[0], pv.Length > 1 ? pv[1] : "");
+                case "wait":
+                    waitUntil = Time.time + float.Parse(arg ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+                    return null;
+                case "dump": return Commands.Dump(arg);
+                case "quit": Engine.quitRequested = true; return null;
+                default: return "unknown command: " + parts[0];
+            }
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    /// <summary>
+    /// Builds each scene from the project's own classes, standing in for the scene files that are not
+    /// here: the singletons the scene uses, one page per Page value and one dialog per Dialog value
+    /// whose class exists, and the few serialized values the code cannot run without.
+    /// </summary>
+    public static class SceneTable
+    {
+        public static readonly Assembly Game = Assembly.Load("Assembly-CSharp");
+
+        /// <summary>Singletons every scene holds; one that already lives (DontDestroyOnLoad) is not made again.</summary>
+        private static readonly string[] Common =
+        {
+            "UserDataRepository", "PurchaseManager", "UIManager", "Assets.CRISoundPlayer", "LoadingManager",
+            "LangaugeManager", "MasterDataRepository", "AssetLoader", "AssetBundleManager", "ApplicationSettings",
+            "DebugData", "BackButtonManager",
+        };
+
+        private static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
+        {
+            ["Title"] = new[] { "TitleScene" },
+            ["Home"] = new[] { "HomeScene" },
+            ["Battle"] = new string[0],
+            ["Adventure"] = new string[0],
+        };
+
+        private static readonly Dictionary<string, string> DefaultPage = new Dictionary<string, string>
+        {
+            ["Title"] = "Title",
+            ["Home"] = "HomeInit",
+        };
+
+        public static void Register()
+        {
+            SceneManager.BuildOrder.Clear();
+            SceneManager.BuildOrder.AddRange(Enum.GetNames(Game.GetType("Scene")));
+            foreach (var name in SceneManager.BuildOrder) Engine.SceneBuilders[name] = Build;
+            Engine.SceneBuilders["*"] = Build;
+        }
+
+        public static Type Find(string name) => Game.GetType(name);
+
+        private static void Build(string scene)
+        {
+            new GameObject("Main Camera").AddComponent<Camera>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var names = Common.Concat(SceneObjects.TryGetValue(scene, out var own) ? own : new string[0]);
+            foreach (var type in names.Select(Find).Where(t => t != null))
+            {
+                if (Object.FindObjectsOfType(type).Length > 0) continue;
+                new GameObject(type.Name).AddComponent(type);
+            }
+
+            bool home = scene == "Home";
+            var pages = home ? Path("PageUICanvas/PageUI") : Path("PageUI");
+            var dialogs = home ? Path("DialogUICanvas/PageUI") : Path("DialogUI");
+            AddEach("Page", pages);
+            AddEach("Dialog", dialogs);
+            new GameObject("BG") { }.transform.SetParent(dialogs, false);
+            dialogs.Find("BG").gameObject.SetActive(false);
+
+            var ui = Object.FindObjectOfType(Find("UIManager"));
+            if (ui != null && DefaultPage.TryGetValue(scene, out var page))
+                ui.GetType().GetField("_defaultPage", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(ui, Enum.Parse(Find("Page"), page));
+        }
+
+        private static Transform Path(string path)
+        {
+            Transform t = null;
+            foreach (var part in path.Split('/'))
+            {
+                var go = new GameObject(part);
+                go.AddComponent<RectTransform>();
+                if (t == null) go.AddComponent<Canvas>(); else go.transform.SetParent(t, false);
+                t = go.transform;
+            }
+            return t;
+        }
+
+        /// <summary>One inactive object "{value}{suffix}" per enum value whose class exists.</summary>
+        private static void AddEach(string suffix, Transform parent)
+        {
+            var values = Find(suffix);
+            if (values == null) return;
+            foreach (var value in Enum.GetNames(values))
+            {
+                var type = Find(value + suffix);
+                if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) continue;
+                var go = new GameObject(value + suffix);
+                go.AddComponent<RectTransform>();
+                go.transform.SetParent(parent, false);
+                go.SetActive(false);
+                go.AddComponent(type);
+            }
+        }
+    }
+}

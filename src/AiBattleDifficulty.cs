@@ -1,0 +1,6 @@
+public enum AiBattleDifficulty
+{
+    Normal,
+    Hard,
+    Maniac,
+}

@@ -1,0 +1,5 @@
+public class BattleCardSkillDialogData : ReceivableDataBase
+{
+    public MasterCardModel card;
+    public MasterSkillModel skill;
+}

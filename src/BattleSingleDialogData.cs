@@ -1,0 +1,4 @@
+public class BattleSingleDialogData : ReceivableDataBase
+{
+    public string message;
+}

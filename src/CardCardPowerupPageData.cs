@@ -1,0 +1,7 @@
+/// <summary>
+/// The base card that the power-up page starts with.
+/// </summary>
+public class CardCardPowerupPageData : ReceivableDataBase
+{
+    public EvolutionsCardModel eCardModel;
+}

@@ -1,0 +1,8 @@
+public enum ConnectServerType
+{
+    Debug,
+    Develop,
+    Staging,
+    Examination,
+    Product,
+}

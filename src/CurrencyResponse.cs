@@ -1,0 +1,11 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class CurrencyResponse : ResponseBase
+{
+    [DataMember(Name = "currencies")]
+    public UserCurrencyModel[] Currencies;
+    [DataMember(Name = "items")]
+    public UserItemModel[] Items;
+}

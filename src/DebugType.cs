@@ -1,0 +1,6 @@
+public enum DebugType
+{
+    Button,
+    Toggle,
+    InputFiled,
+}

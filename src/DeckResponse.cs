@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class DeckResponse : ResponseBase
+{
+    [DataMember(Name = "decks")]
+    public UserDeckModel[] Decks;
+}

@@ -1,0 +1,7 @@
+public enum DisplayState
+{
+    Show,
+    Showing,
+    Hide,
+    Hiding,
+}

@@ -1,0 +1,8 @@
+public enum FilterCategory
+{
+    Element,
+    Race,
+    Cost,
+    Rarity,
+    Level,
+}

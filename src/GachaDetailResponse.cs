@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class GachaDetailResponse : ResponseBase
+{
+    [DataMember(Name = "gachas")]
+    public UserGachaContentModel Gachas;
+}

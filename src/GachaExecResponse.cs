@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class GachaExecResponse : ResponseBase
+{
+    [DataMember(Name = "gachas")]
+    public UserGachaResultModel[] Gachas;
+}

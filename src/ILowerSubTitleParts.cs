@@ -1,0 +1,4 @@
+public interface ILowerSubTitleParts
+{
+    string GetSubTitle();
+}

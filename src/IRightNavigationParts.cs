@@ -1,0 +1,7 @@
+/// <summary>
+/// A page whose title the header shows.
+/// </summary>
+public interface IRightNavigationParts
+{
+    string GetTitle();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A row of an InfiniteScrollEx list; count is the index of the entry it shows.
+/// </summary>
+public interface IScrollItem
+{
+    void UpdateItem(int count);
+}

@@ -1,0 +1,4 @@
+public interface IUpperSubTitleParts
+{
+    string GetSubTitle();
+}

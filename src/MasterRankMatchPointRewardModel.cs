@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class MasterRankMatchPointRewardModel
+{
+    [DataMember(Name = "point")]
+    public int Point;
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class MissionResponse : ResponseBase
+{
+    [DataMember(Name = "missions")]
+    public UserMissionModel[] Missions;
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class MultiBattleHomeResponse : ResponseBase
+{
+    [DataMember(Name = "multibattle")]
+    public MultiBattleHomeModel MultiBattleHome;
+}

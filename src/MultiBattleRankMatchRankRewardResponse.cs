@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class MultiBattleRankMatchRankRewardResponse : ResponseBase
+{
+    [DataMember(Name = "multibattle")]
+    public MultiBattleRankMatchRankRewardModel RankReward;
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class MultiBattleRankMatchStatusResponse : ResponseBase
+{
+    [DataMember(Name = "multibattle")]
+    public MultiBattleRankMatchStatusModel Status;
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class PartnerQuestResponse : ResponseBase
+{
+    [DataMember(Name = "story")]
+    public UserPartnerQuestModel[] PartnerQuests;
+    [DataMember(Name = "partners")]
+    public UserPartnerModel[] Partners;
+}

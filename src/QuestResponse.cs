@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class QuestResponse : ResponseBase
+{
+    [DataMember(Name = "story")]
+    public UserQuestModel[] Quests;
+}

@@ -1,0 +1,8 @@
+namespace Sifas.EnumDefine
+{
+    public enum SoloPartnerPageDisplayType
+    {
+        Main,
+        PartnerPage,
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class TakeoverResponse : ResponseBase
+{
+    [DataMember(Name = "auth")]
+    public UserTakeoverModel auth;
+}

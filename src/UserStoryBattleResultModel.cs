@@ -1,0 +1,11 @@
+using System;
+using System.Runtime.Serialization;
+
+[Serializable]
+public class UserStoryBattleResultModel
+{
+    [DataMember(Name = "battle_id")]
+    public string BattleId;
+    [DataMember(Name = "result")]
+    public UserBattleResultModel Result;
+}

@@ -1,0 +1,55 @@
+// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: nothing is pressed and nothing is drawn.
+namespace UnityEngine
+{
+    public enum KeyCode { None = 0, Escape = 27 }
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        public static bool multiTouchEnabled { get; set; } = true;
+        public static Vector3 mousePosition => Vector3.zero;
+        public static int touchCount => 0;
+        public static Touch[] touches => new Touch[0];
+        public static Touch GetTouch(int index) => touches[index];
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+    }
+
+    public struct Matrix4x4
+    {
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => new Matrix4x4();
+    }
+
+    public class GUIContent
+    {
+        public static GUIContent none => new GUIContent();
+    }
+
+    public static class GUI
+    {
+        public static Matrix4x4 matrix { get; set; }
+        public static Color color { get; set; } = Color.white;
+        public static bool Button(Rect position, string text) => false;
+        public static void Box(Rect position, GUIContent content) { }
+        public static void Label(Rect position, string text) { }
+    }
+
+    public static class RectTransformUtility
+    {
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(screenPoint);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Player;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Boots scenes through the start's scene table against the server stand-in, in-process on a free
+    /// port, each test in a fresh data folder.
+    /// </summary>
+    public static class Game
+    {
+        public static readonly GameServer.Server Server;
+
+        static Game()
+        {
+            Server = GameServer.Server.Start(0);
+            Environment.SetEnvironmentVariable("GAME_API_URI", Server.ApiUri);
+            Environment.SetEnvironmentVariable("GAME_STORAGE_URI", Server.StorageUri);
+            SceneTable.Register();
+        }
+
+        /// <summary>Clears every object and the saved data, then loads the scene and runs a few frames.</summary>
+        public static void Boot(string scene)
+        {
+            foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList())
+                UnityEngine.Object.DestroyImmediate(t.gameObject);
+            Environment.SetEnvironmentVariable("GAME_API_URI", Server.ApiUri);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
+            PlayerPrefs.Reload();
+            ObservableClient.headers.Clear();
+            Engine.LoadSceneNow(scene);
+            Engine.RunFrames(3);
+        }
+
+        /// <summary>Runs frames until the condition holds, failing the test after the game time runs out.</summary>
+        public static void Until(Func<bool> condition, float seconds = 30f) => Assert.True(Engine.RunUntil(condition, seconds), "timed out");
+
+        /// <summary>Runs a coroutine of the game's to its end on the frame loop.</summary>
+        public static void Run(IEnumerator routine, float seconds = 60f)
+        {
+            var done = false;
+            var host = new GameObject("TestHost").AddComponent<Host>();
+            host.StartCoroutine(Wrap(routine, () => done = true));
+            Until(() => done, seconds);
+            UnityEngine.Object.Destroy(host.gameObject);
+        }
+
+        private static IEnumerator Wrap(IEnumerator routine, Action end) { yield return routine; end(); }
+
+        private class Host : MonoBehaviour { }
+    }
+}
