@@ -45,6 +45,30 @@ namespace Player
             SceneManager.BuildOrder.AddRange(Enum.GetNames(Game.GetType("Scene")));
             foreach (var name in SceneManager.BuildOrder) Engine.SceneBuilders[name] = Build;
             Engine.SceneBuilders["*"] = Build;
+            SceneManager.sceneLoaded += (scene, mode) => WireInputFields();
+        }
+
+        /// <summary>
+        /// The scene's persistent listeners: an InputField of a page or dialog calls the component's
+        /// public OnValueChanged(string) and OnEndEdit(string).
+        /// </summary>
+        private static void WireInputFields()
+        {
+            foreach (var c in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+                         .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)))
+            {
+                var changed = c.GetType().GetMethod("OnValueChanged", new[] { typeof(string) });
+                var ended = c.GetType().GetMethod("OnEndEdit", new[] { typeof(string) });
+                if (changed == null && ended == null) continue;
+                foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                             .Where(f => f.FieldType == typeof(UnityEngine.UI.InputField)))
+                {
+                    var input = (UnityEngine.UI.InputField)f.GetValue(c);
+                    if (input == null) continue;
+                    if (changed != null) input.onValueChanged.AddListener(v => changed.Invoke(c, new object[] { v }));
+                    if (ended != null) input.onEndEdit.AddListener(v => ended.Invoke(c, new object[] { v }));
+                }
+            }
         }
 
         public static Type Find(string name) => Game.GetType(name);

@@ -27,7 +27,7 @@ namespace Tests
         }
 
         /// <summary>Clears every object and the saved data, then loads the scene and runs a few frames.</summary>
-        public static void Boot(string scene)
+        public static void Boot(string scene, Action before = null)
         {
             foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList())
                 UnityEngine.Object.DestroyImmediate(t.gameObject);
@@ -35,12 +35,22 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
             PlayerPrefs.Reload();
             ObservableClient.headers.Clear();
+            before?.Invoke();
             Engine.LoadSceneNow(scene);
             Engine.RunFrames(3);
         }
 
         /// <summary>Runs frames until the condition holds, failing the test after the game time runs out.</summary>
         public static void Until(Func<bool> condition, float seconds = 30f) => Assert.True(Engine.RunUntil(condition, seconds), "timed out");
+
+        /// <summary>Taps the control at PATH once it is shown and takes input, as a player would.</summary>
+        public static void Tap(string path)
+        {
+            Until(() => Commands.Resolve(path)?.GetComponent<UnityEngine.UI.Selectable>()?.IsInteractable() == true);
+            Engine.RunFrames(2);
+            Assert.StartsWith("tapped", Commands.Tap(path));
+            Engine.RunFrames(1);
+        }
 
         /// <summary>Runs a coroutine of the game's to its end on the frame loop.</summary>
         public static void Run(IEnumerator routine, float seconds = 60f)

@@ -13,7 +13,19 @@ namespace UnityEngine.UI
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         public Transition transition;
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
-        public virtual bool IsInteractable() => m_Interactable;
+        /// <summary>As in Unity, a CanvasGroup above that is not interactable blocks the control.</summary>
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            for (var t = transform; t != null; t = t.parent)
+            {
+                var group = t.gameObject.components.Find(c => c is CanvasGroup && !c.destroyed) as CanvasGroup;
+                if (group == null) continue;
+                if (!group.interactable) return false;
+                if (group.ignoreParentGroups) break;
+            }
+            return true;
+        }
         public virtual void Select() { }
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
