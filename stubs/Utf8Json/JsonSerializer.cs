@@ -31,6 +31,5 @@ namespace Utf8Json
         public static T Deserialize<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json, Options);
         public static T Deserialize<T>(byte[] bytes) => System.Text.Json.JsonSerializer.Deserialize<T>(bytes, Options);
         public static byte[] Serialize<T>(T value) => System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(value, Options);
-        public static string ToJsonString<T>(T value) => System.Text.Json.JsonSerializer.Serialize(value, Options);
     }
 }
