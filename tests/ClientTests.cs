@@ -16,6 +16,7 @@ namespace Tests
         /// <summary>Shows the handler's dialog for a finished request, closes it and returns whether the title was loaded again.</summary>
         private static bool CloseDialogAndSeeTitleReload<T>(ObservableYieldInstruction<T> api, string expectedText) where T : ResponseBase
         {
+            Game.Until(() => Commands.Resolve("PageUI/TitlePage") != null);
             var page = Commands.Resolve("PageUI/TitlePage");
             UIManager.Instance.StartCoroutine(ObservableClient.DialogHandler(api));
             Game.Until(() => Commands.Resolve("DialogUI/SingleDialog") != null);

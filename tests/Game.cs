@@ -35,6 +35,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
             PlayerPrefs.Reload();
             ObservableClient.headers.Clear();
+            Sound.SoundDevice.Playing.Clear();
             before?.Invoke();
             Engine.LoadSceneNow(scene);
             Engine.RunFrames(3);

@@ -98,6 +98,7 @@ namespace Tests
         public void TheTakeoverDialogSendsThePlayerBackToTheTitleAfterTheServiceEnd()
         {
             Game.Boot("Title");
+            Game.Until(() => Commands.Resolve("PageUI/TitlePage") != null);
             var page = Commands.Resolve("PageUI/TitlePage");
             UIManager.Instance.ShowDialog(Dialog.TopMenu, new TopMenuDialogData { serviceEndTime = "2019/4/24 0:00:00" });
             UIManager.Instance.ShowDialog(Dialog.TopTakeover, new TopTakeoverDialogData { serviceEndTime = "2019/4/24 0:00:00" });
