@@ -102,5 +102,30 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "AssetBundle/common/blank.bundle")));
             Assert.Contains("common/blank.bundle", PlayerPrefs.GetString("Patch"));
         }
+    
+        [Fact]
+        public void ATakeoverCodeMovesTheDeviceToItsPlayerAndASerialCodeWorksOnce()
+        {
+            Login();
+            var code = ObservableClient.Get<TakeoverResponse>("auth/takeover");
+            Game.Run(code);
+            var owner = UserDataRepository.Instance.common.PlayerId;
+
+            Game.Boot("Title");
+            Game.Run(UserDataRepository.Instance.LoginTask());
+            var wrong = ObservableClient.Post<DefaultResponse>("auth/takeover", new System.Collections.Generic.Dictionary<string, string> { { "takeover_code", "NOSUCHCODE00" } });
+            var right = ObservableClient.Post<DefaultResponse>("auth/takeover", new System.Collections.Generic.Dictionary<string, string> { { "takeover_code", code.Result.auth.TakeoverCode } });
+            Game.Until(() => wrong.HasError && (right.HasError || right.Result != null));
+            Assert.Null(right.Error);
+            Game.Run(UserDataRepository.Instance.LoginTask());
+            Assert.Equal(owner, UserDataRepository.Instance.common.PlayerId);
+
+            var first = ObservableClient.Get<SerialcodeResponse>("serialcode/revolve/SERIAL001");
+            Game.Until(() => first.HasError || first.Result != null);
+            var again = ObservableClient.Get<SerialcodeResponse>("serialcode/revolve/SERIAL001");
+            Game.Until(() => again.HasError || again.Result != null);
+            Assert.Null(first.Error);
+            Assert.IsType<ApiException>(again.Error);
+        }
     }
 }
