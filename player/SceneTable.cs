@@ -71,7 +71,8 @@ namespace Player
             }
         }
 
-        public static Type Find(string name) => Game.GetType(name);
+        /// <summary>A class of the game by its full name, or by its name in any namespace (as a scene names a script).</summary>
+        public static Type Find(string name) => Game.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
 
         private static void Build(string scene)
         {
