@@ -41,6 +41,24 @@ namespace Tests
             Engine.RunFrames(3);
         }
 
+        /// <summary>Boots the title and logs in as a new player at this tutorial level (set on the server too).</summary>
+        public static void Login(int tutorial = 0)
+        {
+            Boot("Title");
+            Run(UserDataRepository.Instance.LoginTask());
+            if (tutorial == 0) return;
+            Run(ObservableClient.Post<CommonResponse>("commons", new System.Collections.Generic.Dictionary<string, string> { { "tutorial", tutorial.ToString() } }));
+            UserDataRepository.Instance.common.Tutorial = tutorial;
+        }
+
+        /// <summary>Logs in at this tutorial level and loads the Home scene, as the title does after the download.</summary>
+        public static void Home(int tutorial = 10)
+        {
+            Login(tutorial);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Home");
+            Engine.RunFrames(3);
+        }
+
         /// <summary>Runs frames until the condition holds, failing the test after the game time runs out.</summary>
         public static void Until(Func<bool> condition, float seconds = 30f) => Assert.True(Engine.RunUntil(condition, seconds), "timed out");
 

@@ -58,7 +58,7 @@ namespace GameServer
     }
 
     /// <summary>The endpoints, each answering in the JSON the client's models read.</summary>
-    internal static class Api
+    internal static partial class Api
     {
         public const int SessionExpired = 100000;
         public const int InvalidParameter = 400;
@@ -77,6 +77,16 @@ namespace GameServer
             api.MapGet("/serialcode/revolve/{code}", (HttpContext c, string code) => Session(c, store, p => store.Redeem(p, code)));
             api.MapGet("/story/main", (HttpContext c) => Session(c, store, p => new QuestResponse { Quests = store.MainQuests(p) }));
             api.MapGet("/story/start/main/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.StartQuest(p, id)));
+            // Each area's endpoints, in its own file (Api.{Area}.cs).
+            MapHome(api, store);
+            MapAdventure(api, store);
+            MapBattle(api, store);
+            MapCards(api, store);
+            MapShop(api, store);
+            MapPresents(api, store);
+            MapProfile(api, store);
+            MapSolo(api, store);
+            MapMulti(api, store);
             // Every answer is written with the game's own model names, gzipped when the client asks with gz=dl.
             api.AddEndpointFilter(async (context, next) =>
             {
@@ -85,10 +95,20 @@ namespace GameServer
             });
         }
 
-        private static string Form(HttpContext c, string key) => c.Request.HasFormContentType ? c.Request.Form[key].ToString() : "";
+        static partial void MapHome(RouteGroupBuilder api, Store store);
+        static partial void MapAdventure(RouteGroupBuilder api, Store store);
+        static partial void MapBattle(RouteGroupBuilder api, Store store);
+        static partial void MapCards(RouteGroupBuilder api, Store store);
+        static partial void MapShop(RouteGroupBuilder api, Store store);
+        static partial void MapPresents(RouteGroupBuilder api, Store store);
+        static partial void MapProfile(RouteGroupBuilder api, Store store);
+        static partial void MapSolo(RouteGroupBuilder api, Store store);
+        static partial void MapMulti(RouteGroupBuilder api, Store store);
+
+        internal static string Form(HttpContext c, string key) => c.Request.HasFormContentType ? c.Request.Form[key].ToString() : "";
 
         /// <summary>Runs the action for the player of the request's session, or answers that the session is unknown.</summary>
-        private static ResponseBase Session(HttpContext c, Store store, Func<Player, ResponseBase> action)
+        internal static ResponseBase Session(HttpContext c, Store store, Func<Player, ResponseBase> action)
         {
             var player = store.BySession(c.Request.Headers["X-Session-Id"]);
             if (player == null)

@@ -8,7 +8,7 @@ using Utf8Json;
 
 namespace GameServer
 {
-    public sealed class Player
+    public sealed partial class Player
     {
         public UserCommonModel Common;
         public UserCostumeModel[] Costumes;
@@ -18,7 +18,7 @@ namespace GameServer
         public readonly HashSet<string> UsedSerials = new HashSet<string>();
     }
 
-    public sealed class Store
+    public sealed partial class Store
     {
         private const int QuestNew = 0, QuestLocked = 3;
         private readonly string _data;
@@ -37,6 +37,9 @@ namespace GameServer
             Master = JsonSerializer.Deserialize<MasterDataModel>(File.ReadAllText(Path.Combine(data, "storage/Master/master.json")));
             _serialCodes = JsonSerializer.Deserialize<string[]>(File.ReadAllText(Path.Combine(data, "serial_codes.json")));
         }
+
+        /// <summary>Reads a seed file of the data folder.</summary>
+        public T Seed<T>(string file) => JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(_data, file)));
 
         public Player BySession(string session)
         {
