@@ -13,6 +13,8 @@ namespace GameServer
         public UserCommonModel Common;
         public UserCostumeModel[] Costumes;
         public UserCurrencyModel[] Currencies;
+        public UserCardModel[] Cards;
+        public UserDeckModel[] Decks;
         public string TakeoverCode;
         public readonly Dictionary<int, int> QuestStates = new Dictionary<int, int>();
         public readonly HashSet<string> UsedSerials = new HashSet<string>();
@@ -51,10 +53,10 @@ namespace GameServer
         /// <summary>Makes a player from the seed of a new one and returns the device's uuid.</summary>
         public string NewPlayer(string deviceInfo)
         {
-            var seed = JsonSerializer.Deserialize<AuthResponse>(File.ReadAllText(Path.Combine(_data, "new_player.json")));
+            var seed = Seed<NewPlayerSeed>("new_player.json");
             lock (this)
             {
-                var player = new Player { Common = seed.Commons, Costumes = seed.PartnerCostumes, Currencies = seed.Currencies, TakeoverCode = Code(12, "ABCDEFGHJKLMNPQRSTUVWXYZ23456789") };
+                var player = new Player { Common = seed.Commons, Costumes = seed.PartnerCostumes, Currencies = seed.Currencies, Cards = seed.Cards, Decks = seed.Decks, TakeoverCode = Code(12, "ABCDEFGHJKLMNPQRSTUVWXYZ23456789") };
                 player.Common.PlayerId = Code(9, "0123456789");
                 var uuid = Guid.NewGuid().ToString();
                 _byUuid[uuid] = player;
@@ -134,5 +136,12 @@ namespace GameServer
             _tokens[token] = questId;
             return new QuestStartResponse { Quests = new UserBattleStartModel { Token = token } };
         }
+    }
+
+    /// <summary>What a new player starts with.</summary>
+    public sealed class NewPlayerSeed : AuthResponse
+    {
+        [System.Runtime.Serialization.DataMember(Name = "cards")] public UserCardModel[] Cards;
+        [System.Runtime.Serialization.DataMember(Name = "decks")] public UserDeckModel[] Decks;
     }
 }
