@@ -28,6 +28,7 @@ namespace Player
                 server = GameServer.Server.Start();
                 Environment.SetEnvironmentVariable("GAME_API_URI", server.ApiUri);
                 Environment.SetEnvironmentVariable("GAME_STORAGE_URI", server.StorageUri);
+                Environment.SetEnvironmentVariable("GAME_HOST_MAP", "notifications.example=" + server.BaseUrl);
             }
 
             SceneTable.Register();

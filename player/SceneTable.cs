@@ -28,7 +28,7 @@ namespace Player
         private static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["Title"] = new[] { "TitleScene" },
-            ["Home"] = new[] { "HomeScene" },
+            ["Home"] = new[] { "HomeScene", "L2DDraw", "L2DCrossFade", "L2DCameraCtrl", "BgEffectParts" },
             ["Battle"] = new string[0],
             ["Adventure"] = new string[0],
         };
@@ -92,6 +92,10 @@ namespace Player
             AddEach("Dialog", dialogs);
             new GameObject("BG") { }.transform.SetParent(dialogs, false);
             dialogs.Find("BG").gameObject.SetActive(false);
+            // The parts on every page (header, footer, help, ...) beside the pages.
+            if (home)
+                foreach (var type in Game.GetTypes().Where(t => t.BaseType == Find("PartsPresenter")))
+                    new GameObject(type.Name).AddComponent(type).transform.SetParent(pages.parent, false);
 
             var ui = Object.FindObjectOfType(Find("UIManager"));
             if (ui != null && DefaultPage.TryGetValue(scene, out var page))

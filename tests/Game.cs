@@ -23,6 +23,7 @@ namespace Tests
             Server = GameServer.Server.Start(0);
             Environment.SetEnvironmentVariable("GAME_API_URI", Server.ApiUri);
             Environment.SetEnvironmentVariable("GAME_STORAGE_URI", Server.StorageUri);
+            Environment.SetEnvironmentVariable("GAME_HOST_MAP", "notifications.example=" + Server.BaseUrl);
             SceneTable.Register();
         }
 
@@ -51,12 +52,31 @@ namespace Tests
             UserDataRepository.Instance.common.Tutorial = tutorial;
         }
 
-        /// <summary>Logs in at this tutorial level and loads the Home scene, as the title does after the download.</summary>
-        public static void Home(int tutorial = 10)
+        /// <summary>
+        /// Logs in at this tutorial level and loads the Home scene, as the title does after the download. From 10 on it
+        /// waits for the Home page and closes the day's popups (login bonus, splash, news, ...) with the back key.
+        /// </summary>
+        public static void Home(int tutorial = 10, bool closePopups = true)
         {
             Login(tutorial);
+            Run(MasterDataRepository.Instance.MasterDataLoadAll());
             UnityEngine.SceneManagement.SceneManager.LoadScene("Home");
             Engine.RunFrames(3);
+            if (tutorial < 10 || !closePopups) return;
+            Until(() => Commands.Resolve("PageUICanvas/PageUI/HomePage") != null);
+            while (Engine.RunUntil(() => Popups.Any(p => Commands.Resolve($"DialogUICanvas/PageUI/{p}Dialog") != null) && !UIManager.Instance.isUIChangingOrGuarding, 3f))
+                Back();
+            Until(() => !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        private static readonly string[] Popups = { "LoginBonus", "MonthlyReward", "MonthlyContinuation", "BannerSplash", "EventChristmas", "Notification" };
+
+        /// <summary>Presses the device's back key once the screen takes input.</summary>
+        public static void Back()
+        {
+            Until(() => !UIManager.Instance.isUIChangingOrGuarding);
+            Input.Press(KeyCode.Escape);
+            Engine.RunFrames(2);
         }
 
         /// <summary>Runs frames until the condition holds, failing the test after the game time runs out.</summary>

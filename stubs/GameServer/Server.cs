@@ -67,6 +67,7 @@ namespace GameServer
         public static void Map(WebApplication app, Store store)
         {
             var api = app.MapGroup("/api");
+            app.MapGet("/prod", (HttpContext c) => News(c, store));
             api.MapGet("/build", () => new BuildResponse { Build = 10, Timestamp = Store.Now });
             api.MapPost("/auth", (HttpContext c) => store.Login(store.NewPlayer(Form(c, "device_info"))));
             api.MapGet("/auth/takeover", (HttpContext c) => Session(c, store, p => new TakeoverResponse { auth = new UserTakeoverModel { TakeoverCode = p.TakeoverCode } }));

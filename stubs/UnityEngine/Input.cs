@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: nothing is pressed and nothing is drawn.
+// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: only a key that a run presses is down; nothing is drawn.
 namespace UnityEngine
 {
     public enum KeyCode { None = 0, Escape = 27 }
@@ -18,7 +18,11 @@ namespace UnityEngine
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => touches[index];
-        public static bool GetKeyDown(KeyCode key) => false;
+        private static KeyCode _key;
+        private static int _keyFrame = -1;
+        /// <summary>Presses a key (the device's back key is Escape): GetKeyDown reports it during the next frame.</summary>
+        public static void Press(KeyCode key) { _key = key; _keyFrame = Time.frameCount + 1; }
+        public static bool GetKeyDown(KeyCode key) => key == _key && Time.frameCount == _keyFrame;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;

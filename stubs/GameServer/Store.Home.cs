@@ -1,0 +1,106 @@
+// Stand-in for the game's server, Home: login bonus, monthly stones, splash, banners, events, emotes, panel missions and the notice feed.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace GameServer
+{
+    public sealed partial class Player
+    {
+        public int LoginBonusCount;
+        public DateTime LoginBonusDay, SplashDay, StoneDay;
+        public int UnopenPresents;
+        /// <summary>Days left on the monthly stone pass (0: none bought).</summary>
+        public int MonthlyRest;
+        public int SockReward;
+        public EmoteModel[] Emotes;
+        public UserMissionModel[] PanelMissions;
+    }
+
+    public sealed partial class Store
+    {
+        private HomeSeed _home;
+        public HomeSeed Home => _home ??= Seed<HomeSeed>("home.json");
+
+        private static bool Within(string start, string end) => DateTime.Parse(start) <= DateTime.Now && DateTime.Now < DateTime.Parse(end);
+
+        /// <summary>The day's login bonus: the next one is got once a day and goes to the present box.</summary>
+        public UserLoginBonusModel[] LoginBonus(Player p)
+        {
+            var b = Home.LoginBonus;
+            if (!Within(b.StartDate, b.EndDate)) return new UserLoginBonusModel[0];
+            var now = p.LoginBonusDay != DateTime.Today && p.LoginBonusCount < b.Contents.Length;
+            if (now) { p.LoginBonusCount++; p.LoginBonusDay = DateTime.Today; p.UnopenPresents++; }
+            return new[] { new UserLoginBonusModel
+            {
+                LoginBonusId = b.LoginBonusId, Text = b.Text, ImagePath = b.ImagePath, StartDate = b.StartDate, EndDate = b.EndDate,
+                Contents = b.Contents.Select((c, i) => new LoginBonusModel
+                {
+                    LoginCount = c.LoginCount, ItemType = c.ItemType, ItemId = c.ItemId, Num = c.Num, ItemName = c.ItemName,
+                    IsGet = i < p.LoginBonusCount ? 1 : 0, NowGet = now && i == p.LoginBonusCount - 1 ? 1 : 0,
+                }).ToArray(),
+            } };
+        }
+
+        /// <summary>The monthly stone passes: Rest -1 while not bought, else the days left.</summary>
+        public StonePopModel[] StonePop(Player p) => Home.Stones.Select(s => new StonePopModel
+        {
+            StoneId = s.StoneId, Duration = s.Duration, Items = s.Items, IsActive = p.MonthlyRest > 0 ? 1 : 0,
+            Rest = p.MonthlyRest > 0 ? p.MonthlyRest : -1, Limit = p.MonthlyRest > 0 ? DateTime.Today.AddDays(p.MonthlyRest).ToString("yyyy/MM/dd") : "",
+        }).ToArray();
+
+        /// <summary>A bought pass hands out its stones once a day, one day less each time.</summary>
+        public UserGetStoneModel[] GetStone(Player p)
+        {
+            if (p.MonthlyRest <= 0 || p.StoneDay == DateTime.Today) return new UserGetStoneModel[0];
+            p.StoneDay = DateTime.Today;
+            p.MonthlyRest--;
+            return StonePop(p).Select(s => new UserGetStoneModel { StoneId = s.StoneId, Items = s.Items, Limit = s.Limit, Rest = p.MonthlyRest }).ToArray();
+        }
+
+        /// <summary>The splash banners in their date window, once a day.</summary>
+        public UserBannerSplashModel[] Splash(Player p)
+        {
+            if (p.SplashDay == DateTime.Today) return new UserBannerSplashModel[0];
+            p.SplashDay = DateTime.Today;
+            return Home.Splash.Where(s => Within(s.StartDatetime, s.EndDatetime)).ToArray();
+        }
+
+        public UserHomeModel HomeOf(Player p)
+        {
+            var h = Home.Home;
+            return new UserHomeModel
+            {
+                UnopenPresents = p.UnopenPresents, FriendCall = h.FriendCall, SoloNewStories = h.SoloNewStories, PartnerNewStories = h.PartnerNewStories,
+                NewMission = h.NewMission, RewardMission = h.RewardMission, NewPanelMission = h.NewPanelMission, RewardPanelMission = h.RewardPanelMission,
+                Banner = Home.Banners, Events = Home.Events, LessonNum = h.LessonNum, ClearLessonNum = h.ClearLessonNum, SetGacha = h.SetGacha,
+            };
+        }
+
+        public EmoteModel[] Emotes(Player p) => p.Emotes ??= Home.Emotes;
+
+        public UserMissionModel[] PanelMissions(Player p) => p.PanelMissions ??= Home.PanelMissions;
+
+        /// <summary>The notices of a category in their date window, newest first; only the ids when asked.</summary>
+        public object News(string category, bool idOnly)
+        {
+            var list = Home.Notices.Where(n => n.category == category && n.delete_flg == 0 && Within(n.start_datetime, n.end_datetime)).OrderByDescending(n => n.id);
+            return idOnly ? list.Select(n => (object)new { n.id }).ToArray() : list.ToArray();
+        }
+    }
+
+    /// <summary>The Home seed: banners, the login bonus, splash, stone passes, events, a player's first emotes and panel missions, the notices.</summary>
+    public sealed class HomeSeed
+    {
+        [DataMember(Name = "banners")] public UserBannerModel[] Banners;
+        [DataMember(Name = "login_bonus")] public UserLoginBonusModel LoginBonus;
+        [DataMember(Name = "splash")] public UserBannerSplashModel[] Splash;
+        [DataMember(Name = "stones")] public StonePopModel[] Stones;
+        [DataMember(Name = "events")] public UserHomeEventModel[] Events;
+        [DataMember(Name = "home")] public UserHomeModel Home;
+        [DataMember(Name = "emotes")] public EmoteModel[] Emotes;
+        [DataMember(Name = "panel_missions")] public UserMissionModel[] PanelMissions;
+        [DataMember(Name = "notices")] public TronModel[] Notices;
+    }
+}

@@ -1,0 +1,51 @@
+using System.Linq;
+using Player;
+using Sound;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class HomeTests
+    {
+        private const string Home = "PageUICanvas/PageUI/HomePage";
+        private static string Shown(string path) => Commands.Resolve(path)?.GetComponents<Component>().Select(c => c is Text t ? t.text : (c as TMPro.TMP_Text)?.text).FirstOrDefault(x => x != null);
+        private static bool Active(string path) => Commands.Resolve(path) != null;
+
+        [Fact]
+        public void AtLevel10TheHomeSceneOpensTheHomePageWithItsDataAndTheHeader()
+        {
+            Game.Home();
+            Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
+            Assert.Equal("1", Shown(Home + "/_presentNum"));
+            Assert.True(Active(Home + "/_stone") && Active(Home + "/_store") && Active(Home + "/_lesson") && Active(Home + "/_panel"));
+            Assert.False(Active(Home + "/_debug"));
+            Assert.Equal("1", Shown("PageUICanvas/HeaderParts/_rankText1"));
+            Assert.True(L2DDraw.Instance.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("live2d_1"));
+        }
+
+        [Fact]
+        public void TheFooterPartsFollowThePageAndTheBackKeyGoesBack()
+        {
+            Game.Home();
+            Assert.False(Active("PageUICanvas/HelpParts") || Active("PageUICanvas/FooterParts/_back"));
+            Game.Tap("PageUICanvas/FooterParts/_menu");
+            Game.Until(() => Active("PageUICanvas/PageUI/MenuTopPage") && !Active(Home));
+            Assert.Equal(LangaugeManager.Instance.LocalizeText("Title_Menu"), Shown("PageUICanvas/RightNavigationParts/_title"));
+            Game.Tap("PageUICanvas/HelpParts/_help");
+            Assert.Equal("http://game-site.example/webview/help/menu.html", Application.openedURLs.Last());
+            Engine.RunFor(1f);
+            Assert.Equal(new Color(1f, 0.75f, 0.75f, 1f), BgEffectParts.Instance._bg.color);
+
+            Game.Tap("PageUICanvas/PageUI/MenuTopPage/_takeover/_button");
+            Game.Until(() => Active("PageUICanvas/PageUI/MenuTakeoverPage") && Active("PageUICanvas/FooterParts/_back"));
+            Assert.Equal(LangaugeManager.Instance.LocalizeText("SubTitle_Takeover"), Shown("PageUICanvas/SubTitleParts/_title"));
+            Game.Back();
+            Game.Until(() => Active("PageUICanvas/PageUI/MenuTopPage") && !Active("PageUICanvas/PageUI/MenuTakeoverPage"));
+            Game.Tap("PageUICanvas/FooterParts/_home");
+            Game.Until(() => Active(Home) && !Active("PageUICanvas/HelpParts"));
+        }
+    }
+}
