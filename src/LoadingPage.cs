@@ -53,6 +53,11 @@ public class LoadingPage : PagePresenter
             yield break;
         }
 
+        OnDownloaded();
+    }
+
+    protected virtual void OnDownloaded()
+    {
         SceneManager.LoadScene(Scene.Home.ToString());
     }
 }

@@ -56,10 +56,11 @@ namespace Tests
         /// Logs in at this tutorial level and loads the Home scene, as the title does after the download. From 10 on it
         /// waits for the Home page and closes the day's popups (login bonus, splash, news, ...) with the back key.
         /// </summary>
-        public static void Home(int tutorial = 10, bool closePopups = true)
+        public static void Home(int tutorial = 10, bool closePopups = true, Action before = null)
         {
             Login(tutorial);
             Run(MasterDataRepository.Instance.MasterDataLoadAll());
+            before?.Invoke();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Home");
             Engine.RunFrames(3);
             if (tutorial < 10 || !closePopups) return;

@@ -47,5 +47,57 @@ namespace Tests
             Game.Tap("PageUICanvas/FooterParts/_home");
             Game.Until(() => Active(Home) && !Active("PageUICanvas/HelpParts"));
         }
+    
+        [Fact]
+        public void BelowLevel4TheHomeScenePostsTheLevelAndStartsTheFirstStory()
+        {
+            Game.Home(2);
+            Assert.Equal("BuiltIn/BGM_01", SoundDevice.Playing["BGM"]);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+            Assert.Equal("tutorial_001", UserDataRepository.Instance.tutorialKey);
+            Assert.True(UserDataRepository.Instance.token > 0);
+            Assert.Equal(2, UserDataRepository.Instance.common.Tutorial);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AtLevel4TheDownloadConfirmLoadsTheDataInHomeOrGoesBackToTheTitle(bool yes)
+        {
+            Game.Home(4);
+            Game.Until(() => Active("DialogUICanvas/PageUI/ConfirmDialog"));
+            Game.Tap("DialogUICanvas/PageUI/ConfirmDialog/" + (yes ? "_submit" : "_cancel"));
+            if (!yes)
+            {
+                Game.Until(() => SceneManager.GetActiveScene().name == "Title");
+                return;
+            }
+            Game.Until(() => Active("PageUICanvas/PageUI/HomeLoadingPage"));
+            Game.Until(() => Active(Home));
+            Assert.Equal("100%", Shown("PageUICanvas/PageUI/HomeLoadingPage/_progress"));
+            Assert.Contains("common/blank.bundle", PlayerPrefs.GetString("Patch"));
+        }
+
+        [Fact]
+        public void FromLevel5To9TheTutorialWindowOpens()
+        {
+            Game.Home(7);
+            Game.Until(() => Active("PageUICanvas/PageUI/TutorialWindowPage"));
+            Assert.False(Active(Home));
+        }
+
+        [Fact]
+        public void AfterAMainStoryTheHomeSceneReloadsAndOpensTheStoryList()
+        {
+            Game.Home(10, false, () =>
+            {
+                UserDataRepository.Instance.lastPageType = UserDataRepository.LastPage_Type.Story_Main;
+                UserDataRepository.Instance.storyLastId = 1;
+            });
+            Game.Until(() => Active("PageUICanvas/PageUI/SoloStoryListPage"));
+            Assert.False(Active(Home));
+            Assert.Equal(1, UserDataRepository.Instance.quests.First().ChapterId);
+            Assert.Equal(UserDataRepository.LastPage_Type.Home, UserDataRepository.Instance.lastPageType);
+        }
     }
 }
