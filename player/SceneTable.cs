@@ -25,18 +25,28 @@ namespace Player
             "DebugData", "BackButtonManager",
         };
 
+        /// <summary>The story player: the Utage engine and its starter, the frame and character parts the custom commands drive.</summary>
+        private static readonly string[] Adventure =
+        {
+            "Utage.AdvEngine", "Utage.AdvEngineStarter", "Utage.AdvStoryFrame", "Utage.AdvCharaAppearance",
+            "Utage.ExternalAdvCustomCommand", "Utage.AdventureScene",
+        };
+
         private static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["Title"] = new[] { "TitleScene" },
             ["Home"] = new[] { "HomeScene" },
             ["Battle"] = new string[0],
-            ["Adventure"] = new string[0],
+            ["Adventure"] = Adventure,
+            ["EndAdventure"] = Adventure,
         };
 
         private static readonly Dictionary<string, string> DefaultPage = new Dictionary<string, string>
         {
             ["Title"] = "Title",
             ["Home"] = "HomeInit",
+            ["Adventure"] = "UnSpecified",
+            ["EndAdventure"] = "UnSpecified",
         };
 
         public static void Register()
@@ -46,6 +56,33 @@ namespace Player
             foreach (var name in SceneManager.BuildOrder) Engine.SceneBuilders[name] = Build;
             Engine.SceneBuilders["*"] = Build;
             SceneManager.sceneLoaded += (scene, mode) => WireInputFields();
+            SceneManager.sceneLoaded += (scene, mode) => LayOutCharaAppearance();
+        }
+
+        /// <summary>
+        /// The character intro's layout that its prefab holds: three rects (0 start, 1 target, 2 the moving
+        /// parts), each a character and a shadow.
+        /// </summary>
+        private static void LayOutCharaAppearance()
+        {
+            var appearance = (Component)Object.FindObjectOfType(Find("Utage.AdvCharaAppearance"));
+            if (appearance == null) return;
+            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            var chara = appearance.GetType().GetField("chara", field).GetValue(appearance);
+            var rectType = Find("AdvCharaAppearanceCharaRect");
+            var rects = Array.CreateInstance(rectType, 3);
+            for (int i = 0; i < rects.Length; i++)
+            {
+                var rect = Activator.CreateInstance(rectType);
+                foreach (var part in rectType.GetFields())
+                {
+                    var go = new GameObject(part.Name + i);
+                    go.transform.SetParent(appearance.transform, false);
+                    part.SetValue(rect, go.AddComponent<RectTransform>());
+                }
+                rects.SetValue(rect, i);
+            }
+            chara.GetType().GetField("rects", field).SetValue(chara, rects);
         }
 
         /// <summary>
@@ -72,7 +109,7 @@ namespace Player
         }
 
         /// <summary>A class of the game by its full name, or by its name in any namespace (as a scene names a script).</summary>
-        public static Type Find(string name) => Game.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
+        public static Type Find(string name) => Game.GetType(name) ?? typeof(Object).Assembly.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
 
         private static void Build(string scene)
         {

@@ -68,14 +68,11 @@ namespace Assets
             SoundDevice.Play("Voice", GetADVCueSheetName(cueSheetPath), cueName, false);
         }
 
-        /// <summary>Plays a voice and completes when it ends.</summary>
+        /// <summary>Plays a voice at once (callers may drop the result) and completes when it ends.</summary>
         public IObservable<Unit> PlayVoiceAsObservable(string cueName, string cueSheetPath)
         {
-            return Observable.Defer(() =>
-            {
-                PlayVoice(cueName, cueSheetPath);
-                return Observable.Timer(TimeSpan.FromSeconds(VoiceLength)).Do(_ => { if (voiceName == cueName) StopListVoice(); }).AsUnitObservable();
-            });
+            PlayVoice(cueName, cueSheetPath);
+            return Observable.Timer(TimeSpan.FromSeconds(VoiceLength)).Do(_ => { if (voiceName == cueName) StopListVoice(); }).AsUnitObservable();
         }
 
         /// <summary>Plays a voice and completes the given seconds after it ends.</summary>

@@ -24,7 +24,7 @@ namespace Tests
         }
 
         /// <summary>Starts one of TitlePage's own coroutines, as its flow would after the check.</summary>
-        private static void StartTitleStep(string step)
+        internal static void StartTitleStep(string step)
         {
             Game.Until(() => UnityEngine.Object.FindObjectOfType<TitlePage>() != null);
             var page = UnityEngine.Object.FindObjectOfType<TitlePage>();

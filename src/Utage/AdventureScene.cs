@@ -161,6 +161,7 @@ namespace Utage
         if (api.HasError)
         {
           SceneManager.LoadScene(Scene.Home.ToString());
+          StopAllCoroutines();
           yield break;
         }
 
@@ -176,6 +177,7 @@ namespace Utage
         if (api.HasError)
         {
           SceneManager.LoadScene(Scene.Home.ToString());
+          StopAllCoroutines();
           yield break;
         }
       }

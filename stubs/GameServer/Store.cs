@@ -123,7 +123,7 @@ namespace GameServer
         /// <summary>The main story's quests with the player's state: the first open, the rest locked until played.</summary>
         public UserQuestModel[] MainQuests(Player p) => Master.MasterQuests.OrderBy(q => q.Id).Select((q, i) => new UserQuestModel
         {
-            QuestId = q.Id, ImgPath = q.ImgPath,
+            QuestId = q.Id, ImgPath = q.ImgPath, AdvOnly = StoryQuest(q.Id)?.AdvOnly ?? 0,
             State = p.QuestStates.TryGetValue(q.Id, out var s) ? s : i == 0 ? QuestNew : QuestLocked,
         }).ToArray();
 

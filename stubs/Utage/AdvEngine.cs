@@ -145,6 +145,8 @@ namespace Utage
         internal void Boot(string serverUrl)
         {
             DataManager.ServerUrl = serverUrl ?? "";
+            // As Utage does at boot: the hooks of an earlier scene's managers are dropped before this scene's register.
+            AdvCommandParser.OnCreateCustomCommandFromID = null;
             foreach (var manager in FindObjectsOfType<AdvCustomCommandManager>()) manager.OnBootInit();
             IsWaitBootLoading = false;
         }
