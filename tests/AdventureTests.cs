@@ -87,7 +87,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheSkipButtonRunsTheStoryThroughWithoutWaiting()
+        public void TheSkipButtonRunsTheStoryToItsBattleAndALostBattleClearsNothing()
         {
             Game.Login(10);
             PlayQuest(1);
@@ -98,6 +98,26 @@ namespace Tests
             Assert.Contains("Voice:ADV_01/adv01_003", SoundDevice.History);
             Game.Until(() => Scene == "Battle");
             Assert.Equal(1, Server.QuestStates[1]);
+
+            var lost = ObservableClient.Get<StoryBattleResultResponse>($"story/progress/{UserDataRepository.Instance.token}/2");
+            Game.Run(lost);
+            Assert.Equal(UserDataRepository.Instance.battleId, lost.Result.BattleResult.BattleId);
+            Assert.Empty(lost.Result.BattleResult.Result.ClearReward);
+            Assert.Equal((1, 0), (Server.QuestStates[1], Server.Common.Exp));
+            Assert.False(Server.QuestStates.ContainsKey(2));
+        }
+
+        [Fact]
+        public void ReplayingAClearedStoryPlaysItsEndInTheEndAdventureSceneAndReportsNothing()
+        {
+            Game.Login(10);
+            Server.QuestStates[1] = 2;
+            UserDataRepository.Instance.viewAdvMode = true;
+            PlayQuest(1);
+            Game.Until(() => Scene == "EndAdventure");
+            Game.Until(() => Scene == "Home");
+            Assert.Contains("Voice:ADV_01/adv01_004", SoundDevice.History);
+            Assert.Empty(Server.StoryBattles);
         }
 
         [Fact]
