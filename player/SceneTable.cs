@@ -28,8 +28,14 @@ namespace Player
         private static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["Title"] = new[] { "TitleScene" },
-            ["Home"] = new[] { "HomeScene" },
-            ["Battle"] = new string[0],
+            ["Home"] = new[] { "HomeScene", "BattleStarter" },
+            ["Battle"] = new[]
+            {
+                "Battle.BattleManager", "Battle.BattleApiProvider", "Battle.BattleLogController", "Battle.InputController",
+                "Battle.Input.InputCommand", "Battle.Input.ObservableInput", "Battle.BattleDialog", "Battle.BattleTimer",
+                "Battle.CardManager", "Battle.FieldManager", "Battle.FieldSelector", "Battle.Effect", "Battle.BattleResources",
+                "Battle.BattleNavi", "Battle.FocusTarget", "Battle.BattleInEffect", "Battle.Network.PhotonManager",
+            },
             ["Adventure"] = new string[0],
         };
 
@@ -37,6 +43,7 @@ namespace Player
         {
             ["Title"] = "Title",
             ["Home"] = "HomeInit",
+            ["Battle"] = "UnSpecified",
         };
 
         public static void Register()
@@ -97,7 +104,50 @@ namespace Player
             if (ui != null && DefaultPage.TryGetValue(scene, out var page))
                 ui.GetType().GetField("_defaultPage", BindingFlags.Instance | BindingFlags.NonPublic)
                     .SetValue(ui, Enum.Parse(Find("Page"), page));
+            if (scene == "Battle") BuildBoard(pages, dialogs);
         }
+
+        /// <summary>
+        /// The battle's board as the code numbers it (FieldManager.FieldInit, BattleManager.ValidateField):
+        /// each side's player (x00), attack (x01-x03), trigger (x04-x06), assist item (x07) and energy (x08)
+        /// slots; the turn end and menu buttons; the checkers of open dialogs and pages.
+        /// </summary>
+        private static void BuildBoard(Transform pages, Transform dialogs)
+        {
+            var locate = Find("Battle.CardLocate");
+            foreach (var self in new[] { true, false })
+                foreach (var (kind, number) in new[] { ("Player", 0), ("Attack", 1), ("Attack", 2), ("Attack", 3), ("Trigger", 4), ("Trigger", 5), ("Trigger", 6), ("AssistItem", 7), ("Energy", 8) })
+                {
+                    var field = new GameObject($"field_{(self ? 1 : 2)}0{number}");
+                    field.transform.position = new Vector3(number * 100, self ? -200 : 200, 0);
+                    var c = field.AddComponent(Find("Battle.FieldController"));
+                    Set(c, "fieldNumber", (self ? 100 : 200) + number);
+                    Set(c, "isSelf", self);
+                    Set(c, "_locate", Enum.Parse(locate, kind));
+                }
+            Button("btn_turnend", "Battle.TurnEndButton", new Vector3(900, 0, 0), "Battle.InputController", "OnTurnEnd");
+            Button("btn_menu", "Battle.BattleButton", new Vector3(900, 400, 0), "Battle.BattleDialog", "OpenMenuDialog");
+            var input = Object.FindObjectOfType(Find("Battle.InputController"));
+            Set(input, "dialogActiveChecker", dialogs.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
+            Set(input, "pageActiveChecker", pages.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
+            Set(Object.FindObjectOfType(Find("Battle.BattleManager")), "menuButton", BattleButtonNamed("btn_menu"));
+        }
+
+        /// <summary>A battle button whose click calls the method of the scene's component, as its persistent listener.</summary>
+        private static void Button(string name, string type, Vector3 position, string target, string method)
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            var button = go.AddComponent(Find(type));
+            var handler = Object.FindObjectOfType(Find(target));
+            var onClick = (UnityEngine.Events.UnityEvent)Find("Battle.BattleButton").GetField("_onClick", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(button);
+            onClick.AddListener(() => handler.GetType().GetMethod(method).Invoke(handler, null));
+        }
+
+        private static Component BattleButtonNamed(string name) => (Component)Object.FindObjectsOfType(Find("Battle.BattleButton")).First(b => b.name == name);
+
+        private static void Set(Object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
         private static Transform Path(string path)
         {

@@ -30,6 +30,13 @@ namespace Assets
         private readonly List<string> _cueSheets = new List<string>();
         public IEnumerable<string> cueSheets => _cueSheets;
 
+        // Kept across scenes, as the title loads the sounds that Home and the battle play.
+        protected override void Awake()
+        {
+            base.Awake();
+            DontDestroyOnLoad(gameObject);
+        }
+
         public void BuiltInSoundInit()
         {
             if (!_cueSheets.Contains(BuiltInCueSheet)) _cueSheets.Add(BuiltInCueSheet);
