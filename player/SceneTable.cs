@@ -34,7 +34,7 @@ namespace Player
                 "Battle.BattleManager", "Battle.BattleApiProvider", "Battle.BattleLogController", "Battle.InputController",
                 "Battle.Input.InputCommand", "Battle.Input.ObservableInput", "Battle.BattleDialog", "Battle.BattleTimer",
                 "Battle.CardManager", "Battle.FieldManager", "Battle.FieldSelector", "Battle.Effect", "Battle.BattleResources",
-                "Battle.BattleNavi", "Battle.FocusTarget", "Battle.BattleInEffect", "Battle.Network.PhotonManager",
+                "Battle.BattleNavi", "Battle.FocusTarget", "Battle.BattleInEffect", "Battle.Network.PhotonManager", "BattleCardDetailDialog",
             },
             ["Adventure"] = new string[0],
         };
@@ -131,6 +131,15 @@ namespace Player
             Set(input, "dialogActiveChecker", dialogs.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             Set(input, "pageActiveChecker", pages.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             Set(Object.FindObjectOfType(Find("Battle.BattleManager")), "menuButton", BattleButtonNamed("btn_menu"));
+            // Dialogs the code opens under another class's name.
+            foreach (var (name, type) in new[] { ("BattleCardDetailDialog", "Battle.BattleCurrentCardDetailDialog"), ("BattleEmoteDialog", "Battle.EmoteSelectDialog") })
+            {
+                var go = new GameObject(name);
+                go.AddComponent<RectTransform>();
+                go.transform.SetParent(dialogs, false);
+                go.SetActive(false);
+                go.AddComponent(Find(type));
+            }
         }
 
         /// <summary>A battle button whose click calls the method of the scene's component, as its persistent listener.</summary>
@@ -170,7 +179,7 @@ namespace Player
             foreach (var value in Enum.GetNames(values))
             {
                 var type = Find(value + suffix);
-                if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) continue;
+                if (type == null || !Find(suffix + "Presenter").IsAssignableFrom(type) || type.IsAbstract) continue;
                 var go = new GameObject(value + suffix);
                 go.AddComponent<RectTransform>();
                 go.transform.SetParent(parent, false);

@@ -41,17 +41,17 @@ namespace GameServer
         /// </summary>
         public Board CreateBattle(Player p, BattleType type, int target)
         {
-            BattleSeed.Lessons.TryGetValue(target.ToString(), out var lesson);
-            if (type != BattleType.CPU_JUN_LESSON && type != BattleType.CPU_TUTORIAL) lesson = null;
-            var deck = lesson?.Deck ?? p.Decks.First(d => d.DeckId == p.Common.DeckId).Decks;
+            var lessons = type == BattleType.CPU_JUN_LESSON || type == BattleType.CPU_TUTORIAL;
+            (lessons ? BattleSeed.Lessons : BattleSeed.Cpus).TryGetValue(target.ToString(), out var seed);
+            seed ??= new OpponentSeed();
             var b = new Board { Id = Guid.NewGuid().ToString("N"), Type = type, Owner = p, Lesson = target, Master = Master };
-            b.First = b.NewSide(p.UserId, 100, deck, BattleSeed.Hp);
-            b.After = b.NewSide(CpuUserId, 200, lesson?.CpuDeck ?? BattleSeed.CpuDeck, BattleSeed.Hp);
+            b.First = b.NewSide(p.UserId, 100, seed.Deck ?? p.Decks.First(d => d.DeckId == p.Common.DeckId).Decks, BattleSeed.Hp);
+            b.After = b.NewSide(CpuUserId, 200, seed.CpuDeck ?? BattleSeed.CpuDeck, seed.Hp > 0 ? seed.Hp : BattleSeed.Hp);
             foreach (var n in new[] { 1, 2, 3, 4, 5, 6, 7 }) { b.Fields[(100 + n).ToString()] = null; b.Fields[(200 + n).ToString()] = null; }
             b.Snapshot = b.Model(b.First.UserId, new List<BattleLogs>());
             for (int i = 0; i < BattleSeed.Hand; i++) { b.Draw(b.First); b.Draw(b.After); }
-            if (lesson?.Logs != null) b.Logs.AddRange(lesson.Logs);
             b.StartTurn(b.First);
+            if (seed.Logs != null) b.Logs.AddRange(seed.Logs);
             _battles[b.Id] = b;
             return b;
         }
@@ -276,17 +276,20 @@ namespace GameServer
         public const int ThinkingTime = 60;
     }
 
-    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck, and each lesson's fixed decks, opening logs and rewards.</summary>
+    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's CPU, each lesson's fixed decks, opening logs and rewards.</summary>
     public sealed class BattleSeed
     {
         [DataMember(Name = "hp")] public int Hp;
         [DataMember(Name = "hand")] public int Hand;
         [DataMember(Name = "cpu_deck")] public string CpuDeck;
-        [DataMember(Name = "lessons")] public Dictionary<string, LessonSeed> Lessons;
+        [DataMember(Name = "cpus")] public Dictionary<string, OpponentSeed> Cpus;
+        [DataMember(Name = "lessons")] public Dictionary<string, OpponentSeed> Lessons;
     }
 
-    public sealed class LessonSeed
+    /// <summary>A CPU's HP and deck (by AI battle target), or a lesson's fixed decks; null ones are the common ones.</summary>
+    public sealed class OpponentSeed
     {
+        [DataMember(Name = "hp")] public int Hp;
         [DataMember(Name = "deck")] public string Deck;
         [DataMember(Name = "cpu_deck")] public string CpuDeck;
         [DataMember(Name = "logs")] public List<BattleLogs> Logs;

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: nothing is pressed and nothing is drawn.
+// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: one finger that a run presses and
+// releases (Press/Release), no keys, and nothing is drawn.
 namespace UnityEngine
 {
     public enum KeyCode { None = 0, Escape = 27 }
@@ -14,13 +15,18 @@ namespace UnityEngine
     public static class Input
     {
         public static bool multiTouchEnabled { get; set; } = true;
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; set; }
+        private static bool held;
+        private static int downFrame = -1;
+        /// <summary>The finger touches the screen at the point from the next frame on (or moves there while held).</summary>
+        public static void Press(Vector3 point) { mousePosition = point; if (!held) downFrame = Time.frameCount + 1; held = true; }
+        public static void Release() => held = false;
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => touches[index];
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButton(int button) => held;
+        public static bool GetMouseButtonDown(int button) => held && Time.frameCount == downFrame;
         public static bool GetMouseButtonUp(int button) => false;
     }
 
