@@ -46,6 +46,49 @@ namespace Player
             foreach (var name in SceneManager.BuildOrder) Engine.SceneBuilders[name] = Build;
             Engine.SceneBuilders["*"] = Build;
             SceneManager.sceneLoaded += (scene, mode) => WireInputFields();
+            SceneManager.sceneLoaded += (scene, mode) => BuildRows();
+        }
+
+        /// <summary>
+        /// The rows of the lists (prefab content that is not here): the page or dialog, its InfiniteScrollEx
+        /// field, the row class on the row prototype, and the card slots of a row with their drag direction.
+        /// </summary>
+        private static readonly (string Owner, string Scroll, string Row, string Slot, string Open)[] Rows =
+        {
+            ("CardListPage", "_scroll", "CardItemGroupCardListPage", "CardItemScrollable", null),
+            ("CardPowerupPage", "_scroll", "CardItemGroupCardPowerupPage", "CardItemDraggable", "Powerup"),
+            ("DeckEditPage", "_deckScroll", "CardItemGroupEditingDeck", "CardItemDraggable", "DeckEditOut"),
+            ("DeckEditPage", "_cardScroll", "CardItemGroupEditingCard", "CardItemDraggable", "DeckEditIn"),
+            ("DeckTopPage", "_scroll", "DeckItem", null, null),
+            ("DeckDialog", "_scroll", "CardSleeveItem", null, null),
+        };
+
+        private const int RowSlots = 5;
+
+        private static object Field(object o, string name) =>
+            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+
+        private static void BuildRows()
+        {
+            var all = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+                .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+            foreach (var row in Rows)
+            foreach (var owner in all.Where(c => c.GetType().Name == row.Owner))
+            {
+                var proto = (GameObject)Field(Field(owner, row.Scroll), "_itemPrototype");
+                proto.AddComponent(Find(row.Row));
+                for (int i = 0; row.Slot != null && i < RowSlots; i++)
+                {
+                    var go = new GameObject(row.Slot + i);
+                    go.AddComponent<RectTransform>();
+                    go.transform.SetParent(proto.transform, false);
+                    var slot = go.AddComponent(Find(row.Slot));
+                    if (row.Open == null) continue;
+                    slot.GetType().GetField("_parent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(slot, owner.gameObject);
+                    var open = slot.GetType().GetField("_openDisplayType", BindingFlags.Instance | BindingFlags.NonPublic);
+                    open.SetValue(slot, Enum.Parse(open.FieldType, row.Open));
+                }
+            }
         }
 
         /// <summary>

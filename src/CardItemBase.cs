@@ -56,16 +56,9 @@ public class CardItemBase : MonoBehaviour
         SetDisplay(true, leaderCardId);
     }
 
-    /// <summary>
-    /// With isDisableButton the card's own buttons ignore taps.
-    /// </summary>
     public void SetInformation(MasterCardModel model, DisplayType displayType, bool isDisableButton)
     {
         Show(model, displayType);
-        foreach (var button in GetComponentsInChildren<Button>(true))
-        {
-            button.interactable = !isDisableButton;
-        }
         SetDisplay(true, 0);
     }
 
@@ -85,7 +78,7 @@ public class CardItemBase : MonoBehaviour
     public void SetInformation(EvolutionsCardModel model, DisplayType displayType)
     {
         evolutionsModel = model;
-        _displayTypeCache = displayType;
+        Show(model.GetCardMaster(), displayType);
         ShowNum(model.Num);
         SetDisplay(true, 0);
     }

@@ -42,8 +42,7 @@ public abstract class CardItemGroupBase : MonoBehaviour
 	protected void UpdateItems (EvolutionsCardModel[] models, CardItemBase.DisplayType displayType, int count)
 	{
         SetChildren(count, models.Length, (i, item) => {
-            // Passes the row index as the count argument to this overload, not the array length.
-            item.SetInformation(models[i], count, displayType);
+            item.SetInformation(models[i], i, displayType);
         });
     }
 

@@ -6,4 +6,6 @@ public class DeckResponse : ResponseBase
 {
     [DataMember(Name = "decks")]
     public UserDeckModel[] Decks;
+    [DataMember(Name = "sleeves")]
+    public UserCardSleeveModel[] Sleeves;
 }

@@ -38,6 +38,7 @@ public enum Dialog
     RewardDetail,
     Single,
     SleeveDetail,
+    SortFilter,
     SpecialStoreContent,
     Story,
     Title,

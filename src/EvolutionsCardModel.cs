@@ -1,11 +1,12 @@
 using System;
 using System.Runtime.Serialization;
 
+/// <summary>
+/// Copies of a card that can be powered up, or of a material card.
+/// </summary>
 [Serializable]
-public class EvolutionsCardModel
+public class EvolutionsCardModel : UserCardModel
 {
-    [DataMember(Name = "num")]
-    public int Num;
     [IgnoreDataMember]
     public bool isSelected;
 }

@@ -77,7 +77,7 @@ namespace GameServer
             api.MapGet("/serialcode/revolve/{code}", (HttpContext c, string code) => Session(c, store, p => store.Redeem(p, code)));
             api.MapGet("/story/main", (HttpContext c) => Session(c, store, p => new QuestResponse { Quests = store.MainQuests(p) }));
             api.MapGet("/story/start/main/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.StartQuest(p, id)));
-            api.MapGet("/decks", (HttpContext c) => Session(c, store, p => new DeckResponse { Decks = p.Decks }));
+            api.MapGet("/decks", (HttpContext c) => Session(c, store, p => new DeckResponse { Decks = store.Decks(p), Sleeves = store.Sleeves(p) }));
             // Each area's endpoints, in its own file (Api.{Area}.cs).
             MapHome(api, store);
             MapAdventure(api, store);
