@@ -19,15 +19,20 @@ public class UI_ToggleOneButton : MonoBehaviour
 
     private void Awake()
     {
-        ChangeToggle(defaultValue, false);
+        _isOn = defaultValue;
+        _on.SetActive(defaultValue);
         GetComponent<Button>().OnClickAsObservable().Subscribe(_ => ChangeToggle(!_isOn, true)).AddTo(gameObject);
     }
 
-    public void ChangeToggle(bool value, bool notify)
+    /// <summary>
+    /// Every change is reported, also one that is set rather than tapped (the filter dialog fills its
+    /// settings so); the second argument says whether it was tapped.
+    /// </summary>
+    public void ChangeToggle(bool value, bool isTapped)
     {
         _isOn = value;
         _on.SetActive(value);
-        if (notify && OnToggleChanged != null)
+        if (OnToggleChanged != null)
         {
             OnToggleChanged(value);
         }
