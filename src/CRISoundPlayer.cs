@@ -110,6 +110,7 @@ namespace Assets
         public IEnumerator SoundDataLoad(string soundPath, IObserver<int> observer)
         {
             Exception error = null;
+            Directory.CreateDirectory(LocalSoundDirectory);
             yield return Observable.FromCoroutine<float>(o => S3Loader.LoadFileList(Configs.STRAGE_URI, "Sound/soundlist.json",
                     Application.persistentDataPath, new Regex("Sound/" + Regex.Escape(soundPath)), o))
                 .StartAsCoroutine(err => error = err);
@@ -124,6 +125,7 @@ namespace Assets
         /// <summary>Downloads every sound set that is not a story's; a failure is logged and the built-in sounds stay.</summary>
         public IEnumerator SoundDataLoadAll()
         {
+            Directory.CreateDirectory(LocalSoundDirectory);
             yield return Observable.FromCoroutine<float>(o => S3Loader.LoadFileList(Configs.STRAGE_URI, "Sound/soundlist.json",
                     Application.persistentDataPath, S3Loader.SOUND_NOT_ADVENTURE, o))
                 .StartAsCoroutine(err => Debug.LogError(err));
