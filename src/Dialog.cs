@@ -24,6 +24,8 @@ public enum Dialog
     Double,
     EventBattle,
     EventChristmas,
+    FriendFollow,
+    FriendSearch,
     GachaContent,
     Input,
     Lesson,

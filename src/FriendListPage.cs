@@ -4,15 +4,29 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
+/// Players to list in place of the friends, such as a search result.
+/// </summary>
+public class FriendListPageData : ReceivableDataBase
+{
+    public UserFriendModel[] friends;
+}
+
+/// <summary>
 /// The player's friends, one FriendItem row each, with follow and unfollow.
 /// </summary>
-public class FriendListPage : PagePresenter, IBackButton
+public class FriendListPage : PagePresenter, IBackButton, IDataReceiver
 {
     [SerializeField]
     private InfiniteScrollEx _scroll;
 
+    private UserFriendModel[] _searched;
+
     public override IEnumerator OnPreShow()
     {
+        if (_searched != null)
+        {
+            yield break;
+        }
         var api = ObservableClient.Get<FriendResponse>("friends", true);
         yield return api;
 
@@ -23,7 +37,7 @@ public class FriendListPage : PagePresenter, IBackButton
     {
         base.OnShowStart();
 
-        SingletonMonoBehaviour<UserDataRepository>.Instance.displayingFriends = SingletonMonoBehaviour<UserDataRepository>.Instance.friends;
+        SingletonMonoBehaviour<UserDataRepository>.Instance.displayingFriends = _searched ?? SingletonMonoBehaviour<UserDataRepository>.Instance.friends;
         Refresh();
     }
 
@@ -38,6 +52,17 @@ public class FriendListPage : PagePresenter, IBackButton
     /// </summary>
     public IEnumerator OnClickFollow(string playerId, int status)
     {
+        var dialog = SingletonMonoBehaviour<UIManager>.Instance.ShowDialog(Dialog.FriendFollow, new FriendFollowDialogData()
+        {
+            displayType = status == 1 ? FriendFollowDialog.DisplayType.Follow : FriendFollowDialog.DisplayType.Remove
+        });
+        yield return dialog.WaitForDecide();
+        SingletonMonoBehaviour<UIManager>.Instance.HideDialog();
+        if (dialog.decisionType == DecisionType.No)
+        {
+            yield break;
+        }
+
         var data = new Dictionary<string, string>() { { "player_id", playerId }, { "status", status.ToString() } };
 
         var api = ObservableClient.Post<FriendResponse>("friends", data);
@@ -55,6 +80,11 @@ public class FriendListPage : PagePresenter, IBackButton
             friend.Status = status == 1 ? friend.Status | 1 : friend.Status & ~1;
             Refresh();
         }
+    }
+
+    void IDataReceiver.SetReceivableData(ReceivableDataBase data)
+    {
+        _searched = (data as FriendListPageData)?.friends;
     }
 
     void IBackButton.OnBack()
