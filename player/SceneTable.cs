@@ -46,6 +46,63 @@ namespace Player
             foreach (var name in SceneManager.BuildOrder) Engine.SceneBuilders[name] = Build;
             Engine.SceneBuilders["*"] = Build;
             SceneManager.sceneLoaded += (scene, mode) => WireInputFields();
+            SceneManager.sceneLoaded += (scene, mode) => AddRows();
+            SceneManager.sceneLoaded += (scene, mode) => Frame();
+        }
+
+        /// <summary>Fields whose parent the code shows or hides (a badge's frame, a date's box): each sits in a frame of its own.</summary>
+        private static readonly Dictionary<string, string[]> Framed = new Dictionary<string, string[]>
+        {
+            ["PresentBoxPage"] = new[] { "_badge" },
+            ["MissionPage"] = new[] { "_tabNormalBadge", "_tabDailyBadge", "_tabEventBadge" },
+            ["MissionItem"] = new[] { "_dateTime" },
+            ["SpecialStoreContentItem"] = new[] { "_num" },
+        };
+
+        private static void Frame()
+        {
+            foreach (var c in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+                         .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)).Where(c => Framed.ContainsKey(c.GetType().Name)))
+                foreach (var name in Framed[c.GetType().Name])
+                {
+                    var field = ((Component)c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).transform;
+                    if (field.parent != c.transform) continue;
+                    var frame = new GameObject(name + "Frame");
+                    frame.AddComponent<RectTransform>();
+                    frame.transform.SetParent(c.transform, false);
+                    field.SetParent(frame.transform, false);
+                }
+        }
+
+        /// <summary>
+        /// The row prefab of each list on a page or dialog: the row class that names that page or dialog in a
+        /// serialized field (an IScrollItem for an InfiniteScrollEx, OnRefreshElement for an ItemScrollView)
+        /// goes on the list's prototype.
+        /// </summary>
+        private static void AddRows()
+        {
+            foreach (var list in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+                         .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)))
+            {
+                var prototype = list.GetType().Name switch
+                {
+                    "InfiniteScrollEx" => list.GetType().GetField("_itemPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as GameObject,
+                    "ItemScrollView" => (list.GetType().GetField("_elementPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as Component)?.gameObject,
+                    _ => null,
+                };
+                if (prototype == null || prototype.GetComponents<MonoBehaviour>().Any(c => c.GetType().Assembly == Game && c.GetType().Name != "LayoutElementEx")) continue;
+                bool infinite = list.GetType().Name == "InfiniteScrollEx";
+                for (var owner = list.transform.parent; owner != null; owner = owner.parent)
+                {
+                    var types = owner.GetComponents<MonoBehaviour>().Select(c => c.GetType()).ToList();
+                    var rows = Game.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract
+                        && (infinite ? Find("IScrollItem").IsAssignableFrom(t) : t.GetMethod("OnRefreshElement") != null)
+                        && t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(f => types.Contains(f.FieldType))).ToList();
+                    if (rows.Count == 0) continue;
+                    foreach (var row in rows) prototype.AddComponent(row);
+                    break;
+                }
+            }
         }
 
         /// <summary>
