@@ -55,6 +55,7 @@ namespace Tests
         public static void Home(int tutorial = 10)
         {
             Login(tutorial);
+            Run(MasterDataRepository.Instance.MasterDataLoadAll());
             UnityEngine.SceneManagement.SceneManager.LoadScene("Home");
             Engine.RunFrames(3);
         }

@@ -1,0 +1,314 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Player;
+using Sound;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Gacha, prebuilt decks and the gem shop, from the Home scene after login.</summary>
+    public class GachaTests
+    {
+        private const string Pages = "PageUICanvas/PageUI/", Dialogs = "DialogUICanvas/PageUI/";
+        private const string Top = Pages + "GachaTopPage/", Content = Pages + "GachaContentPage/", Shop = Pages + "ShopContentPage/";
+        private const string Double = Dialogs + "DoubleDialog/", Single = Dialogs + "SingleDialog/";
+
+        private static bool Active(string path) => Commands.Resolve(path) != null;
+        private static string Shown(string path) => Commands.Resolve(path)?.GetComponents<Component>()
+            .Select(c => c.GetType().GetProperty("text")?.GetValue(c) as string).FirstOrDefault(s => s != null);
+        private static GameServer.Player Server => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+        private static int Currency(int type) => Server.Currencies.First(c => c.Type == type).Num;
+        private static int CardCount => Server.Cards.Sum(c => c.Num);
+        private static GameObject Part(string path) => GameObject.Find("PageUICanvas").transform.Find("PageUI/" + path).gameObject;
+
+        /// <summary>Logs in to Home and adds the parts that the scene's prefabs hold: list rows, banner elements, draw option groups.</summary>
+        private static void Home()
+        {
+            Game.Home(10);
+            // Until the home area lands, its first page's request fails: leave that page, then its dialog.
+            Game.Until(() => Active(Single));
+            UIManager.Instance.ShowPage(Page.MenuTop, false);
+            Engine.RunFor(1f);
+            UIManager.Instance.HideDialog();
+            Game.Until(() => !Active(Single));
+            Part("GachaTopPage/_scroll/_itemPrototype").AddComponent<GachaTopPageBannerItem>();
+            Part("ShopContentPage/_scroll/_itemPrototype").AddComponent<ShopContentItem>();
+            Part("GachaContentPage/_pagingView/_elementPrototype").AddComponent<GachaContentBannerElement>();
+            foreach (var layout in new[] { "_gachas0", "_gachas1", "_gachas2", "_deck" })
+                for (var i = 0; i < 2; i++)
+                {
+                    var group = new GameObject("Group" + i);
+                    group.transform.SetParent(Part("GachaContentPage/" + layout).transform, false);
+                    group.AddComponent<GachaContentPageDetailItemGroup>();
+                    var box = new GameObject("TicketBox").transform;
+                    box.SetParent(group.transform, false);
+                    group.transform.Find("_ticket").SetParent(box, false);
+                    foreach (var s in group.GetComponentsInChildren<UI_SpriteSwitch>(true)) Set(s, "_sprites", new Sprite[8]);
+                    foreach (var d in group.GetComponentsInChildren<GachaContentPageDetailItem>(true)) Set(d, "_submit", d.gameObject.AddComponent<Button>());
+                }
+        }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        private static void Show(Page page, ReceivableDataBase data = null)
+        {
+            UIManager.Instance.ShowPage(page, true, data);
+            Game.Until(() => Active(Pages + page + "Page"));
+            Engine.RunFor(1f);
+        }
+
+        /// <summary>Opens the gacha top on a tab and a row of it.</summary>
+        private static void OpenGacha(GachaTopPage.DisplayType tab, int row)
+        {
+            Show(Page.GachaTop, new GachaTopPageData { displayType = tab });
+            Game.Tap(Top + "_scroll/_itemPrototype" + row + "/_submit");
+            Game.Until(() => Active(Content));
+            Engine.RunFor(1f);
+        }
+
+        private static void Answer(string dialog, string button)
+        {
+            Game.Until(() => Active(dialog));
+            Game.Tap(dialog + button);
+            Game.Until(() => !Active(dialog));
+        }
+
+        [Fact]
+        public void TheGachaTopListsPacksAndDecksOnTheirTabsAndARowOpensItsContents()
+        {
+            Home();
+            Show(Page.GachaTop, new GachaTopPageData { displayType = GachaTopPage.DisplayType.Gacha });
+            Assert.Equal("BuiltIn/BGM_21", SoundDevice.Playing["BGM"]);
+            Assert.True(Active(Top + "_scroll/_itemPrototype1"));
+            Assert.False(Active(Top + "_scroll/_itemPrototype2"));
+            Assert.True(Active(Top + "_scroll/_itemPrototype0/_new"));
+            Assert.False(Active(Top + "_scroll/_itemPrototype1/_new"));
+            // One banner page per gacha with a rotating banner image.
+            Assert.True(Active(Top + "_pageParent/PageElement1"));
+            Assert.False(Active(Top + "_pageParent/PageElement2"));
+
+            Game.Tap(Top + "_tabGroup/_tabs1");
+            Assert.Equal(GachaTopPage.DisplayType.Deck, UserDataRepository.Instance.gachaTopPageDisplayType);
+            Assert.False(Active(Top + "_scroll/_itemPrototype1"));
+            Game.Tap(Top + "_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Active(Content));
+            Assert.Equal(20001, UserDataRepository.Instance.displayingGacha.ProductId);
+        }
+
+        [Fact]
+        public void TheContentPageShowsTheDrawOptionsPickupCardsExampleAndContentsList()
+        {
+            Home();
+            OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
+            Assert.True(Active(Content + "_gachas0") && !Active(Content + "_gachas1") && !Active(Content + "_deck"));
+            Assert.Equal("30", Shown(Content + "_gachas0/Group0/_details0/Simple/Num"));
+            Assert.Equal("300", Shown(Content + "_gachas0/Group0/_details1/Multiple/Num"));
+            Assert.Equal("1500", Shown(Content + "_gachas0/Group1/_details1/Multiple/Num"));
+            Assert.Equal(2, Commands.Resolve(Content + "_pickupRoot").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+
+            Game.Tap(Content + "_list");
+            Game.Until(() => Active(Dialogs + "GachaContentDialog"));
+            Assert.Equal("ガチャ内容一覧", Shown(Dialogs + "GachaContentDialog/_title"));
+            Assert.Equal("60%", Shown(Dialogs + "GachaContentDialog/_normal0"));
+            Assert.Equal("20%", Shown(Dialogs + "GachaContentDialog/_rare3"));
+            Answer(Dialogs + "GachaContentDialog/", "_cancel");
+
+            Game.Tap(Content + "_example");
+            Assert.Equal("http://game.example/webview/gacha/combo_10001.html", UniWebView.LoadedUrls.Last());
+        }
+
+        [Fact]
+        public void ADrawTakesItsCostPlaysTheEffectAndShowsTheDrawnCards()
+        {
+            Home();
+            OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
+            var cards = CardCount;
+            Game.Tap(Content + "_gachas0/Group0/_details1");
+            Game.Until(() => Active(Double));
+            Assert.Equal("所持数 1000 → 700\nガチャを引きますか？", Shown(Double + "_content"));
+            Answer(Double, "_submit");
+            Game.Until(() => Active(Pages + "CardListPage"));
+            Assert.Equal("BuiltIn/BGM_23", SoundDevice.Playing["BGM"]);
+            Game.Until(() => SoundDevice.Playing["BGM"] == "BuiltIn/BGM_21");
+            Assert.Equal(700, Currency(21));
+            Assert.Equal(700, UserDataRepository.Instance.currencies.First(c => c.Type == 21).Num);
+            Assert.Equal(cards + 10, CardCount);
+        }
+
+        [Fact]
+        public void TooFewGemsForADrawOffersTheShopAndDrawsNothing()
+        {
+            Home();
+            OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
+            Game.Tap(Content + "_gachas0/Group1/_details1");
+            Game.Until(() => Active(Double));
+            Assert.Equal(LangaugeManager.Instance.LocalizeText("DialogText_NotEnoughCurrency"), Shown(Double + "_content"));
+            Answer(Double, "_submit");
+            Game.Until(() => Active(Pages + "ShopTopPage"));
+            Assert.Equal(1000, Currency(21));
+        }
+
+        [Fact]
+        public void AThreeDigitGachaDrawsItsMaximumCountAndShowsItsTimeLimit()
+        {
+            Home();
+            OpenGacha(GachaTopPage.DisplayType.Gacha, 1);
+            Assert.True(Active(Content + "_gachas1") && !Active(Content + "_gachas0"));
+            Assert.Equal($"終了まであと{(DateTime.Parse("2030-12-31 23:59:59") - DateTime.Now).Days}日", Shown(Content + "limit"));
+            Assert.Equal("5", Shown(Content + "_gachas1/Group0/_details0/Count"));
+            var cards = CardCount;
+            Game.Tap(Content + "_gachas1/Group0/_details0");
+            Game.Until(() => Active(Double));
+            Assert.Equal("所持数 100 → 50\nガチャを引きますか？", Shown(Double + "_content"));
+            Answer(Double, "_submit");
+            Game.Until(() => Active(Pages + "CardListPage"));
+            Assert.Equal(50, Currency(10));
+            Assert.Equal(cards + 5, CardCount);
+        }
+
+        [Fact]
+        public void BuyingAPrebuiltDeckTakesTheGemsAddsTheDeckAndSetsItsSleeve()
+        {
+            var log = new List<string>();
+            Application.LogCallback record = (text, trace, type) => log.Add(text);
+            Home();
+            OpenGacha(GachaTopPage.DisplayType.Deck, 0);
+            Assert.True(Active(Content + "_deck/Group0/_details0/Num"));
+            Game.Tap(Content + "_pagingView/_elementPrototype0/button");
+            Game.Until(() => Active(Dialogs + "SleeveDetailDialog"));
+            Answer(Dialogs + "SleeveDetailDialog/", "_cancel");
+
+            Application.logMessageReceived += record;
+            try
+            {
+                Game.Tap(Content + "_deck/Group0/_details0");
+                Game.Until(() => Active(Double));
+                Assert.Equal("所持数：1000\n構築済みデッキを購入しますか？", Shown(Double + "_content"));
+                Answer(Double, "_submit");
+                Game.Until(() => log.Any(l => l.Contains("api/decks/6")));
+            }
+            finally { Application.logMessageReceived -= record; }
+            Assert.Equal(500, Currency(21));
+            Assert.Equal(6, UserDataRepository.Instance.common.MaxDeckNum);
+            Assert.Equal("13,13,14,14,15,15,16,16,17,17,18,18,19,19,20,20,21,21,22,22", Server.Decks.Single(d => d.DeckId == 6).Decks);
+        }
+
+        /// <summary>Taps the gem button of the shop top.</summary>
+        private static void TapGem()
+        {
+            Show(Page.ShopTop);
+            Game.Tap(Pages + "ShopTopPage/_gem/_button");
+        }
+
+        [Fact]
+        public void TheShopAsksTheBirthdayOnceAndThenOpensTheGemShop()
+        {
+            Home();
+            TapGem();
+            Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
+            Game.Until(() => Active(Dialogs + "AgeVerificationDialog"));
+            var year = Commands.Resolve(Dialogs + "AgeVerificationDialog/_year").GetComponent<Dropdown>();
+            year.value = year.options.FindIndex(o => o.text == "2000");
+            Commands.Resolve(Dialogs + "AgeVerificationDialog/_month").GetComponent<Dropdown>().value = 1;
+            Commands.Resolve(Dialogs + "AgeVerificationDialog/_day").GetComponent<Dropdown>().value = 28;
+            Answer(Dialogs + "AgeVerificationDialog/", "_submit");
+            Game.Until(() => Active(Dialogs + "AgeVerificationConfirmDialog"));
+            Assert.Equal("2000年2月29日", Shown(Dialogs + "AgeVerificationConfirmDialog/_age"));
+            Answer(Dialogs + "AgeVerificationConfirmDialog/", "_submit");
+            Game.Until(() => Active(Shop));
+            Assert.Equal("20000229", PlayerPrefs.GetString("prefix_playerprefs_birthday"));
+        }
+
+        [Fact]
+        public void AnEmptyShopListShowsTheServiceEndNoticeAndGoesNoFurther()
+        {
+            Home();
+            var shops = Game.Server.Store.Shops;
+            Game.Server.Store.Shops = new GameServer.ShopSeed[0];
+            try { TapGem(); }
+            finally { Game.Server.Store.Shops = shops; }
+            Game.Until(() => Active(Single));
+            Assert.StartsWith("2019年4月23日(火)23:59をもちまして\nサービスを終了", Shown(Single + "_content"));
+            Answer(Single, "_cancel");
+            Engine.RunFor(1f);
+            Assert.False(Active(Dialogs + "AgeVerificationDialog"));
+            Assert.False(Active(Shop));
+        }
+
+        /// <summary>Opens the gem shop for a buyer with this birthday.</summary>
+        private static void GemShop(string birthday)
+        {
+            Home();
+            PlayerPrefs.SetString("prefix_playerprefs_birthday", birthday);
+            TapGem();
+            Game.Until(() => Active(Shop + "_scroll/_itemPrototype3"));
+            Engine.RunFor(0.5f);
+        }
+
+        [Fact]
+        public void TheGemShopListsThePassFirstWithPricesAndLegalPages()
+        {
+            GemShop("19900101");
+            Assert.Equal("Monthly Pass", Shown(Shop + "_scroll/_itemPrototype0/_title"));
+            Assert.Equal("¥600", Shown(Shop + "_scroll/_itemPrototype0/_price"));
+            Assert.Equal("¥9,800", Shown(Shop + "_scroll/_itemPrototype3/_price"));
+            Assert.False(Active(Shop + "_scroll/_itemPrototype3/_disable"));
+            Game.Tap(Shop + "_notation");
+            Assert.Equal("http://game.example/webview/legal/tokutei.html", UniWebView.LoadedUrls.Last());
+        }
+
+        [Fact]
+        public void AMinorsListMarksWhatIsOverTheMonthlyLimit()
+        {
+            GemShop(DateTime.Today.AddYears(-12).ToString("yyyyMMdd"));
+            Assert.False(Active(Shop + "_scroll/_itemPrototype2/_disable"));
+            Assert.True(Active(Shop + "_scroll/_itemPrototype3/_disable"));
+            var error = ObservableClient.Get<ShopResponse>("shops/20001340");
+            Game.Run(error);
+            Assert.True(error.HasError);
+        }
+
+        [Fact]
+        public void AnUnpaidPurchaseFailsAndGrantsNothing()
+        {
+            GemShop("19900101");
+            Game.Tap(Shop + "_scroll/_itemPrototype1/_submit");
+            Game.Until(() => Active(Single));
+            Assert.Equal("購入に失敗しました。", Shown(Single + "_content"));
+            Assert.Equal(1000, Currency(21));
+
+            // A receipt for the product the buy step named, that no store paid for, is refused too.
+            var forged = ObservableClient.Post<ShopCallbackResponse>("shops/callback", new Dictionary<string, string>
+                { { "product_id", "jp.example.gem6000" }, { "json", "{\"productId\":\"jp.example.gem6000\"}" }, { "sign", "" } }, false);
+            Game.Run(forged);
+            Assert.True(forged.HasError);
+            Assert.Equal(1000, Currency(21));
+        }
+
+        [Fact]
+        public void APaidPassPurchaseGrantsItsGemsAndShowsTheMonthlyReward()
+        {
+            GemShop("19900101");
+            StandardPurchasingModule.TestPurchasesSucceed = true;
+            try
+            {
+                Game.Tap(Shop + "_scroll/_itemPrototype0/_submit");
+                Game.Until(() => Active(Single));
+                Assert.Equal("購入が完了しました。", Shown(Single + "_content"));
+            }
+            finally { StandardPurchasingModule.TestPurchasesSucceed = false; }
+            Answer(Single, "_cancel");
+            Game.Until(() => Active(Dialogs + "MonthlyRewardDialog"));
+            Assert.Equal("本日の受け取り：10個", Shown(Dialogs + "MonthlyRewardDialog/_reward"));
+            Assert.Equal("残り29日", Shown(Dialogs + "MonthlyRewardDialog/_limit"));
+            Assert.Equal(1300, Currency(21));
+            Assert.Equal(1300, UserDataRepository.Instance.currencies.First(c => c.Type == 21).Num);
+        }
+    }
+}
