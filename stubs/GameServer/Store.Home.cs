@@ -15,7 +15,6 @@ namespace GameServer
         public int MonthlyRest;
         public int SockReward;
         public EmoteModel[] Emotes;
-        public UserMissionModel[] PanelMissions;
     }
 
     public sealed partial class Store
@@ -80,8 +79,6 @@ namespace GameServer
 
         public EmoteModel[] Emotes(Player p) => p.Emotes ??= Home.Emotes;
 
-        public UserMissionModel[] PanelMissions(Player p) => p.PanelMissions ??= Home.PanelMissions;
-
         /// <summary>The notices of a category in their date window, newest first; only the ids when asked.</summary>
         public object News(string category, bool idOnly)
         {
@@ -90,7 +87,7 @@ namespace GameServer
         }
     }
 
-    /// <summary>The Home seed: banners, the login bonus, splash, stone passes, events, a player's first emotes and panel missions, the notices.</summary>
+    /// <summary>The Home seed: banners, the login bonus, splash, stone passes, events, a player's first emotes, the notices.</summary>
     public sealed class HomeSeed
     {
         [DataMember(Name = "banners")] public UserBannerModel[] Banners;
@@ -100,7 +97,6 @@ namespace GameServer
         [DataMember(Name = "events")] public UserHomeEventModel[] Events;
         [DataMember(Name = "home")] public UserHomeModel Home;
         [DataMember(Name = "emotes")] public EmoteModel[] Emotes;
-        [DataMember(Name = "panel_missions")] public UserMissionModel[] PanelMissions;
         [DataMember(Name = "notices")] public TronModel[] Notices;
     }
 }

@@ -14,7 +14,7 @@ namespace GameServer
 
     public sealed partial class Store
     {
-        private const int QuestCleared = 2, Following = 1, Follower = 2;
+        private const int Following = 1, Follower = 2;
 
         public DetailResponse Details(Player p) => new DetailResponse
         {
