@@ -45,7 +45,7 @@ namespace UnityEngine
         }
         internal static List<MonoBehaviour> Behaviours()
         {
-            lock (Object.Live) return Object.Live.OfType<MonoBehaviour>().Where(b => !b.destroyed).ToList();
+            lock (Object.Live) return Object.LiveBehaviours.Where(b => !b.destroyed).ToList();
         }
 
         // ---- the frame loop ----
@@ -194,8 +194,8 @@ namespace UnityEngine
                 lock (Object.Live)
                     foreach (var g in all)
                     {
-                        foreach (var c in g.components) { c.destroyed = true; Object.Live.Remove(c); }
-                        g.destroyed = true; Object.Live.Remove(g);
+                        foreach (var c in g.components) { c.destroyed = true; Object.Dead(); }
+                        g.destroyed = true; Object.Dead();
                     }
             }
             else if (obj is Component c)
@@ -209,7 +209,7 @@ namespace UnityEngine
                 }
                 c.gameObject.components.Remove(c);
                 c.destroyed = true;
-                lock (Object.Live) Object.Live.Remove(c);
+                lock (Object.Live) Object.Dead();
             }
             else obj.destroyed = true;
         }

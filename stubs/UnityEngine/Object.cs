@@ -8,13 +8,28 @@ namespace UnityEngine
     public class Object
     {
         internal static readonly List<Object> Live = new List<Object>();
+        /// <summary>The MonoBehaviours of Live, in the order they were made: the frame loop's list.</summary>
+        internal static readonly List<MonoBehaviour> LiveBehaviours = new List<MonoBehaviour>();
+        private static int _dead;
         private static int _nextId;
         [NonSerialized] internal bool destroyed;
         [NonSerialized] private readonly int _id = ++_nextId;
         [NonSerialized] private string _name;
         public HideFlags hideFlags;
 
-        protected Object() { if (this is GameObject || this is Component) lock (Live) Live.Add(this); }
+        protected Object()
+        {
+            if (this is GameObject || this is Component) lock (Live) { Live.Add(this); if (this is MonoBehaviour b) LiveBehaviours.Add(b); }
+        }
+
+        /// <summary>Counts an object destroyed (under the Live lock); the lists drop the dead in one pass once they are many.</summary>
+        internal static void Dead()
+        {
+            if (++_dead < 4096 || _dead * 4 < Live.Count) return;
+            Live.RemoveAll(o => o.destroyed);
+            LiveBehaviours.RemoveAll(b => b.destroyed);
+            _dead = 0;
+        }
 
         public virtual string name { get => _name ?? GetType().Name; set => _name = value; }
         public int GetInstanceID() => _id;
