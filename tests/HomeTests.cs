@@ -99,5 +99,46 @@ namespace Tests
             Assert.Equal(1, UserDataRepository.Instance.quests.First().ChapterId);
             Assert.Equal(UserDataRepository.LastPage_Type.Home, UserDataRepository.Instance.lastPageType);
         }
+    
+        private static GameServer.Player Player() => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+        private static string Dialog(string name) => "DialogUICanvas/PageUI/" + name + "Dialog";
+
+        [Fact]
+        public void ThePopupsComeInTheirOrderAndOnlyOnceADay()
+        {
+            Game.Home(10, false, () => { Player().MonthlyRest = 5; Player().SockReward = 1; });
+            foreach (var name in new[] { "LoginBonus", "MonthlyReward", "MonthlyContinuation", "BannerSplash", "EventChristmas", "Notification" })
+            {
+                Game.Until(() => Active(Dialog(name)));
+                Game.Back();
+            }
+            Game.Until(() => PlayerPrefs.GetInt("PanelMissionStatus") == 1);
+
+            SceneManager.LoadScene("Home");
+            Game.Until(() => Active(Home));
+            Assert.Equal("", Engine.RunUntil(() => Active("DialogUICanvas/PageUI/BG(Clone)"), 5f) ? Commands.Dump("DialogUICanvas") : "");
+        }
+
+        [Fact]
+        public void OnAnotherDayThanTheSessionsFirstTheHomePageGoesBackToTheTitle()
+        {
+            Game.Home(10, false, () => UserDataRepository.Instance.timestamp -= 86400);
+            Game.Until(() => Active(Dialog("Single")));
+            Assert.StartsWith("日付が変わりました", Shown(Dialog("Single") + "/_content"));
+            Game.Tap(Dialog("Single") + "/_cancel");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Title");
+        }
+
+        [Fact]
+        public void TheNewsBadgeCountsTheUnreadNoticesAndARowOpensItsBody()
+        {
+            Game.Home(10, true, () => PlayerPrefs.SetString("OpenNewsID", "{\"IdList\":[1]}"));
+            Assert.Equal("1", Shown(Home + "/_newsNum"));
+            Game.Tap(Home + "/_notice");
+            Game.Until(() => Active(Dialog("Notification") + "/_scrollParent/_proto(Clone)"));
+            Game.Tap(Dialog("Notification") + "/_scrollParent/_proto(Clone)/_submit");
+            Game.Until(() => Active(Dialog("WebView")));
+            Assert.Equal("{\"IdList\":[1,2]}", PlayerPrefs.GetString("OpenNewsID"));
+        }
     }
 }

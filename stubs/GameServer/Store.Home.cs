@@ -23,7 +23,10 @@ namespace GameServer
         private HomeSeed _home;
         public HomeSeed Home => _home ??= Seed<HomeSeed>("home.json");
 
-        private static bool Within(string start, string end) => DateTime.Parse(start) <= DateTime.Now && DateTime.Now < DateTime.Parse(end);
+        private static bool Within(string start, string end, string format = null) =>
+            Parse(start, format) <= DateTime.Now && DateTime.Now < Parse(end, format);
+
+        private static DateTime Parse(string s, string format) => format == null ? DateTime.Parse(s) : DateTime.ParseExact(s, format, null);
 
         /// <summary>The day's login bonus: the next one is got once a day and goes to the present box.</summary>
         public UserLoginBonusModel[] LoginBonus(Player p)
@@ -85,7 +88,7 @@ namespace GameServer
         /// <summary>The notices of a category in their date window, newest first; only the ids when asked.</summary>
         public object News(string category, bool idOnly)
         {
-            var list = Home.Notices.Where(n => n.category == category && n.delete_flg == 0 && Within(n.start_datetime, n.end_datetime)).OrderByDescending(n => n.id);
+            var list = Home.Notices.Where(n => n.category == category && n.delete_flg == 0 && Within(n.start_datetime, n.end_datetime, "yyyyMMddHHmmss")).OrderByDescending(n => n.id);
             return idOnly ? list.Select(n => (object)new { n.id }).ToArray() : list.ToArray();
         }
     }
