@@ -12,16 +12,23 @@ namespace Tests
         internal static BattleManager Manager => BattleManager.Instance;
         internal static CardManager Cards => CardManager.Instance;
 
-        /// <summary>Creates a battle as BattleStarter does for the AI battle page, loads the scene and waits for the player's first turn.</summary>
-        internal static void Start(BattleType type = BattleType.CPU, int target = (int)AiBattleDifficulty.Normal, string tutorialKey = "")
+        /// <summary>Opens the AI battle page on Home and taps Normal, which creates the battle and loads the scene; waits for the player's first turn.</summary>
+        internal static void Start()
         {
             Game.Home(10);
-            Engine.RunFor(1);
-            UserDataRepository.Instance.tutorialKey = tutorialKey;
-            Game.Run(BattleStarter.Instance.StartAiBattle(target, () => SceneManager.LoadScene("Battle"), type));
+            UIManager.Instance.ShowPage(Page.SoloAiBattle);
+            Game.Tap("PageUICanvas/PageUI/SoloAiBattlePage/_normal");
             Game.Until(() => Object.FindObjectOfType<BattleManager>() != null);
-            if (tutorialKey.StartsWith("lesson_")) return;
             Idle();
+        }
+
+        /// <summary>Creates a battle of this type as BattleStarter does for a lesson or a story, and loads the scene.</summary>
+        internal static void Start(BattleType type, int target, string tutorialKey)
+        {
+            Game.Home(10);
+            UserDataRepository.Instance.tutorialKey = tutorialKey;
+            Game.Run(BattleStarter.Instance.StartLessonBattle(target, () => SceneManager.LoadScene("Battle"), type));
+            Game.Until(() => Object.FindObjectOfType<BattleManager>() != null);
         }
 
         /// <summary>Runs until the replay is over and the player may act.</summary>
