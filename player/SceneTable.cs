@@ -134,7 +134,9 @@ namespace Player
             var input = Object.FindObjectOfType(Find("Battle.InputController"));
             Set(input, "dialogActiveChecker", dialogs.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             Set(input, "pageActiveChecker", pages.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
-            Set(Object.FindObjectOfType(Find("Battle.BattleManager")), "menuButton", BattleButtonNamed("btn_menu"));
+            var manager = Object.FindObjectOfType(Find("Battle.BattleManager"));
+            Set(manager, "menuButton", BattleButtonNamed("btn_menu"));
+            new GameObject("EmoStore").transform.SetParent(((Component)manager).transform, false);
             // Dialogs the code opens under another class's name.
             foreach (var (name, type) in new[] { ("BattleCardDetailDialog", "Battle.BattleCurrentCardDetailDialog"), ("BattleEmoteDialog", "Battle.EmoteSelectDialog") })
             {

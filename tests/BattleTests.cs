@@ -22,10 +22,9 @@ namespace Tests
             Idle();
         }
 
-        /// <summary>Creates a battle of this type as BattleStarter does for a lesson or a story, and loads the scene.</summary>
+        /// <summary>On Home, creates a battle of this type as BattleStarter does for a lesson or a story, and loads the scene.</summary>
         internal static void Start(BattleType type, int target, string tutorialKey)
         {
-            Game.Home(10);
             UserDataRepository.Instance.tutorialKey = tutorialKey;
             Game.Run(BattleStarter.Instance.StartLessonBattle(target, () => SceneManager.LoadScene("Battle"), type));
             Game.Until(() => Object.FindObjectOfType<BattleManager>() != null);
@@ -109,6 +108,112 @@ namespace Tests
             Touch(Field(200));
             Idle();
             Assert.Equal(3000 - 1200, Manager.GetHP(false).Value);
+        }
+    
+
+        /// <summary>Plays the card of this select id from the hand onto the slot.</summary>
+        internal static void Play(long selectId, int place)
+        {
+            Touch(Cards.GetPlayerCard(selectId));
+            Touch(Cards.GetPlayerCard(selectId));
+            Touch(Field(place));
+            Idle();
+        }
+
+        internal static void Attack(int from, int to)
+        {
+            Touch(Field(from));
+            Touch(Field(to));
+            Idle();
+        }
+
+        internal static void EndTurn()
+        {
+            Touch(Object.FindObjectOfType<TurnEndButton>());
+            Game.Until(() => !Manager.IsSelfTurn);
+            Idle();
+        }
+
+        /// <summary>Against a CPU of 3000 HP: a card a turn, each card attacking the CPU once it may.</summary>
+        internal static void WinInTwoTurns()
+        {
+            Play(1, 101);
+            EndTurn();
+            Attack(101, 200);
+            Play(2, 102);
+            EndTurn();
+            Attack(101, 200);
+            Touch(Field(102));
+            Touch(Field(200));
+        }
+
+        [Fact]
+        public void TheMenuGivesUpAfterTheConfirmAndTheBattleIsLost()
+        {
+            Start();
+            Touch(BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_giveUp");
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleDoubleDialog") != null);
+            Assert.Equal("ギブアップをしますか？", Player.Commands.Resolve("DialogUI/BattleDoubleDialog/_message").GetComponent<UnityEngine.UI.Text>().text);
+            Game.Tap("DialogUI/BattleDoubleDialog/_positive");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
+            Assert.Contains(Game.Server.Store.Requests, r => r.Contains("command=give_up"));
+        }
+
+        [Fact]
+        public void TheTurnTimerEndsTheTurnOfARankMatchCpuBattle()
+        {
+            Game.Home(10);
+            UserDataRepository.Instance.isRankMatchCPU = true;
+            Game.Run(BattleStarter.Instance.StartAiBattle(101, () => SceneManager.LoadScene("Battle"), BattleType.CPU));
+            Idle();
+            Assert.Equal(60f, Object.FindObjectOfType<BattleTimer>().TimeLimit);
+            Engine.RunFor(61);
+            Idle();
+            Assert.Equal(3, Manager.CurrentTurn);
+        }
+
+        [Fact]
+        public void ABattleWonAgainstTheCpuIsClosedAndReturnsHome()
+        {
+            Start();
+            WinInTwoTurns();
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
+            Assert.Contains(Game.Server.Store.Requests, r => r.StartsWith("GET /api/battle/close/" + UserDataRepository.Instance.battleId));
+        }
+    
+
+        [Fact]
+        public void ALessonOpensWithItsWindowGuidesTheFirstCardAndEndsOnItsResultPage()
+        {
+            Game.Home(10);
+            UserDataRepository.Instance.lessonModel = new[] { new LessonModel { LessonId = 1, Status = 1 } };
+            Start(BattleType.CPU_JUN_LESSON, 1, "lesson_1");
+            Game.Tap("PageUI/TutorialWindowPage/lessonTitleButton");
+            Game.Tap("PageUI/TutorialWindowPage/okButton");
+            Idle();
+            Assert.Same(Cards.GetPlayerCard(1), Object.FindObjectOfType<InputController>().FirstSelectable);
+            Touch(Cards.GetPlayerCard(2));
+            Assert.False(Cards.GetPlayerCard(2).isSelect);
+            WinInTwoTurns();
+            Game.Until(() => Player.Commands.Resolve("PageUI/BattleResultLessonPage") != null, 60);
+            Assert.Equal(10, UserDataRepository.Instance.lessonResult.Items[0].ItemNum);
+            Game.Tap("PageUI/BattleResultLessonPage/closeButton");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home");
+        }
+
+        [Fact]
+        public void AStoryBattleGivenUpReportsTheLossToTheStoryAndReturnsHome()
+        {
+            Game.Home(10);
+            UserDataRepository.Instance.SetQuestData(new UserQuestModel { QuestId = 1 });
+            UserDataRepository.Instance.token = 123456;
+            Start(BattleType.CPU_QUEST, 1, "");
+            Idle();
+            Touch(BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_giveUp");
+            Game.Tap("DialogUI/BattleDoubleDialog/_positive");
+            Game.Until(() => Game.Server.Store.Requests.Any(r => r.StartsWith("GET /api/story/progress/123456/2")), 60);
         }
     }
 }

@@ -19,6 +19,8 @@ namespace Battle
         [SerializeField]
         private Button _negative;
         [SerializeField]
+        private Image _positiveImage;
+        [SerializeField]
         private Sprite[] _positiveSprites;
 
         private void Start()
@@ -46,7 +48,7 @@ namespace Battle
             var dialogData = data as BattleDoubleDialogData;
             _title.text = dialogData.title;
             _message.text = dialogData.message;
-            _positive.image.sprite = _positiveSprites[dialogData.posiviteSpriteType];
+            _positiveImage.sprite = _positiveSprites[dialogData.posiviteSpriteType];
             _positive.interactable = dialogData.positiveInteractable;
             _negative.interactable = dialogData.negativeInteractable;
         }

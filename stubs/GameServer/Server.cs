@@ -67,6 +67,7 @@ namespace GameServer
         public static void Map(WebApplication app, Store store)
         {
             var api = app.MapGroup("/api");
+            app.Use((c, next) => { store.Requests.Enqueue(c.Request.Method + " " + c.Request.Path + c.Request.QueryString); return next(c); });
             app.MapGet("/prod", (HttpContext c) => News(c, store));
             api.MapGet("/build", () => new BuildResponse { Build = 10, Timestamp = Store.Now });
             api.MapPost("/auth", (HttpContext c) => store.Login(store.NewPlayer(Form(c, "device_info"))));

@@ -32,6 +32,8 @@ namespace GameServer
         public const int SelectError = 90000, PlaceError = 90001, EnergyError = 90002, ActionError = 90020;
         private const long CpuUserId = 1;
         private readonly Dictionary<string, Board> _battles = new Dictionary<string, Board>();
+        // Every request in order ("GET /api/...?..."),, also the ones no endpoint here answers.
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string> Requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
         private BattleSeed _battleSeed;
         private BattleSeed BattleSeed => _battleSeed ??= Seed<BattleSeed>("battle.json");
 
@@ -44,7 +46,7 @@ namespace GameServer
             var lessons = type == BattleType.CPU_JUN_LESSON || type == BattleType.CPU_TUTORIAL;
             (lessons ? BattleSeed.Lessons : BattleSeed.Cpus).TryGetValue(target.ToString(), out var seed);
             seed ??= new OpponentSeed();
-            var b = new Board { Id = Guid.NewGuid().ToString("N"), Type = type, Owner = p, Lesson = target, Master = Master };
+            var b = new Board { Id = Guid.NewGuid().ToString("N"), Type = type, Owner = p, Lesson = target, Master = Master, Seed = seed };
             b.First = b.NewSide(p.UserId, 100, seed.Deck ?? p.Decks.First(d => d.DeckId == p.Common.DeckId).Decks, BattleSeed.Hp);
             b.After = b.NewSide(CpuUserId, 200, seed.CpuDeck ?? BattleSeed.CpuDeck, seed.Hp > 0 ? seed.Hp : BattleSeed.Hp);
             foreach (var n in new[] { 1, 2, 3, 4, 5, 6, 7 }) { b.Fields[(100 + n).ToString()] = null; b.Fields[(200 + n).ToString()] = null; }
@@ -63,6 +65,8 @@ namespace GameServer
             int from = b.Logs.Count;
             var error = command?.Invoke(b);
             if (error != null) return new BattleResponse { Errors = error.Errors };
+            // A lesson's scripted logs that follow the player's n-th command.
+            if (command != null && b.Seed.Steps != null && b.Seed.Steps.TryGetValue((++b.Commands).ToString(), out var step)) b.Logs.AddRange(step);
             return b.Answer(p.UserId, command == null ? 0 : from);
         }
 
@@ -82,6 +86,8 @@ namespace GameServer
             public BattleType Type;
             public Player Owner;
             public MasterDataModel Master;
+            public OpponentSeed Seed;
+            public int Commands;
             public int Lesson, Turn;
             public Side First, After;
             public long TurnUser, Winner;
@@ -293,6 +299,7 @@ namespace GameServer
         [DataMember(Name = "deck")] public string Deck;
         [DataMember(Name = "cpu_deck")] public string CpuDeck;
         [DataMember(Name = "logs")] public List<BattleLogs> Logs;
+        [DataMember(Name = "steps")] public Dictionary<string, List<BattleLogs>> Steps;
         [DataMember(Name = "rewards")] public UserRewardItem[] Rewards;
     }
 }
