@@ -172,8 +172,8 @@ public class DeckDetailPage : PagePresenter, IRightNavigationParts, IHelpParts, 
                 {
                     var obj = _parent.Add(_cardItemProto, TransformCloneType.KeepOriginal, true);
 
-                    // Only the first spawned item gets the leader id; all others get 0.
-                    if (!getLeader)
+                    // Only the first copy of the leader card gets the leader id; all others get 0.
+                    if (!getLeader && cardModel.CardId == deckModel.LeaderCardId)
                     {
                         getLeader = true;
 

@@ -2,6 +2,7 @@ using System.Linq;
 using Player;
 using UnityEngine;
 using UnityEngine.UI;
+using GameServer;
 using Xunit;
 
 namespace Tests
@@ -12,7 +13,7 @@ namespace Tests
         private const string Pages = "PageUICanvas/PageUI/", Dialogs = "DialogUICanvas/PageUI/";
         private static UserDataRepository Repository => UserDataRepository.Instance;
         private static bool Active(string path) => Commands.Resolve(path) != null;
-        private static string Shown(string path) => Commands.Resolve(path).GetComponent<Text>().text;
+        private static string Shown(string path) => Commands.Resolve(path)?.GetComponent<Text>().text;
 
         private static void CardTop()
         {
@@ -109,6 +110,65 @@ namespace Tests
             Assert.Equal(new[] { 1, 5, 9, 2, 6, 10 }, Listed("CardListPage"));
             SortFilter("_filter", "_resetFilter");
             Assert.Equal(12, Listed("CardListPage").Length);
+        }
+
+        private const string Detail = Pages + "DeckDetailPage/";
+
+        private static UserDeckModel ServerDeck(int id) => Game.Server.Store.Decks(Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"])).First(x => x.DeckId == id);
+
+        private static void Settle() => Game.Until(() => !UIManager.Instance.isUIChangingOrGuarding);
+
+        [Fact]
+        public void ADeckIsDressedRenamedUsedBuiltAutomaticallyAndGivenANewLeader()
+        {
+            CardTop();
+            Open("_deck", "DeckTopPage");
+            Game.Tap(Pages + "DeckTopPage/_scroll/_itemPrototype0/_setup");
+            Game.Until(() => Active(Dialogs + "DeckDialog") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal("Sleeve 1", Shown(Dialogs + "DeckDialog/_cardSleeveName"));
+            Game.Tap(Dialogs + "DeckDialog/_scroll/_itemPrototype1/_submit");
+            Game.Until(() => Shown(Dialogs + "DeckDialog/_cardSleeveName") == "Sleeve 2");
+            Assert.Equal(2, ServerDeck(1).SleeveId);
+            Game.Tap(Dialogs + "DeckDialog/_detail");
+            Game.Until(() => Active(Detail) && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal("Deck 1", Shown(Detail + "_deckName"));
+
+            Game.Tap(Detail + "_changeName");
+            Game.Until(() => Active(Dialogs + "InputDialog/_input"));
+            Commands.Text(Dialogs + "InputDialog/_input", "");
+            Game.Tap(Dialogs + "InputDialog/_submit");
+            Assert.True(Active(Dialogs + "InputDialog"));
+            Commands.Text(Dialogs + "InputDialog/_input", "My first deck");
+            Game.Tap(Dialogs + "InputDialog/_submit");
+            Game.Until(() => Shown(Detail + "_deckName") == "My first");
+            Assert.Equal("My first", ServerDeck(1).Name);
+
+            Game.Tap(Detail + "_right");
+            Game.Until(() => Shown(Detail + "_deckName") == "Deck 2");
+            Game.Tap(Detail + "_use");
+            Game.Until(() => Shown(Detail + "_use") == "このデッキを使用中");
+            Assert.Equal(2, Repository.common.DeckId);
+
+            Game.Tap(Detail + "_autoEdit");
+            Game.Until(() => Active(Dialogs + "DeckAutoDialog") && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(Dialogs + "DeckAutoDialog/_types1");
+            Game.Until(() => ServerDeck(2).Decks != "");
+            Settle();
+            var cards = Commands.Resolve(Detail + "_parent").GetComponentsInChildren<CardItemScrollable>();
+            Assert.Equal(Store.DeckSize, cards.Length);
+            // Element 2 first, three copies each, strongest first: cards 6, 10, 2 lead.
+            Assert.Equal(new[] { 6, 6, 6, 10, 10, 10, 2 }, cards.Take(7).Select(x => x.masterModel.CardId));
+            Assert.Equal(6, ServerDeck(2).LeaderCardId);
+
+            // A card's detail makes it the leader; the first copy of the leader card is marked.
+            cards[3].name = "fourth";
+            Game.Tap(Detail + "_parent/fourth/_button");
+            Game.Until(() => Active(Dialogs + "CardDetailDialog") && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(Dialogs + "CardDetailDialog/_leader");
+            Game.Until(() => !Active(Dialogs + "CardDetailDialog") && ServerDeck(2).LeaderCardId == 10);
+            Settle();
+            cards = Commands.Resolve(Detail + "_parent").GetComponentsInChildren<CardItemScrollable>();
+            Assert.Equal(new[] { 3 }, cards.Select((x, i) => (x, i)).Where(x => x.x.transform.Find("_leader").gameObject.activeSelf).Select(x => x.i));
         }
     }
 }
