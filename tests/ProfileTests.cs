@@ -46,7 +46,7 @@ namespace Tests
             var profile = Pages + "ProfilePage/";
             Game.Until(() => Shown(profile + "_title") == "Novice Detective");
             Assert.Equal("ID:" + UserDataRepository.Instance.common.PlayerId, Shown(profile + "_playerId"));
-            Assert.Equal(new[] { "1", "12", "3", "1" }, new[] { "_level", "_getCard", "_getTitle", "_getPartner" }.Select(f => Shown(profile + f)));
+            Assert.Equal(new[] { "1", "1", "12", "3", "1" }, new[] { "_level", "_login", "_getCard", "_getTitle", "_getPartner" }.Select(f => Shown(profile + f)));
 
             Game.Tap(profile + "_changeName");
             Submit("InputDialog", "ミナト");

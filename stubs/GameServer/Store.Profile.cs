@@ -7,7 +7,8 @@ namespace GameServer
 {
     public sealed partial class Player
     {
-        public UserDetailModel Details = new UserDetailModel { LoginDays = 1, LoginContinuousDays = 1 };
+        public UserDetailModel Details = new UserDetailModel();
+        public DateTime LastLogin;
         public UserTitleModel[] Titles;
         public readonly HashSet<Player> Follows = new HashSet<Player>();
     }
@@ -15,6 +16,17 @@ namespace GameServer
     public sealed partial class Store
     {
         private const int QuestCleared = 2, Following = 1, Follower = 2;
+
+        /// <summary>Counts the days logged in, and those in a row, at each login.</summary>
+        private static void Logged(Player p)
+        {
+            if (p.LastLogin.Date != DateTime.Today)
+            {
+                p.Details.LoginDays++;
+                p.Details.LoginContinuousDays = p.LastLogin.Date == DateTime.Today.AddDays(-1) ? p.Details.LoginContinuousDays + 1 : 1;
+            }
+            p.LastLogin = DateTime.Now;
+        }
 
         public DetailResponse Details(Player p) => new DetailResponse
         {
@@ -27,7 +39,7 @@ namespace GameServer
         {
             PlayerId = q.Common.PlayerId, Name = q.Common.Name, Exp = q.Common.Exp, Title = "Bronze", Rank = "1",
             Status = (p.Follows.Contains(q) ? Following : 0) | (q.Follows.Contains(p) ? Follower : 0),
-            LastLogin = DateTime.Now.ToString("yyyy/MM/dd"), LeaderCardId = q.Common.LeaderCardId, PartnerId = q.Common.PartnerId,
+            LastLogin = q.LastLogin.ToString("yyyy/MM/dd HH:mm"), LeaderCardId = q.Common.LeaderCardId, PartnerId = q.Common.PartnerId,
             BeforeTitleId = q.Common.BeforeTitleId, AfterTitleId = q.Common.AfterTitleId,
         };
 

@@ -71,6 +71,7 @@ namespace GameServer
             {
                 if (!_byUuid.TryGetValue(uuid, out var p))
                     return Api.Error<AuthResponse>(Api.NotFound, "ユーザーが見つかりません。");
+                Logged(p);
                 var session = Guid.NewGuid().ToString("N");
                 _sessions[session] = uuid;
                 return new AuthResponse
