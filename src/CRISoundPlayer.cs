@@ -30,6 +30,13 @@ namespace Assets
         private readonly List<string> _cueSheets = new List<string>();
         public IEnumerable<string> cueSheets => _cueSheets;
 
+        // Kept across scenes, as the title loads the sounds that Home and the battle play.
+        protected override void Awake()
+        {
+            base.Awake();
+            DontDestroyOnLoad(gameObject);
+        }
+
         public void BuiltInSoundInit()
         {
             if (!_cueSheets.Contains(BuiltInCueSheet)) _cueSheets.Add(BuiltInCueSheet);
@@ -68,14 +75,11 @@ namespace Assets
             SoundDevice.Play("Voice", GetADVCueSheetName(cueSheetPath), cueName, false);
         }
 
-        /// <summary>Plays a voice and completes when it ends.</summary>
+        /// <summary>Plays a voice at once (callers may drop the result) and completes when it ends.</summary>
         public IObservable<Unit> PlayVoiceAsObservable(string cueName, string cueSheetPath)
         {
-            return Observable.Defer(() =>
-            {
-                PlayVoice(cueName, cueSheetPath);
-                return Observable.Timer(TimeSpan.FromSeconds(VoiceLength)).Do(_ => { if (voiceName == cueName) StopListVoice(); }).AsUnitObservable();
-            });
+            PlayVoice(cueName, cueSheetPath);
+            return Observable.Timer(TimeSpan.FromSeconds(VoiceLength)).Do(_ => { if (voiceName == cueName) StopListVoice(); }).AsUnitObservable();
         }
 
         /// <summary>Plays a voice and completes the given seconds after it ends.</summary>

@@ -40,6 +40,7 @@ public enum Dialog
     RewardDetail,
     Single,
     SleeveDetail,
+    SortFilter,
     SpecialStoreContent,
     Story,
     Title,

@@ -15,7 +15,7 @@ namespace GameServer
 
     public sealed partial class Store
     {
-        private const int QuestCleared = 2, Following = 1, Follower = 2;
+        private const int Following = 1, Follower = 2;
 
         /// <summary>Counts the days logged in, and those in a row, at each login.</summary>
         private static void Logged(Player p)
