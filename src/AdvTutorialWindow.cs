@@ -22,7 +22,7 @@ public class AdvTutorialWindow : AdvCommand
         // ウィンドウを開きます
         SingletonMonoBehaviour<UIManager>.Instance.ShowPage(Page.TutorialWindow, false, new TutorialWindowPageData()
         {
-            tutorialKey = key,
+            key = key,
             advEngine = engine
         });
     }

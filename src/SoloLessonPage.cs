@@ -99,6 +99,7 @@ public class SoloLessonPage : PagePresenter, IRightNavigationParts, IHelpParts, 
         }
 
         UserDataRepository.Instance.lessonModel = api.Result.Lesson;
+        _scroll.RefreshItems(api.Result.Lesson.Length);
     }
 
     public override IEnumerator OnShowAwake()

@@ -111,6 +111,7 @@ namespace GameServer
             {
                 ("tutorial", v => c.Tutorial = v), ("deck_id", v => c.DeckId = v),
                 ("before_title_id", v => c.BeforeTitleId = v), ("after_title_id", v => c.AfterTitleId = v),
+                ("partner_id", v => c.PartnerId = v), ("costume_id", v => c.CostumeId = v),
             })
             {
                 if (!form.TryGetValue(key, out var value)) continue;
