@@ -37,10 +37,11 @@ namespace Tests
             return false;
         }
 
-        /// <summary>Logs in and opens the page as the Home page's button does.</summary>
+        /// <summary>Logs in, loads the master data as the title's download does, and opens the page as the Home page's button does.</summary>
         private static void Open(Page page)
         {
             Game.Login(10);
+            Game.Run(MasterDataRepository.Instance.MasterDataLoadAll());
             UIManager.Instance.ShowPage(page, true);
             Game.Until(() => Active(Pages + page + "Page"));
             Engine.RunFor(1);
@@ -50,6 +51,15 @@ namespace Tests
         {
             Game.Run(api);
             return api.HasError ? null : api.Result;
+        }
+
+        /// <summary>Claims the player's presents (15 gems of type 10) and loads the currencies as GET currencies answers them
+        /// (the shop area's endpoint; until it is served, from the server stand-in's record).</summary>
+        private static void Gems()
+        {
+            Run(ObservableClient.Post<PresentBoxResponse>("presentboxes/all"));
+            UserDataRepository.Instance.currencies = Run(ObservableClient.Get<CurrencyResponse>("currencies"))?.Currencies
+                ?? Me.Currencies.Select(c => new UserCurrencyModel { Type = c.Type, Num = c.Num }).ToArray();
         }
 
         [Fact]
@@ -104,6 +114,55 @@ namespace Tests
             Assert.False(Active(page + "_tabNormalBadgeFrame"));
             Assert.Equal("1", Shown(page + "_tabDailyBadgeFrame/_tabDailyBadge"));
             Assert.Equal((4, 5), (Me.Missions.Single(m => m.MissionId == 101).State, Held(10)));
+        }
+    
+        [Fact]
+        public void TheSpecialStoreDrawsFromTheBoxShowsWhatIsLeftAndResetsInDevelopment()
+        {
+            Open(Page.SpecialStore);
+            const string page = Pages + "SpecialStorePage/", row = page + "_scroll/_itemPrototype0/", ask = Dialogs + "DoubleDialog/";
+            Assert.Equal(("探偵団の宝箱", "5"), (Shown(row + "_itemName"), Shown(row + "_price")));
+            Assert.EndsWith("23:59まで", Shown(row + "_endDate"));
+            Assert.False(Active(row + "_reset"));
+
+            // Too few gems: the not-enough dialog, and No stays here.
+            Game.Tap(row + "_buy");
+            Game.Until(() => Shown(ask + "_content") == "所持数が足りません。\nショップへ移動しますか？");
+            Game.Tap(ask + "_cancel");
+            Game.Until(() => !Active(ask));
+
+            Gems();
+            Game.Tap(row + "_buy");
+            Game.Until(() => Shown(ask + "_content") == "所持数 15 → 10\nガチャを引きますか？");
+            Game.Tap(ask + "_submit");
+            Game.Until(() => Shown(page + "_result/_itemName")?.Length > 0);
+            Assert.Equal(2, Me.Boxes[1].Sum());
+            Assert.Equal(10, UserDataRepository.Instance.currencies.Single(c => c.Type == 10).Num);
+            Game.Tap(page + "_resultClose");
+            Settled(() => !Active(page + "_result") && !UIManager.Instance.isUIChangingOrGuarding);
+
+            // The contents: one entry gone (sold out), the other two at even odds.
+            Game.Tap(row + "_detail");
+            const string content = Dialogs + "SpecialStoreContentDialog/";
+            Game.Until(() => Active(content + "_itemScrollView"));
+            var entries = Enumerable.Range(0, 3).Select(i => content + "_itemScrollView/_elementPrototype" + i + "/").ToArray();
+            Assert.Equal(new[] { "あと0回", "あと1回", "あと1回" }, entries.Select(e => Shown(e + "_stock")).OrderBy(x => x));
+            Assert.Equal(1, entries.Count(e => Active(e + "_soldout")));
+            Assert.Equal(2, entries.Count(e => Shown(e + "_rate") == "出現率：50%"));
+            Game.Tap(content + "_close");
+            Game.Until(() => !Active(content));
+
+            // The reset button shows only in development builds and refills the box.
+            Configs.IsDevelop = true;
+            try
+            {
+                Game.Tap(page + "_close");
+                UIManager.Instance.ShowPage(Page.SpecialStore, true);
+                Game.Tap(row + "_reset");
+                Game.Until(() => Shown(Dialogs + "SingleDialog/_content") == "リセット成功");
+                Assert.Equal(3, Me.Boxes[1].Sum());
+            }
+            finally { Configs.IsDevelop = false; }
         }
     }
 }
