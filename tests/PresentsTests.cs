@@ -138,8 +138,9 @@ namespace Tests
             Game.Until(() => Shown(page + "_result/_itemName")?.Length > 0);
             Assert.Equal(2, Me.Boxes[1].Sum());
             Assert.Equal(10, UserDataRepository.Instance.currencies.Single(c => c.Type == 10).Num);
+            var held = UserDataRepository.Instance.currencies;
             Game.Tap(page + "_resultClose");
-            Settled(() => !Active(page + "_result") && !UIManager.Instance.isUIChangingOrGuarding);
+            Settled(() => UserDataRepository.Instance.currencies != held);
 
             // The contents: one entry gone (sold out), the other two at even odds.
             Game.Tap(row + "_detail");
