@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: nothing is pressed and nothing is drawn.
+// Stand-in for Unity's Input, immediate-mode GUI and RectTransformUtility: a key that a run presses, one finger that it
+// presses and releases (Press/Release), and nothing is drawn.
 namespace UnityEngine
 {
     public enum KeyCode { None = 0, Escape = 27 }
@@ -14,13 +15,22 @@ namespace UnityEngine
     public static class Input
     {
         public static bool multiTouchEnabled { get; set; } = true;
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; set; }
+        private static bool held;
+        private static int downFrame = -1;
+        /// <summary>The finger touches the screen at the point from the next frame on (or moves there while held).</summary>
+        public static void Press(Vector3 point) { mousePosition = point; if (!held) downFrame = Time.frameCount + 1; held = true; }
+        public static void Release() => held = false;
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => touches[index];
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
+        private static KeyCode _key;
+        private static int _keyFrame = -1;
+        /// <summary>Presses a key (the device's back key is Escape): GetKeyDown reports it during the next frame.</summary>
+        public static void Press(KeyCode key) { _key = key; _keyFrame = Time.frameCount + 1; }
+        public static bool GetKeyDown(KeyCode key) => key == _key && Time.frameCount == _keyFrame;
+        public static bool GetMouseButton(int button) => held;
+        public static bool GetMouseButtonDown(int button) => held && Time.frameCount == downFrame;
         public static bool GetMouseButtonUp(int button) => false;
     }
 

@@ -1,0 +1,103 @@
+using System.Linq;
+using Player;
+using Sound;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class HomeTests
+    {
+        private const string Home = "PageUICanvas/PageUI/HomePage";
+        private static string Shown(string path) => Commands.Resolve(path)?.GetComponents<Component>().Select(c => c is Text t ? t.text : (c as TMPro.TMP_Text)?.text).FirstOrDefault(x => x != null);
+        private static bool Active(string path) => Commands.Resolve(path) != null;
+
+        [Fact]
+        public void AtLevel10TheHomeSceneOpensTheHomePageWithItsDataAndTheHeader()
+        {
+            Game.Home();
+            Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
+            Assert.Equal("1", Shown(Home + "/_presentNum"));
+            Assert.True(Active(Home + "/_stone") && Active(Home + "/_store") && Active(Home + "/_lesson") && Active(Home + "/_panel"));
+            Assert.False(Active(Home + "/_debug"));
+            Assert.Equal("1", Shown("PageUICanvas/HeaderParts/_rankText1"));
+            Assert.True(L2DDraw.Instance.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("live2d_1"));
+        }
+
+        [Fact]
+        public void TheFooterPartsFollowThePageAndTheBackKeyGoesBack()
+        {
+            Game.Home();
+            Assert.False(Active("PageUICanvas/HelpParts") || Active("PageUICanvas/FooterParts/_back"));
+            Game.Tap("PageUICanvas/FooterParts/_menu");
+            Game.Until(() => Active("PageUICanvas/PageUI/MenuTopPage") && !Active(Home));
+            Assert.Equal(LangaugeManager.Instance.LocalizeText("Title_Menu"), Shown("PageUICanvas/RightNavigationParts/_title"));
+            Game.Tap("PageUICanvas/HelpParts/_help");
+            Assert.Equal("http://game-site.example/webview/help/menu.html", Application.openedURLs.Last());
+            Engine.RunFor(1f);
+            Assert.Equal(new Color(1f, 0.75f, 0.75f, 1f), BgEffectParts.Instance._bg.color);
+
+            Game.Tap("PageUICanvas/PageUI/MenuTopPage/_takeover/_button");
+            Game.Until(() => Active("PageUICanvas/PageUI/MenuTakeoverPage") && Active("PageUICanvas/FooterParts/_back"));
+            Assert.Equal(LangaugeManager.Instance.LocalizeText("SubTitle_Takeover"), Shown("PageUICanvas/SubTitleParts/_title"));
+            Game.Back();
+            Game.Until(() => Active("PageUICanvas/PageUI/MenuTopPage") && !Active("PageUICanvas/PageUI/MenuTakeoverPage"));
+            Game.Tap("PageUICanvas/FooterParts/_home");
+            Game.Until(() => Active(Home) && !Active("PageUICanvas/HelpParts"));
+        }
+    
+        [Fact]
+        public void BelowLevel4TheHomeScenePostsTheLevelAndStartsTheFirstStory()
+        {
+            Game.Home(2);
+            Assert.Equal("BuiltIn/BGM_01", SoundDevice.Playing["BGM"]);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+            Assert.Equal("tutorial_001", UserDataRepository.Instance.tutorialKey);
+            Assert.True(UserDataRepository.Instance.token > 0);
+            Assert.Equal(2, UserDataRepository.Instance.common.Tutorial);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AtLevel4TheDownloadConfirmLoadsTheDataInHomeOrGoesBackToTheTitle(bool yes)
+        {
+            Game.Home(4);
+            Game.Until(() => Active("DialogUICanvas/PageUI/ConfirmDialog"));
+            Game.Tap("DialogUICanvas/PageUI/ConfirmDialog/" + (yes ? "_submit" : "_cancel"));
+            if (!yes)
+            {
+                Game.Until(() => SceneManager.GetActiveScene().name == "Title");
+                return;
+            }
+            Game.Until(() => Active("PageUICanvas/PageUI/HomeLoadingPage"));
+            Game.Until(() => Active(Home));
+            Assert.Equal("100%", Shown("PageUICanvas/PageUI/HomeLoadingPage/_progress"));
+            Assert.Contains("common/blank.bundle", PlayerPrefs.GetString("Patch"));
+        }
+
+        [Fact]
+        public void FromLevel5To9TheTutorialWindowOpens()
+        {
+            Game.Home(7);
+            Game.Until(() => Active("PageUICanvas/PageUI/TutorialWindowPage"));
+            Assert.False(Active(Home));
+        }
+
+        [Fact]
+        public void AfterAMainStoryTheHomeSceneReloadsAndOpensTheStoryList()
+        {
+            Game.Home(10, false, () =>
+            {
+                UserDataRepository.Instance.lastPageType = UserDataRepository.LastPage_Type.Story_Main;
+                UserDataRepository.Instance.storyLastId = 1;
+            });
+            Game.Until(() => Active("PageUICanvas/PageUI/SoloStoryListPage"));
+            Assert.False(Active(Home));
+            Assert.Equal(1, UserDataRepository.Instance.quests.First().ChapterId);
+            Assert.Equal(UserDataRepository.LastPage_Type.Home, UserDataRepository.Instance.lastPageType);
+        }
+    }
+}
