@@ -75,16 +75,14 @@ namespace GameServer
         /// <summary>The panel's tasks and entry, as GET missions/panel answers them.</summary>
         public UserMissionModel[] PanelMissions(Player p) => Stocked(p).PanelMissions.ToArray();
 
-        /// <summary>Grants a cleared mission's reward once; the panel entry clears when its three tasks are received.</summary>
+        /// <summary>Grants a cleared mission's reward once; the panel entry's only once its tasks are received.</summary>
         public MissionResponse ReceiveMission(Player p, int id)
         {
             var mission = Stocked(p).Missions.Concat(p.PanelMissions).FirstOrDefault(x => x.MissionId == id);
-            if (mission == null || mission.State != Clear)
+            if (mission == null || mission.State != Clear || mission.IsPanel && p.PanelMissions.Any(x => !x.IsPanel && x.State != Received))
                 return Api.Error<MissionResponse>(Api.InvalidParameter, "この依頼の報酬は受け取れません。");
             Grant(p, mission.ItemType, mission.ItemId, mission.Num);
             mission.State = Received;
-            var entry = p.PanelMissions.FirstOrDefault(x => x.IsPanel);
-            if (entry != null && entry.State < Clear && p.PanelMissions.All(x => x.IsPanel || x.State == Received)) entry.State = Clear;
             return new MissionResponse { Missions = new UserMissionModel[] { mission } };
         }
 
