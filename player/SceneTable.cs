@@ -28,7 +28,7 @@ namespace Player
         private static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["Title"] = new[] { "TitleScene" },
-            ["Home"] = new[] { "HomeScene", "L2DDraw", "L2DCrossFade", "L2DCameraCtrl", "BgEffectParts" },
+            ["Home"] = new[] { "HomeScene", "L2DDraw", "L2DCrossFade", "L2DCameraCtrl", "BgEffectParts", "GachaEffectController" },
             ["Battle"] = new string[0],
             ["Adventure"] = new string[0],
         };

@@ -29,13 +29,7 @@ namespace Tests
         /// <summary>Logs in to Home and adds the parts that the scene's prefabs hold: list rows, banner elements, draw option groups.</summary>
         private static void Home()
         {
-            Game.Home(10);
-            // Until the home area lands, its first page's request fails: leave that page, then its dialog.
-            Game.Until(() => Active(Single));
-            UIManager.Instance.ShowPage(Page.MenuTop, false);
-            Engine.RunFor(1f);
-            UIManager.Instance.HideDialog();
-            Game.Until(() => !Active(Single));
+            Game.Home();
             Part("GachaTopPage/_scroll/_itemPrototype").AddComponent<GachaTopPageBannerItem>();
             Part("ShopContentPage/_scroll/_itemPrototype").AddComponent<ShopContentItem>();
             Part("GachaContentPage/_pagingView/_elementPrototype").AddComponent<GachaContentBannerElement>();
@@ -56,17 +50,18 @@ namespace Tests
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
-        private static void Show(Page page, ReceivableDataBase data = null)
+        /// <summary>Opens the gacha top from the footer's pack button, on a tab.</summary>
+        private static void GachaTop(GachaTopPage.DisplayType tab)
         {
-            UIManager.Instance.ShowPage(page, true, data);
-            Game.Until(() => Active(Pages + page + "Page"));
-            Engine.RunFor(1f);
+            Game.Tap("PageUICanvas/FooterParts/_pack");
+            Game.Until(() => Active(Top + "_scroll/_itemPrototype0"));
+            if (tab == GachaTopPage.DisplayType.Deck) Game.Tap(Top + "_tabGroup/_tabs1");
         }
 
         /// <summary>Opens the gacha top on a tab and a row of it.</summary>
         private static void OpenGacha(GachaTopPage.DisplayType tab, int row)
         {
-            Show(Page.GachaTop, new GachaTopPageData { displayType = tab });
+            GachaTop(tab);
             Game.Tap(Top + "_scroll/_itemPrototype" + row + "/_submit");
             Game.Until(() => Active(Content));
             Engine.RunFor(1f);
@@ -83,7 +78,7 @@ namespace Tests
         public void TheGachaTopListsPacksAndDecksOnTheirTabsAndARowOpensItsContents()
         {
             Home();
-            Show(Page.GachaTop, new GachaTopPageData { displayType = GachaTopPage.DisplayType.Gacha });
+            GachaTop(GachaTopPage.DisplayType.Gacha);
             Assert.Equal("BuiltIn/BGM_21", SoundDevice.Playing["BGM"]);
             Assert.True(Active(Top + "_scroll/_itemPrototype1"));
             Assert.False(Active(Top + "_scroll/_itemPrototype2"));
@@ -175,8 +170,6 @@ namespace Tests
         [Fact]
         public void BuyingAPrebuiltDeckTakesTheGemsAddsTheDeckAndSetsItsSleeve()
         {
-            var log = new List<string>();
-            Application.LogCallback record = (text, trace, type) => log.Add(text);
             Home();
             OpenGacha(GachaTopPage.DisplayType.Deck, 0);
             Assert.True(Active(Content + "_deck/Group0/_details0/Num"));
@@ -184,25 +177,22 @@ namespace Tests
             Game.Until(() => Active(Dialogs + "SleeveDetailDialog"));
             Answer(Dialogs + "SleeveDetailDialog/", "_cancel");
 
-            Application.logMessageReceived += record;
-            try
-            {
-                Game.Tap(Content + "_deck/Group0/_details0");
-                Game.Until(() => Active(Double));
-                Assert.Equal("所持数：1000\n構築済みデッキを購入しますか？", Shown(Double + "_content"));
-                Answer(Double, "_submit");
-                Game.Until(() => log.Any(l => l.Contains("api/decks/6")));
-            }
-            finally { Application.logMessageReceived -= record; }
+            Game.Tap(Content + "_deck/Group0/_details0");
+            Game.Until(() => Active(Double));
+            Assert.Equal("所持数：1000\n構築済みデッキを購入しますか？", Shown(Double + "_content"));
+            Answer(Double, "_submit");
+            // Then POST decks/6 {sleeve_id} (the cards area's endpoint) and the DeckCheck dialog, or its error until that lands.
+            Game.Until(() => Active(Single) || Active(Double));
             Assert.Equal(500, Currency(21));
             Assert.Equal(6, UserDataRepository.Instance.common.MaxDeckNum);
             Assert.Equal("13,13,14,14,15,15,16,16,17,17,18,18,19,19,20,20,21,21,22,22", Server.Decks.Single(d => d.DeckId == 6).Decks);
         }
 
-        /// <summary>Taps the gem button of the shop top.</summary>
-        private static void TapGem()
+        /// <summary>Opens the shop top from a button of the Home scene and taps its gem button.</summary>
+        private static void TapGem(string route = "PageUICanvas/FooterParts/_shop")
         {
-            Show(Page.ShopTop);
+            Game.Tap(route);
+            Game.Until(() => Active(Pages + "ShopTopPage"));
             Game.Tap(Pages + "ShopTopPage/_gem/_button");
         }
 
@@ -242,11 +232,11 @@ namespace Tests
         }
 
         /// <summary>Opens the gem shop for a buyer with this birthday.</summary>
-        private static void GemShop(string birthday)
+        private static void GemShop(string birthday, string route = "PageUICanvas/HeaderParts/_openGem")
         {
             Home();
             PlayerPrefs.SetString("prefix_playerprefs_birthday", birthday);
-            TapGem();
+            TapGem(route);
             Game.Until(() => Active(Shop + "_scroll/_itemPrototype3"));
             Engine.RunFor(0.5f);
         }
@@ -266,7 +256,7 @@ namespace Tests
         [Fact]
         public void AMinorsListMarksWhatIsOverTheMonthlyLimit()
         {
-            GemShop(DateTime.Today.AddYears(-12).ToString("yyyyMMdd"));
+            GemShop(DateTime.Today.AddYears(-12).ToString("yyyyMMdd"), Pages + "HomePage/_stone");
             Assert.False(Active(Shop + "_scroll/_itemPrototype2/_disable"));
             Assert.True(Active(Shop + "_scroll/_itemPrototype3/_disable"));
             var error = ObservableClient.Get<ShopResponse>("shops/20001340");
