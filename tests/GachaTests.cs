@@ -26,7 +26,10 @@ namespace Tests
         private static int CardCount => Server.Cards.Sum(c => c.Num);
         private static GameObject Part(string path) => GameObject.Find("PageUICanvas").transform.Find("PageUI/" + path).gameObject;
 
-        /// <summary>Logs in to Home and adds the parts that the scene's prefabs hold: list rows, banner elements, draw option groups.</summary>
+        /// <summary>
+        /// Logs in to Home and adds the parts that the scene's prefabs hold: list rows, banner elements and, per layout,
+        /// two draw option groups (a ticket count in its own box, eight option looks, each option its own button).
+        /// </summary>
         private static void Home()
         {
             Game.Home();
@@ -90,6 +93,8 @@ namespace Tests
 
             Game.Tap(Top + "_tabGroup/_tabs1");
             Assert.Equal(GachaTopPage.DisplayType.Deck, UserDataRepository.Instance.gachaTopPageDisplayType);
+            Game.Tap("PageUICanvas/HelpParts/_help");
+            Assert.Equal("http://help.example/webview/help/shop.html#sub02", Application.openedURLs.Last());
             Assert.False(Active(Top + "_scroll/_itemPrototype1"));
             Game.Tap(Top + "_scroll/_itemPrototype0/_submit");
             Game.Until(() => Active(Content));
@@ -299,6 +304,10 @@ namespace Tests
             Assert.Equal("残り29日", Shown(Dialogs + "MonthlyRewardDialog/_limit"));
             Assert.Equal(1300, Currency(21));
             Assert.Equal(1300, UserDataRepository.Instance.currencies.First(c => c.Type == 21).Num);
+            // The list comes again: a pass with 7 or more days left can't be bought again.
+            Answer(Dialogs + "MonthlyRewardDialog/", "_cancel");
+            Game.Until(() => !Commands.Resolve(Shop + "_scroll/_itemPrototype0/_submit").GetComponent<Button>().interactable);
+            Assert.Equal("残り29日（毎日300個）", Shown(Shop + "_scroll/_itemPrototype0/_message"));
         }
     }
 }
