@@ -45,7 +45,7 @@ namespace Player
             SceneManager.BuildOrder.AddRange(Enum.GetNames(Game.GetType("Scene")));
             foreach (var name in SceneManager.BuildOrder) Engine.SceneBuilders[name] = Build;
             Engine.SceneBuilders["*"] = Build;
-            SceneManager.sceneLoaded += (scene, mode) => WireInputFields();
+            SceneManager.sceneLoaded += (scene, mode) => { WireInputFields(); WireItemViews(); };
         }
 
         /// <summary>
@@ -67,6 +67,38 @@ namespace Player
                     if (input == null) continue;
                     if (changed != null) input.onValueChanged.AddListener(v => changed.Invoke(c, new object[] { v }));
                     if (ended != null) input.onEndEdit.AddListener(v => ended.Invoke(c, new object[] { v }));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The item views of pages and dialogs as the scene sets them up: the element of an ItemScrollView and the
+        /// row of an InfiniteScrollEx carry the item class that refers to their page or dialog (HomeBannerItem for
+        /// HomePage, LoginBonusItem for LoginBonusDialog), and a ScrollRectPaging reports each page change to the
+        /// page's public method that takes it (HomePage.OnValueChange).
+        /// </summary>
+        private static void WireItemViews()
+        {
+            var parents = new[] { "PageUI", "DialogUI", "PageUICanvas/PageUI", "DialogUICanvas/PageUI" }.Select(Commands.Resolve).Where(g => g != null).Select(g => g.transform);
+            var protos = new[] { (Find("ItemScrollView"), "_elementPrototype"), (Find("InfiniteScrollEx"), "_itemPrototype") };
+            foreach (Transform child in parents.SelectMany(p => p.Cast<Transform>()))
+            {
+                var owner = child.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == child.name);
+                if (owner == null) continue;
+                var item = Game.GetTypes().Where(t => (t.GetMethod("OnRefreshElement") != null || Find("IScrollItem").IsAssignableFrom(t)) && !t.IsInterface
+                    && t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(f => f.FieldType == owner.GetType())).ToList();
+                foreach (var view in child.GetComponentsInChildren<Component>(true))
+                    foreach (var (type, field) in protos.Where(x => item.Count == 1 && x.Item1.IsInstanceOfType(view)))
+                    {
+                        var proto = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+                        ((proto as Component)?.gameObject ?? proto as GameObject)?.AddComponent(item[0]);
+                    }
+                var hook = owner.GetType().GetMethods().FirstOrDefault(m => m.GetParameters().Select(x => x.ParameterType).SequenceEqual(new[] { Find("ScrollRectPaging") }));
+                foreach (var paging in child.GetComponentsInChildren<Component>(true).Where(p => hook != null && p.GetType() == Find("ScrollRectPaging")))
+                {
+                    var onChanged = paging.GetType().GetField("onPageChanged").GetValue(paging);
+                    var add = onChanged.GetType().GetMethod("AddListener");
+                    add.Invoke(onChanged, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, owner, hook) });
                 }
             }
         }

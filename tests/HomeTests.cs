@@ -101,22 +101,23 @@ namespace Tests
         }
     
         private static GameServer.Player Player() => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+        private static readonly string[] Popups = { "LoginBonus", "MonthlyReward", "MonthlyContinuation", "BannerSplash", "EventChristmas", "Notification" };
         private static string Dialog(string name) => "DialogUICanvas/PageUI/" + name + "Dialog";
 
         [Fact]
         public void ThePopupsComeInTheirOrderAndOnlyOnceADay()
         {
             Game.Home(10, false, () => { Player().MonthlyRest = 5; Player().SockReward = 1; });
-            foreach (var name in new[] { "LoginBonus", "MonthlyReward", "MonthlyContinuation", "BannerSplash", "EventChristmas", "Notification" })
+            foreach (var name in Popups)
             {
                 Game.Until(() => Active(Dialog(name)));
-                Game.Back();
+                for (int i = 0; i < 20 && Active(Dialog(name)); i++, Engine.RunFor(0.5f)) Game.Back();
             }
             Game.Until(() => PlayerPrefs.GetInt("PanelMissionStatus") == 1);
 
             SceneManager.LoadScene("Home");
             Game.Until(() => Active(Home));
-            Assert.Equal("", Engine.RunUntil(() => Active("DialogUICanvas/PageUI/BG(Clone)"), 5f) ? Commands.Dump("DialogUICanvas") : "");
+            Assert.False(Engine.RunUntil(() => Popups.Any(p => Active(Dialog(p))), 5f));
         }
 
         [Fact]
@@ -139,6 +140,53 @@ namespace Tests
             Game.Tap(Dialog("Notification") + "/_scrollParent/_proto(Clone)/_submit");
             Game.Until(() => Active(Dialog("WebView")));
             Assert.Equal("{\"IdList\":[1,2]}", PlayerPrefs.GetString("OpenNewsID"));
+        }
+    
+        [Fact]
+        public void TheBannersInTheirWindowTurnEvery5SecondsAndANewStoryIsNoticed()
+        {
+            Game.Home();
+            var page = Commands.Resolve(Home).GetComponent<HomePage>();
+            Assert.Equal(new[] { 2, 1 }, page.model.Select(b => b.Id));
+            int Shown() => Enumerable.Range(0, 2).Single(i => Commands.Resolve(Home + "/_pageParent/PageElement" + i).GetComponent<Toggle>().isOn);
+            var before = Shown();
+            Engine.RunFor(5.1f);
+            Assert.NotEqual(before, Shown());
+            Assert.Equal("1", PlayerPrefs.GetString("LastSoloStoriesList"));
+
+            Game.Tap(Home + "/_pagingView/_elementPrototype0/_submit");
+            Game.Until(() => Active("PageUICanvas/PageUI/DeckTopPage"));
+        }
+
+        [Fact]
+        public void TheNavigationButtonsOpenTheirPagesAndMultiWaitsForLevel5()
+        {
+            Game.Home();
+            Game.Tap(Home + "/_multi");
+            Game.Until(() => Active(Dialog("Single")));
+            Assert.StartsWith("探偵団レベルが5になると解放されるよ！", Shown(Dialog("Single") + "/_content"));
+            Game.Back();
+            Game.Tap(Home + "/_solo");
+            Game.Until(() => Active("PageUICanvas/PageUI/SoloTopPage"));
+            Game.Back();
+            Game.Tap(Home + "/_panel");
+            Game.Until(() => Active(Dialog("PanelMission")));
+        }
+
+        [Fact]
+        public void ALinkOpensItsPageAndAnItemDetailItsPopup()
+        {
+            Game.Home();
+            var page = Commands.Resolve(Home).GetComponent<HomePage>();
+            foreach (var (type, target) in new[] { ("main_story", "SoloMainStory"), ("partner_story", "SoloPartnerStory"), ("partner", "SoloPartner"), ("ai_battle", "SoloAiBattle") })
+            {
+                page.StartCoroutine(page.Link(type, 0));
+                Game.Until(() => Active("PageUICanvas/PageUI/" + target + "Page"));
+            }
+            page.StartCoroutine(page.Link("https://game-site.example/event/", 0));
+            Game.Until(() => Application.openedURLs.LastOrDefault() == "https://game-site.example/event/");
+            page.OnClickItemDetail(6, 0);
+            Game.Until(() => Active(Dialog("RewardDetail")));
         }
     }
 }

@@ -75,7 +75,8 @@ namespace GameServer
             var h = Home.Home;
             return new UserHomeModel
             {
-                UnopenPresents = p.UnopenPresents, FriendCall = h.FriendCall, SoloNewStories = h.SoloNewStories, PartnerNewStories = h.PartnerNewStories,
+                UnopenPresents = p.UnopenPresents, FriendCall = h.FriendCall,
+                SoloNewStories = MainQuests(p).Where(q => q.State == QuestNew).Select(q => q.QuestId).ToArray(), PartnerNewStories = h.PartnerNewStories,
                 NewMission = h.NewMission, RewardMission = h.RewardMission, NewPanelMission = h.NewPanelMission, RewardPanelMission = h.RewardPanelMission,
                 Banner = Home.Banners, Events = Home.Events, LessonNum = h.LessonNum, ClearLessonNum = h.ClearLessonNum, SetGacha = h.SetGacha,
             };
