@@ -76,6 +76,7 @@ namespace Tests
             Game.Until(() => Active(Home));
             Assert.Equal("100%", Shown("PageUICanvas/PageUI/HomeLoadingPage/_progress"));
             Assert.Contains("common/blank.bundle", PlayerPrefs.GetString("Patch"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "AssetBundle/event/badge_xmas")));
         }
 
         [Fact]
