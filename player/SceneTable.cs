@@ -67,6 +67,7 @@ namespace Player
             SceneManager.sceneLoaded += (scene, mode) => BuildRows();
             SceneManager.sceneLoaded += (scene, mode) => AddRows();
             SceneManager.sceneLoaded += (scene, mode) => Frame();
+            SceneManager.sceneLoaded += (scene, mode) => WirePaging();
         }
 
         /// <summary>
@@ -211,6 +212,24 @@ namespace Player
                     if (input == null) continue;
                     if (changed != null) input.onValueChanged.AddListener(v => changed.Invoke(c, new object[] { v }));
                     if (ended != null) input.onEndEdit.AddListener(v => ended.Invoke(c, new object[] { v }));
+                }
+            }
+        }
+
+        /// <summary>A ScrollRectPaging of a page or dialog reports each page change to the page's public method that takes it (HomePage.OnValueChange).</summary>
+        private static void WirePaging()
+        {
+            var parents = new[] { "PageUI", "DialogUI", "PageUICanvas/PageUI", "DialogUICanvas/PageUI" }.Select(Commands.Resolve).Where(g => g != null).Select(g => g.transform);
+            foreach (Transform child in parents.SelectMany(p => p.Cast<Transform>()))
+            {
+                var owner = child.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == child.name);
+                if (owner == null) continue;
+                var hook = owner.GetType().GetMethods().FirstOrDefault(m => m.GetParameters().Select(x => x.ParameterType).SequenceEqual(new[] { Find("ScrollRectPaging") }));
+                foreach (var paging in child.GetComponentsInChildren<Component>(true).Where(p => hook != null && p.GetType() == Find("ScrollRectPaging")))
+                {
+                    var onChanged = paging.GetType().GetField("onPageChanged").GetValue(paging);
+                    var add = onChanged.GetType().GetMethod("AddListener");
+                    add.Invoke(onChanged, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, owner, hook) });
                 }
             }
         }
