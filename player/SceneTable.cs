@@ -136,6 +136,13 @@ namespace Player
             Set(input, "pageActiveChecker", pages.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             var manager = Object.FindObjectOfType(Find("Battle.BattleManager"));
             Set(manager, "menuButton", BattleButtonNamed("btn_menu"));
+            // The UI and the field are told apart by their cameras' layers.
+            foreach (var (name, layer) in new[] { ("uiCamera", 5), ("fieldCamera", 8) })
+            {
+                var camera = new GameObject(name) { layer = layer }.AddComponent<Camera>();
+                camera.transform.SetParent(((Component)manager).transform, false);
+                Set(manager, name, camera);
+            }
             new GameObject("EmoStore").transform.SetParent(((Component)manager).transform, false);
             // Dialogs the code opens under another class's name.
             foreach (var (name, type) in new[] { ("BattleCardDetailDialog", "Battle.BattleCurrentCardDetailDialog"), ("BattleEmoteDialog", "Battle.EmoteSelectDialog") })

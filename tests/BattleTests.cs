@@ -66,7 +66,7 @@ namespace Tests
             Assert.Equal(4, Cards.GetHandCardsCount(false));
             Assert.Equal(10000, Manager.GetHP(true).Value);
             Assert.Equal(1, Manager.GetEnergy(true).Count);
-            Assert.Equal(15, Manager.GetDeck(true).Count);
+            Assert.Equal(14, Manager.GetDeck(true).Count);
             Assert.Equal(16, Manager.GetDeck(false).Count);
             Assert.Equal(9, FieldManager.Instance.Fields.Count(f => f.isSelf));
         }
@@ -214,6 +214,41 @@ namespace Tests
             Game.Tap("DialogUI/BattleMenuDialog/_giveUp");
             Game.Tap("DialogUI/BattleDoubleDialog/_positive");
             Game.Until(() => Game.Server.Store.Requests.Any(r => r.StartsWith("GET /api/story/progress/123456/2")), 60);
+        }
+    
+
+        [Fact]
+        public void TheEnergyListShowsTheEnergyCardsTakenFromTheDeck()
+        {
+            Start();
+            Touch(Field(108));
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleEnergyDialog") != null);
+            Assert.Equal(Manager.PlayerData.energies.Count, Player.Commands.Resolve("DialogUI/BattleEnergyDialog/_content").transform.childCount);
+            Assert.Equal(1, Manager.GetEnergy(true).Count);
+            Game.Tap("DialogUI/BattleEnergyDialog/_close");
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleEnergyDialog") == null);
+        }
+
+        [Fact]
+        public void AnAssistIsUsedAfterItsConfirmAndItsTargetIsChosenFromTheCandidates()
+        {
+            Game.Home(10);
+            Start(BattleType.CPU_TUTORIAL, 2, "tutorial_battle");
+            Idle();
+            Play(1, 104);
+            EndTurn();
+            var target = Field(201).card;
+            Assert.NotNull(target);
+            Touch(Field(104));
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleDoubleDialog") != null);
+            Assert.Equal("Destroy an enemy card of this power or less.", Player.Commands.Resolve("DialogUI/BattleDoubleDialog/_message").GetComponent<UnityEngine.UI.Text>().text);
+            Game.Tap("DialogUI/BattleDoubleDialog/_positive");
+            Game.Until(() => Object.FindObjectOfType<InputController>().SelectionMode);
+            Assert.True(target.isSelect);
+            Touch(Field(201));
+            Idle();
+            Assert.Null(Field(201).card);
+            Assert.Null(Field(104).card);
         }
     }
 }

@@ -9,7 +9,7 @@
 // - Slots ("fields" keys, "place"): first player 1xx, second 2xx; x00 the player, x01-x03 attack,
 //   x04-x06 trigger, x07 assist item (x08 is the client's energy pile, not a slot).
 // - JSON names: as the [DataMember] names of Battle.BattleModel, PlayerData, CardStatus, BattleAction.
-// - Rules: each turn starts with one more energy (up to 10) and one card drawn; a card costs its cost
+// - Rules: each turn starts with the deck's top card put to energy (up to 10) and one card drawn; a card costs its cost
 //   out of that turn's energy (90002 when short, 90001 on a wrong slot or card); a placed card acts
 //   from its owner's next turn, once a turn (90020 otherwise); an attack deals its power to the player
 //   or fights a card (the weaker is destroyed, both on a tie); a trigger deals its power to an enemy
@@ -139,10 +139,16 @@ namespace GameServer
                 TurnStarted = DateTime.UtcNow;
                 s.Used = 0;
                 Log(BattleCommand.TURN_START, new BattleAction { userId = s.UserId });
-                if (s.Energies.Count < 10)
+                if (s.Energies.Count < 10 && s.Deck.Count > 0)
                 {
-                    s.Energies.Add(new CardStatus { userId = s.UserId, selectId = _nextSelectId++, IsToken = true });
-                    Log(BattleCommand.ENERGY, new BattleAction { userId = s.UserId, To = CardLocate.Energy });
+                    var c = s.Deck[0];
+                    s.Deck.RemoveAt(0);
+                    s.Energies.Add(c);
+                    var log = Act(c);
+                    log.cardOwnerUserId = s.UserId;
+                    log.From = CardLocate.Deck;
+                    log.To = CardLocate.Energy;
+                    Log(BattleCommand.RETURN, log);
                 }
                 Draw(s);
                 foreach (var c in Slots(s).Select(x => Fields[x.ToString()]).Where(c => c != null)) c.CanPlace = true;

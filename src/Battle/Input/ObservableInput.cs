@@ -81,7 +81,8 @@ namespace Battle.Input
                 selected = new SelectedObject
                 {
                     Button = Nearest(FindObjectsOfType<BattleButton>(), manager.UICamera, point),
-                    Card = Nearest(SingletonMonoBehaviour<CardManager>.Instance.GetCards(), manager.UICamera, point),
+                    // Cards on the field (triggers) are on the field's layer and are reached through their slot.
+                    Card = Nearest(SingletonMonoBehaviour<CardManager>.Instance.GetCards().Where(x => x.gameObject.layer == manager.UICamera.gameObject.layer), manager.UICamera, point),
                     Field = Nearest(FindObjectsOfType<FieldController>(), manager.FieldCamera, point),
                 },
             };
