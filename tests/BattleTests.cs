@@ -250,5 +250,25 @@ namespace Tests
             Assert.Null(Field(201).card);
             Assert.Null(Field(104).card);
         }
+    
+
+        [Fact]
+        public void TheMenuOpensTheBattleLogAndAHeldCardShowsItsDetail()
+        {
+            Start();
+            Touch(BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_log");
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleLogDialog") != null);
+            // Eight opening draws, the turn start, its energy and its draw.
+            Assert.Equal(11, Player.Commands.Resolve("DialogUI/BattleLogDialog/_content").transform.childCount);
+            Game.Tap("DialogUI/BattleLogDialog/_close");
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleLogDialog") == null);
+
+            Engine.RunFor(0.5f);
+            UnityEngine.Input.Press(Cards.GetPlayerCard(1).transform.position);
+            Engine.RunFor(1);
+            UnityEngine.Input.Release();
+            Game.Until(() => Player.Commands.Resolve("DialogUI/BattleCardDetailDialog") != null);
+        }
     }
 }
