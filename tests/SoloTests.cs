@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Player;
@@ -17,6 +18,14 @@ namespace Tests
         private static string Shown(string path) => Commands.Resolve(path)?.GetComponent<Text>().text;
         private static string Sprite(string path) => Commands.Resolve(path).GetComponent<Image>().sprite.name;
         private static GameServer.Player Server => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+
+        /// <summary>Every line the game logged (requests log their URL).</summary>
+        private static readonly List<string> Log = new List<string>();
+        static SoloTests() { Application.logMessageReceived += (text, stack, type) => { lock (Log) Log.Add(text); }; }
+        private static bool Logged(string part) { lock (Log) return Log.Any(l => l.Contains(part)); }
+
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         private static T Find<T>() where T : Component =>
             Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(t => t.GetComponentsInChildren<T>(true)).First();
@@ -73,7 +82,7 @@ namespace Tests
             Chapter(2);
             Assert.Equal(new[] { 1, 2 }, UserDataRepository.Instance.displayingChapters.Select(c => c.Id));
             Assert.Equal("_sprites0", Sprite(P + "SoloMainStoryPage/_scroll/_itemPrototype0/_imageList"));
-            Assert.Equal(new[] { 3 }, UserDataRepository.Instance.displayingStoryQuests.Select(q => q.QuestId));
+            Assert.Equal(new[] { 4 }, UserDataRepository.Instance.displayingStoryQuests.Select(q => q.QuestId));
 
             Game.Home(10);
             Rows<SoloStoryListPage, StoryItem>();
@@ -93,20 +102,19 @@ namespace Tests
             Cleared(1);
             UserDataRepository.Instance.isStoryAppeal = true;
             Chapter(1);
-            Assert.Single(UserDataRepository.Instance.decks);
             Game.Until(() => Active(D + "AppealDialog"));
             var locked = P + "SoloStoryListPage/_scroll/_itemPrototype0/";
             Assert.True(Active(locked + "_lock"));
-            Assert.Equal("1", Shown(locked + "_lockText"));
-            Assert.Equal("_sprites1", Sprite(P + "SoloStoryListPage/_scroll/_itemPrototype1/_badge"));
+            Assert.Equal("2", Shown(locked + "_lockText"));
+            Assert.Equal("_sprites1", Sprite(P + "SoloStoryListPage/_scroll/_itemPrototype2/_badge"));
             Assert.False(Active(P + "SoloStoryListPage/_multiObj"));
 
             Game.Home(10);
-            Cleared(1, 2);
+            Cleared(1, 2, 3);
             Chapter(2);
             Assert.False(Active(P + "SoloStoryListPage/_multiObj"));
             Game.Home(10);
-            Cleared(1, 2, 3);
+            Cleared(1, 2, 3, 4);
             Chapter(2);
             Assert.True(Active(P + "SoloStoryListPage/_multiObj"));
         }
@@ -116,7 +124,7 @@ namespace Tests
         {
             Game.Home(10);
             Chapter(1);
-            Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype1/_button");
+            Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype2/_button");
             Game.Until(() => Active(D + "StoryDialog"));
             Assert.Equal("Quest 1", Shown(D + "StoryDialog/_title"));
             Game.Tap(D + "StoryDialog/_battleStart");
@@ -128,7 +136,7 @@ namespace Tests
             Game.Home(10);
             Cleared(1);
             Chapter(1);
-            Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype1/_advOnly");
+            Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype2/_advOnly");
             Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
             Assert.True(UserDataRepository.Instance.viewAdvMode);
             Assert.True(UserDataRepository.Instance.isCleared);
@@ -149,7 +157,7 @@ namespace Tests
         {
             Game.Home(10);
             Chapter(1);
-            var locked = P + "SoloStoryListPage/_scroll/_itemPrototype0/";
+            var locked = P + "SoloStoryListPage/_scroll/_itemPrototype1/";
             Game.Tap(locked + "_button");
             Engine.RunFor(1f);
             Assert.False(Active(D + "StoryDialog"));
@@ -158,6 +166,187 @@ namespace Tests
             Game.Until(() => Active(D + "SingleDialog"));
             Assert.Contains("このクエストは開始できません。", Shown(D + "SingleDialog/_content"));
             Assert.Equal("Home", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ALessonShowsItsStateAndInfoAndStartsItsBattleWithItsTutorialKey()
+        {
+            Game.Home(10);
+            Rows<SoloLessonPage, LessonItem>();
+            Game.Tap(P + "HomePage/_lesson");
+            var row = P + "SoloLessonPage/_scroll/_itemPrototype";
+            Game.Until(() => Active(row + "1"));
+            Assert.True(Active(row + "1/_lock"));
+            Assert.False(Active(row + "0/_lock"));
+            Game.Tap(row + "0/_info");
+            Game.Until(() => Active(D + "LessonDialog"));
+            Assert.Equal("Play a card and attack.", Shown(D + "LessonDialog/_content"));
+            Game.Tap(D + "LessonDialog/_cancel");
+            Game.Until(() => !Active(D + "LessonDialog"));
+            Game.Tap(row + "0/_go");
+            Game.Until(() => Logged("battle/create/5/1"));
+            Assert.Equal("lesson_001", UserDataRepository.Instance.tutorialKey);
+        }
+
+        [Fact]
+        public void AnAiBattleIsCreatedAtTheChosenDifficulty()
+        {
+            Game.Home(10);
+            Solo("_aiBattle");
+            Game.Tap(P + "SoloAiBattlePage/_hard");
+            Game.Until(() => Logged("battle/create/1/1"));
+        }
+
+        [Fact]
+        public void APartnerAndCostumeChosenAreSavedAndShownOnHome()
+        {
+            Game.Home(10);
+            Rows<SoloPartnerPage, PartnerOrCostumeItem>();
+            Solo("_partner");
+            var row = P + "SoloPartnerPage/_scroll/_itemPrototype";
+            Game.Until(() => Active(row + "1"));
+            Assert.Equal("Costume 2", Shown(row + "1/_name"));
+            Assert.True(Active(row + "1/_lock"));
+            Assert.Equal("_selected", Sprite(row + "0/_frame"));
+            Game.Tap(P + "SoloPartnerPage/_partner");
+            Game.Until(() => Shown(row + "1/_name") == "Partner 2");
+            Game.Tap(row + "1/_button");
+            Game.Until(() => Shown(row + "0/_name") == "Costume 3" && !Active(row + "1"));
+            Game.Tap(P + "SoloPartnerPage/_save");
+            Game.Until(() => Active(P + "SoloTopPage"));
+            Assert.Equal((2, 3), (Server.Common.PartnerId, Server.Common.CostumeId));
+            Game.Back();
+            Game.Until(() => Active(P + "HomePage"));
+            Game.Until(() => L2DDraw.Instance.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("live2d_3"));
+        }
+
+        /// <summary>The emote page's prefab: seven set slots in the set area, the list's cells in the list area.</summary>
+        private static void EmotePrefab()
+        {
+            var page = Find<SoloEmotePage>();
+            var deck = new GameObject("deck").AddComponent<EmoteDeckArea>();
+            deck.transform.SetParent(page.transform, false);
+            Set(page, "item", Enumerable.Range(0, 7).Select(i =>
+            {
+                var go = new GameObject("item" + i);
+                go.transform.SetParent(deck.transform, false);
+                return go.AddComponent<EmoteItem>();
+            }).ToArray());
+            page.transform.Find("_itemScroll").gameObject.AddComponent<EmoteListArea>();
+            Set(page.transform.Find("_itemScroll/_elementPrototype").gameObject.AddComponent<EmoteItem>(), "_openDisplayType", EmoteItem.OpenDisplayType.EmotoEditOut);
+        }
+
+        /// <summary>Drags the emote at PATH vertically onto the set (deck) or the list, as a finger would.</summary>
+        private static void Drag(string path, bool toDeck)
+        {
+            var item = Commands.Resolve(path);
+            var data = new UnityEngine.EventSystems.PointerEventData(null) { pressPosition = Vector2.zero, position = new Vector2(0, 100) };
+            ((UnityEngine.EventSystems.IPointerDownHandler)item.GetComponent<EmoteItem>()).OnPointerDown(data);
+            ((UnityEngine.EventSystems.IBeginDragHandler)item.GetComponent<EmoteItem>()).OnBeginDrag(data);
+            Engine.RunFrames(3);
+            var page = Find<SoloEmotePage>();
+            var area = (CardItemDropAreaBase)page.GetType().GetField(toDeck ? "_deckArea" : "_listArea", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+            ((UnityEngine.EventSystems.IDropHandler)area.dropTrigger).OnDrop(data);
+            ((UnityEngine.EventSystems.IEndDragHandler)item.GetComponent<EmoteItem>()).OnEndDrag(data);
+            Engine.RunFor(0.5f);
+        }
+
+        private const string Set0 = P + "SoloEmotePage/deck/item";
+        private const string List0 = P + "SoloEmotePage/_itemScroll/_elementPrototype";
+
+        [Fact]
+        public void TheEmoteSetTakesAnEmoteOutAndAnotherInPlaysItsVoiceAndIsSavedAndReadBack()
+        {
+            Game.Home(10);
+            EmotePrefab();
+            Solo("_emote");
+            Game.Until(() => Active(Set0 + "6") && Active(List0 + "1"));
+            Game.Tap(Set0 + "0/_button");
+            Game.Until(() => Sound.SoundDevice.History.Contains("Voice:Emote/emote_voice_1"));
+
+            Drag(Set0 + "0", toDeck: false);
+            Assert.False(Active(Set0 + "6"));
+            Drag(List0 + "2", toDeck: true);
+            Game.Tap(P + "SoloEmotePage/_save");
+            Game.Until(() => Active(D + "SingleDialog"));
+            Assert.Equal("エモート設定を保存しました", Shown(D + "SingleDialog/_content"));
+            Assert.Equal(new[] { 2, 3, 4, 5, 6, 7, 9 }, UserDataRepository.Instance.emoteDeck);
+            Assert.Equal(new[] { 1, 8 }, Server.Emotes.Where(e => e.Slot == 0).Select(e => e.EmoteId));
+        }
+
+        [Fact]
+        public void TheEmoteSetTakesNoEighthAndIsNotSavedWithFewerThanSeven()
+        {
+            Game.Home(10);
+            EmotePrefab();
+            Solo("_emote");
+            Game.Until(() => Active(Set0 + "6") && Active(List0 + "1"));
+            Drag(List0 + "0", toDeck: true);
+            Assert.Equal(2, Find<SoloEmotePage>().emoteList.Count);
+
+            Drag(Set0 + "0", toDeck: false);
+            Game.Tap(P + "SoloEmotePage/_save");
+            Game.Until(() => Active(D + "SingleDialog"));
+            Assert.Contains("30001", Shown(D + "SingleDialog/_content"));
+            Assert.Equal(7, Server.Emotes.Count(e => e.Slot != 0));
+
+            var six = ObservableClient.Post<DefaultResponse>("emote", new Dictionary<string, string> { { "emote_deck", "1,2,3,4,5,6,6" } });
+            Game.Until(() => six.HasError);
+            Assert.Contains("30001", six.Error.Message);
+        }
+
+        [Theory]
+        [InlineData(false, 2)]
+        [InlineData(true, 1)]
+        public void AfterTheLastStoryOfAChapterTheListOpensOnTheNextChapterUnlessItWasAReplay(bool replay, int chapter)
+        {
+            Game.Home(10, false, () =>
+            {
+                Cleared(1, 2, 3);
+                UserDataRepository.Instance.lastPageType = UserDataRepository.LastPage_Type.Story_Main;
+                UserDataRepository.Instance.storyLastId = 3;
+                UserDataRepository.Instance.isCleared = replay;
+            });
+            Game.Until(() => Active(P + "SoloStoryListPage"));
+            Assert.All(UserDataRepository.Instance.displayingStoryQuests, q => Assert.Equal(chapter, q.ChapterId));
+        }
+
+        [Fact]
+        public void TheTutorialWindowPagesItsTextsAndGoesOnToTheNextStoryOrTheLessons()
+        {
+            Game.Home(7, false, () => Cleared(1));
+            Game.Until(() => Active(P + "TutorialWindowPage"));
+            Assert.Equal("Tutorial 1/2", Shown(P + "TutorialWindowPage/title"));
+            Game.Tap(P + "TutorialWindowPage/okButton");
+            Game.Until(() => Shown(P + "TutorialWindowPage/title") == "Tutorial 2/2");
+            Assert.False(Active(P + "TutorialWindowPage/okButton"));
+            Server.QuestStates[2] = 0;
+            Game.Tap(P + "TutorialWindowPage/nextStoryButton");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+            Assert.Equal(2, UserDataRepository.Instance.playingQuest.QuestId);
+            Assert.Equal(10, Server.Common.Tutorial);
+
+            Game.Home(7);
+            Game.Tap(P + "TutorialWindowPage/okButton");
+            Game.Tap(P + "TutorialWindowPage/battleRuleButton");
+            Game.Until(() => Active(P + "SoloLessonPage"));
+            Assert.Equal(10, Server.Common.Tutorial);
+        }
+
+        [Fact]
+        public void TheScenarioCommandOpensTheTutorialWindowByItsKeyAndGivesTheTapBack()
+        {
+            Game.Home(10);
+            var engine = new GameObject("AdvEngine").AddComponent<Utage.AdvEngine>();
+            var row = (Utage.StringGridRow)System.Activator.CreateInstance(typeof(Utage.StringGridRow), BindingFlags.Instance | BindingFlags.NonPublic, null,
+                new object[] { "test", 1, new Dictionary<string, int> { { "Command", 0 }, { "Storage", 1 } }, new[] { "TutorialWindowOpen", "lesson_001" } }, null);
+            new AdvTutorialWindow(row).DoCommand(engine);
+            Game.Until(() => Active(P + "TutorialWindowPage/lessonTitle"));
+            Assert.Contains("title \"Lesson 1\"", Commands.Dump(P + "TutorialWindowPage"));
+            Game.Tap(P + "TutorialWindowPage/lessonTitleButton");
+            Game.Until(() => Shown(P + "TutorialWindowPage/title") == "Lesson 1");
+            Game.Tap(P + "TutorialWindowPage/okButton");
+            Game.Until(() => engine.UiManager.IsInputTrig);
         }
     }
 }
