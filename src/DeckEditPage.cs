@@ -131,6 +131,17 @@ public class DeckEditPage : PagePresenter, IBackButton, IDataReceiver
         }
     }
 
+    /// <summary>
+    /// The owned cards are read from the server, since the pool is made from them.
+    /// </summary>
+    public override IEnumerator OnPreShow()
+    {
+        var api = ObservableClient.Get<CardResponse>("cards", true);
+        yield return api;
+
+        SingletonMonoBehaviour<UserDataRepository>.Instance.cards = api.Result.Cards;
+    }
+
     protected override void OnShowStart()
     {
         base.OnShowStart();

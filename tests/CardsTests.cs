@@ -17,9 +17,8 @@ namespace Tests
 
         private static void CardTop()
         {
-            Game.Home(10);
-            Game.Run(MasterDataRepository.Instance.MasterDataLoadAll());
-            UIManager.Instance.ShowPage(Page.CardTop);
+            Game.Home();
+            Game.Tap("PageUICanvas/FooterParts/_card");
             Game.Until(() => Active(Pages + "CardTopPage") && !UIManager.Instance.isUIChangingOrGuarding);
         }
 
@@ -31,7 +30,7 @@ namespace Tests
 
         private static void Back(string page)
         {
-            UIManager.Instance.HidePage();
+            Game.Back();
             Game.Until(() => Active(Pages + page) && !UIManager.Instance.isUIChangingOrGuarding);
         }
 
@@ -169,6 +168,150 @@ namespace Tests
             Settle();
             cards = Commands.Resolve(Detail + "_parent").GetComponentsInChildren<CardItemScrollable>();
             Assert.Equal(new[] { 3 }, cards.Select((x, i) => (x, i)).Where(x => x.x.transform.Find("_leader").gameObject.activeSelf).Select(x => x.i));
+        }
+
+        private const string Edit = Pages + "DeckEditPage/";
+
+        private static void DeckEdit()
+        {
+            CardTop();
+            Open("_deck", "DeckTopPage");
+            Game.Tap(Pages + "DeckTopPage/_scroll/_itemPrototype0/_detail");
+            Game.Until(() => Active(Detail) && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(Detail + "_freeEdit");
+            Game.Until(() => Active(Edit) && !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        /// <summary>Drags the card at SLOT (up or down, as far as UP says) and drops it on the area, as a finger would.</summary>
+        private static void Drag(string slot, float up, string area)
+        {
+            var card = Commands.Resolve(slot).GetComponent<CardItemDraggable>();
+            var e = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { pointerId = 1, pressPosition = Vector2.zero, position = new Vector2(0, up) };
+            ((UnityEngine.EventSystems.IPointerDownHandler)card).OnPointerDown(e);
+            ((UnityEngine.EventSystems.IBeginDragHandler)card).OnBeginDrag(e);
+            Game.Until(() => Active(area));
+            ((UnityEngine.EventSystems.IDropHandler)Commands.Resolve(area).GetComponent<UniRx.Triggers.ObservableDropTrigger>()).OnDrop(e);
+            ((UnityEngine.EventSystems.IEndDragHandler)card).OnEndDrag(e);
+            Engine.RunFrames(3);
+        }
+
+        private static int Count(string deck, int cardId) => deck.Split(',').Count(x => x == cardId.ToString());
+
+        [Fact]
+        public void ACardIsDraggedIntoTheDeckAndAnotherOutAndTheSavedDeckIsReadBack()
+        {
+            DeckEdit();
+            // The pool holds the copies that are not in the deck: one of cards 1-10, three of 11 and 12.
+            Assert.Equal(11, Commands.Resolve(Edit + "_cardScroll/_itemPrototype2/CardItemDraggable0").GetComponent<CardItemBase>().userModel.CardId);
+            Drag(Edit + "_cardScroll/_itemPrototype2/CardItemDraggable0", 100, Edit + "_deckArea");
+            Assert.Equal(1, Count(Repository.editingDeck.Decks, 11));
+            Drag(Edit + "_deckScroll/_itemPrototype0/CardItemDraggable0", -100, Edit + "_listArea");
+            Assert.Equal(1, Count(Repository.editingDeck.Decks, 1));
+            Assert.Equal(2, Repository.editingCards.First(x => x.CardId == 1).Num);
+
+            Game.Tap(Edit + "_save");
+            Game.Until(() => Active(Detail) && !Active(Edit) && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal(1, Count(ServerDeck(1).Decks, 11));
+            var cards = Commands.Resolve(Detail + "_parent").GetComponentsInChildren<CardItemScrollable>().Select(x => x.masterModel.CardId).ToArray();
+            Assert.Equal(Store.DeckSize, cards.Length);
+            Assert.Equal(1, cards.Count(x => x == 1));
+            Assert.Contains(11, cards);
+        }
+
+        [Fact]
+        public void DropsOnTheirOwnSideAndCardsLeftInNoPoolAreIgnoredAndTheServerRefusesAWrongCount()
+        {
+            DeckEdit();
+            var before = Repository.editingDeck.Decks;
+            Drag(Edit + "_deckScroll/_itemPrototype0/CardItemDraggable0", -100, Edit + "_deckArea");
+            Assert.Equal(before, Repository.editingDeck.Decks);
+
+            // The detail dialog's In button adds the pool's last copy of card 1; another one is not added.
+            Game.Tap(Edit + "_cardScroll/_itemPrototype0/CardItemDraggable0/_button");
+            Game.Until(() => Active(Dialogs + "CardDetailDialog/_deckIn") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.False(Active(Dialogs + "CardDetailDialog/_deckOut"));
+            Game.Tap(Dialogs + "CardDetailDialog/_deckIn");
+            Game.Until(() => !Active(Dialogs + "CardDetailDialog"));
+            Assert.Equal(3, Count(Repository.editingDeck.Decks, 1));
+            Commands.Resolve(Edit).GetComponent<DeckEditPage>().OnDropDeck(1);
+            Assert.Equal(3, Count(Repository.editingDeck.Decks, 1));
+
+            // 21 cards: refused and said, and the page stays.
+            Game.Tap(Edit + "_save");
+            Game.Until(() => Active(Dialogs + "SingleDialog"));
+            Assert.Contains("20枚", Shown(Dialogs + "SingleDialog/_content"));
+            Assert.Equal(before, ServerDeck(1).Decks);
+            Assert.True(Active(Edit));
+        }
+
+        [Fact]
+        public void APowerupTakesTheDraggedMaterialsAndGivesTheCardsNextLevel()
+        {
+            const string Powerup = Pages + "CardPowerupPage/";
+            CardTop();
+            Open("_powerUp", "CardListPage");
+            Assert.Equal(new[] { 3, 2, 1 }, Listed("CardListPage"));
+            Game.Tap(Pages + "CardListPage/_scroll/_itemPrototype0/CardItemScrollable0/_button");
+            Game.Until(() => Active(Powerup) && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal(3, Commands.Resolve(Powerup + "_baseCard").GetComponent<CardItemBase>().masterModel.CardId);
+
+            // Materials, one a copy: cards 1, 1, 1, 2, 2, 2, 3, 3 (the base card's own copy is not one), ...
+            Drag(Powerup + "_scroll/_itemPrototype0/CardItemDraggable1", 100, Powerup + "_baseCard");
+            Drag(Powerup + "_scroll/_itemPrototype1/CardItemDraggable2", 100, Powerup + "_baseCard");
+            Assert.Equal(new[] { 1, 7 }, Repository.displayingMaterialCards.Select((x, i) => (x, i)).Where(x => x.x.isSelected).Select(x => x.i));
+            Game.Tap(Powerup + "_powerup");
+            Game.Until(() => Active(Powerup + "_resultCard"));
+            var card = Commands.Resolve(Powerup + "_resultCard").GetComponent<CardItemBase>().masterModel;
+            Assert.Equal(("Card 3+", 2), (card.Name, card.Level));
+            var owned = Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]).Cards;
+            Assert.Equal(new[] { 2, 3, 1, 1 }, new[] { 1, 2, 3, 27 }.Select(id => owned.First(x => x.CardId == id).Num));
+
+            Back("CardListPage");
+            Back("CardTopPage");
+            Open("_cardList", "CardListPage");
+            Assert.Contains(27, Listed("CardListPage"));
+        }
+
+        [Fact]
+        public void APowerupWithoutMaterialsIsRefusedAndSaid()
+        {
+            CardTop();
+            Open("_powerUp", "CardListPage");
+            Game.Tap(Pages + "CardListPage/_scroll/_itemPrototype0/CardItemScrollable0/_button");
+            Game.Until(() => Active(Pages + "CardPowerupPage") && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(Pages + "CardPowerupPage/_powerup");
+            Game.Until(() => Active(Dialogs + "SingleDialog"));
+            Assert.Contains("強化できません", Shown(Dialogs + "SingleDialog/_content"));
+            Assert.False(Active(Pages + "CardPowerupPage/_resultCard"));
+        }
+
+        [Fact]
+        public void TheTradePageShowsTheShopkeeperWhileShownAndThePartnerAgainAfter()
+        {
+            Game.Home();
+            UIManager.Instance.ShowPage(Page.CardTrade);
+            Game.Until(() => Active(Pages + "CardTradePage") && !UIManager.Instance.isUIChangingOrGuarding);
+            var model = L2DDraw.Instance.GetComponentInChildren<Animator>();
+            Assert.True(model.GetCurrentAnimatorStateInfo(0).IsName("Doctor_1"));
+            Assert.True(HutongGames.PlayMaker.Actions.L2DSelectAndPlay.isShopMode);
+            Assert.Equal(0, HutongGames.PlayMaker.Actions.L2DSelectAndPlay.ShopSayNumber);
+
+            Game.Back();
+            Game.Until(() => !Active(Pages + "CardTradePage") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.False(HutongGames.PlayMaker.Actions.L2DSelectAndPlay.isShopMode);
+            Assert.Equal(2, HutongGames.PlayMaker.Actions.L2DSelectAndPlay.ShopSayNumber);
+            Assert.True(model.GetCurrentAnimatorStateInfo(0).IsName("live2d_1"));
+        }
+
+        [Fact]
+        public void AnItemDetailOfASleeveShowsTheSleeve()
+        {
+            CardTop();
+            Commands.Resolve(Pages + "CardTopPage").GetComponent<CardTopPage>().OnClickItemDetail(4, 2);
+            Game.Until(() => Active(Dialogs + "SleeveDetailDialog") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal("Sleeve 2", Shown(Dialogs + "SleeveDetailDialog/_title"));
+            Game.Tap(Dialogs + "SleeveDetailDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "SleeveDetailDialog"));
         }
     }
 }
