@@ -139,6 +139,8 @@ namespace Tests
             Assert.Equal(700, Currency(21));
             Assert.Equal(700, UserDataRepository.Instance.currencies.First(c => c.Type == 21).Num);
             Assert.Equal(cards + 10, CardCount);
+            Assert.Equal(CardListPage.DisplayType.GachaResult, UserDataRepository.Instance.cardListPageDisplayType);
+            Assert.Equal(10, UserDataRepository.Instance.displayingGachaResults.Length);
         }
 
         [Fact]
@@ -186,8 +188,10 @@ namespace Tests
             Game.Until(() => Active(Double));
             Assert.Equal("所持数：1000\n構築済みデッキを購入しますか？", Shown(Double + "_content"));
             Answer(Double, "_submit");
-            // Then POST decks/6 {sleeve_id} (the cards area's endpoint) and the DeckCheck dialog, or its error until that lands.
-            Game.Until(() => Active(Single) || Active(Double));
+            Game.Until(() => Active(Double));
+            Assert.Equal(LangaugeManager.Instance.LocalizeText("DialogText_DeckCheck"), Shown(Double + "_content"));
+            Answer(Double, "_submit");
+            Game.Until(() => Active(Pages + "DeckTopPage"));
             Assert.Equal(500, Currency(21));
             Assert.Equal(6, UserDataRepository.Instance.common.MaxDeckNum);
             Assert.Equal("13,13,14,14,15,15,16,16,17,17,18,18,19,19,20,20,21,21,22,22", Server.Decks.Single(d => d.DeckId == 6).Decks);

@@ -11,9 +11,7 @@ namespace GameServer
         {
             api.MapGet("/cards", (HttpContext c) => Session(c, store, p => store.Cards(p)));
             api.MapPost("/cards/powerup", (HttpContext c) => Session(c, store, p => store.Powerup(p, Form(c, "card_id"), Form(c, "materials"))));
-            // The rename sends the deck's path with a trailing slash.
             api.MapPost("/decks/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.UpdateDeck(p, id, c.Request.Form)));
-            api.MapPost("/decks/{id:int}/", (HttpContext c, int id) => Session(c, store, p => store.UpdateDeck(p, id, c.Request.Form)));
             api.MapPost("/decks/{id:int}/auto/{type:int}", (HttpContext c, int id, int type) => Session(c, store, p => store.AutoDeck(p, id, type)));
         }
     }
