@@ -172,14 +172,11 @@ namespace Player
             foreach (var list in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
                          .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)))
             {
-                var prototype = list.GetType().Name switch
-                {
-                    "InfiniteScrollEx" => list.GetType().GetField("_itemPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as GameObject,
-                    "ItemScrollView" => (list.GetType().GetField("_elementPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as Component)?.gameObject,
-                    _ => null,
-                };
+                bool infinite = Find("InfiniteScrollEx").IsInstanceOfType(list);
+                var prototype = infinite ? Field(list, "_itemPrototype") as GameObject
+                    : Find("ItemScrollView").IsInstanceOfType(list)
+                        ? (Find("ItemScrollView").GetField("_elementPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as Component)?.gameObject : null;
                 if (prototype == null || prototype.GetComponents<MonoBehaviour>().Any(c => c.GetType().Assembly == Game && c.GetType().Name != "LayoutElementEx")) continue;
-                bool infinite = list.GetType().Name == "InfiniteScrollEx";
                 for (var owner = list.transform.parent; owner != null; owner = owner.parent)
                 {
                     var types = owner.GetComponents<MonoBehaviour>().Select(c => c.GetType()).ToList();

@@ -108,7 +108,7 @@ namespace Tests
         [Fact]
         public void ThePopupsComeInTheirOrderAndOnlyOnceADay()
         {
-            Game.Home(10, false, () => { Player().MonthlyRest = 5; Player().SockReward = 1; });
+            Game.Home(10, false, () => { Player().StoneRestDay = 5; Player().SockReward = 1; });
             foreach (var name in Popups)
             {
                 Game.Until(() => Active(Dialog(name)));
@@ -183,6 +183,8 @@ namespace Tests
             {
                 page.StartCoroutine(page.Link(type, 0));
                 Game.Until(() => Active("PageUICanvas/PageUI/" + target + "Page"));
+                Game.Back();
+                Game.Until(() => Active(Home) && !UIManager.Instance.isUIChangingOrGuarding);
             }
             page.StartCoroutine(page.Link("https://game-site.example/event/", 0));
             Game.Until(() => Application.openedURLs.LastOrDefault() == "https://game-site.example/event/");

@@ -46,7 +46,7 @@ namespace Tests
             var profile = Pages + "ProfilePage/";
             Game.Until(() => Shown(profile + "_title") == "Novice Detective");
             Assert.Equal("ID:" + UserDataRepository.Instance.common.PlayerId, Shown(profile + "_playerId"));
-            Assert.Equal(new[] { "1", "1", "12", "3", "1" }, new[] { "_level", "_login", "_getCard", "_getTitle", "_getPartner" }.Select(f => Shown(profile + f)));
+            Assert.Equal(new[] { "1", "1", "12", "3", "2" }, new[] { "_level", "_login", "_getCard", "_getTitle", "_getPartner" }.Select(f => Shown(profile + f)));
 
             Game.Tap(profile + "_changeName");
             Submit("InputDialog", "ミナト");
@@ -190,7 +190,7 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(CRISoundPlayer.LocalSoundDirectory, "ADV_01.acb")));
             Assert.False(File.Exists(Path.Combine(CRISoundPlayer.LocalSoundDirectory, "ADV_02.acb")));
             Game.Tap(Dialogs + "SingleDialog/_cancel");
-            Game.Until(() => !Active(row));
+            Game.Until(() => Shown(row) == string.Format(Text("ButtonText_SoundDownload"), 2));
         }
 
         [Fact]

@@ -11,8 +11,6 @@ namespace GameServer
         public int LoginBonusCount;
         public DateTime LoginBonusDay, SplashDay, StoneDay;
         public int UnopenPresents;
-        /// <summary>Days left on the monthly stone pass (0: none bought).</summary>
-        public int MonthlyRest;
         public int SockReward;
         public EmoteModel[] Emotes;
     }
@@ -45,20 +43,20 @@ namespace GameServer
             } };
         }
 
-        /// <summary>The monthly stone passes: Rest -1 while not bought, else the days left.</summary>
+        /// <summary>The monthly stone passes: Rest -1 while not bought, else the days left (Player.StoneRestDay, set by the shop).</summary>
         public StonePopModel[] StonePop(Player p) => Home.Stones.Select(s => new StonePopModel
         {
-            StoneId = s.StoneId, Duration = s.Duration, Items = s.Items, IsActive = p.MonthlyRest > 0 ? 1 : 0,
-            Rest = p.MonthlyRest > 0 ? p.MonthlyRest : -1, Limit = p.MonthlyRest > 0 ? DateTime.Today.AddDays(p.MonthlyRest).ToString("yyyy/MM/dd") : "",
+            StoneId = s.StoneId, Duration = s.Duration, Items = s.Items, IsActive = p.StoneRestDay > 0 ? 1 : 0,
+            Rest = p.StoneRestDay > 0 ? p.StoneRestDay : -1, Limit = p.StoneRestDay > 0 ? DateTime.Today.AddDays(p.StoneRestDay).ToString("yyyy/MM/dd") : "",
         }).ToArray();
 
         /// <summary>A bought pass hands out its stones once a day, one day less each time.</summary>
         public UserGetStoneModel[] GetStone(Player p)
         {
-            if (p.MonthlyRest <= 0 || p.StoneDay == DateTime.Today) return new UserGetStoneModel[0];
+            if (p.StoneRestDay <= 0 || p.StoneDay == DateTime.Today) return new UserGetStoneModel[0];
             p.StoneDay = DateTime.Today;
-            p.MonthlyRest--;
-            return StonePop(p).Select(s => new UserGetStoneModel { StoneId = s.StoneId, Items = s.Items, Limit = s.Limit, Rest = p.MonthlyRest }).ToArray();
+            p.StoneRestDay--;
+            return StonePop(p).Select(s => new UserGetStoneModel { StoneId = s.StoneId, Items = s.Items, Limit = s.Limit, Rest = p.StoneRestDay }).ToArray();
         }
 
         /// <summary>The splash banners in their date window, once a day.</summary>
