@@ -182,7 +182,8 @@ namespace Player
                     var types = owner.GetComponents<MonoBehaviour>().Select(c => c.GetType()).ToList();
                     var rows = Game.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract
                         && (infinite ? Find("IScrollItem").IsAssignableFrom(t) : t.GetMethod("OnRefreshElement") != null)
-                        && t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(f => types.Contains(f.FieldType))).ToList();
+                        && t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(f => types.Any(x => f.FieldType == x
+                            || !f.FieldType.IsAbstract && f.FieldType.IsSubclassOf(Find("PresenterBase")) && f.FieldType.IsAssignableFrom(x)))).ToList();
                     if (rows.Count == 0) continue;
                     foreach (var row in rows) prototype.AddComponent(row);
                     break;

@@ -16,6 +16,9 @@ public class LoadingPage : PagePresenter
     public Sprite[] _tipsSprites;
 
     [SerializeField]
+    private ItemScrollView _tips;
+
+    [SerializeField]
     private Slider _slider;
 
     [SerializeField]
@@ -25,6 +28,7 @@ public class LoadingPage : PagePresenter
     {
         base.OnShowStart();
 
+        _tips.CreateElements(_tipsSprites.Length);
         Report(0f);
     }
 

@@ -132,5 +132,18 @@ namespace Tests
             Assert.Empty(Server.QuestStates);
             Assert.Empty(Server.StoryBattles);
         }
+
+        [Fact]
+        public void APartnerStorysProgressClearsThePartnerQuestAndOpensItsNextLeavingTheMainStory()
+        {
+            Game.Login(10);
+            var start = ObservableClient.Get<QuestStartResponse>("story/start/partner/1");
+            Game.Run(start);
+            Game.Run(ObservableClient.Get<StoryBattleResultResponse>($"story/progress/{start.Result.Quests.Token}/4"));
+            var partner = ObservableClient.Get<PartnerQuestResponse>("story/partner?embed=partners");
+            Game.Run(partner);
+            Assert.Equal(new[] { 2, 0 }, partner.Result.PartnerQuests.Where(q => q.QuestId <= 2).OrderBy(q => q.QuestId).Select(q => q.State));
+            Assert.Empty(Server.QuestStates);
+        }
     }
 }

@@ -72,11 +72,29 @@ namespace Tests
                 Game.Until(() => SceneManager.GetActiveScene().name == "Title");
                 return;
             }
-            Game.Until(() => Active("PageUICanvas/PageUI/HomeLoadingPage"));
+            Game.Until(() => Active("PageUICanvas/PageUI/HomeLoadingPage/_tips/_elementPrototype0"));
+            Assert.Equal("_tipsSprites1", Commands.Resolve("PageUICanvas/PageUI/HomeLoadingPage/_tips/_elementPrototype1/tipsImg").GetComponent<Image>().sprite.name);
             Game.Until(() => Active(Home));
             Assert.Equal("100%", Shown("PageUICanvas/PageUI/HomeLoadingPage/_progress"));
             Assert.Contains("common/blank.bundle", PlayerPrefs.GetString("Patch"));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "AssetBundle/event/badge_xmas")));
+        }
+
+        [Fact]
+        public void AnEventsOpeningStoryPlaysOnceInTheAdventureScene()
+        {
+            var e = Game.Server.Store.Home.Events[0];
+            e.StartAdv = "event_1_start";
+            try
+            {
+                Game.Home(10, false);
+                // The day's popups come first; each is closed with the back key until the story loads.
+                for (int i = 0; i < 10 && !Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Adventure", 2f); i++) Input.Press(KeyCode.Escape);
+                Assert.Equal("Adventure", SceneManager.GetActiveScene().name);
+                Assert.Equal("event_1_start", UserDataRepository.Instance.playingEventAdv);
+                Assert.Equal("event_1_start", PlayerPrefs.GetString(e.EventId + "_" + e.EventType));
+            }
+            finally { e.StartAdv = ""; }
         }
 
         [Fact]

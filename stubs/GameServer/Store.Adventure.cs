@@ -21,25 +21,28 @@ namespace GameServer
 
         public ResponseBase StoryProgress(Player p, int token, int step)
         {
-            if (!_tokens.TryGetValue(token, out var questId) || step < 1 || step > 4)
+            // A partner story's token (Store.Solo) keeps its state apart from the main story's.
+            var partner = PartnerTokens.TryGetValue(token, out var questId);
+            if (!partner && !_tokens.TryGetValue(token, out questId) || step < 1 || step > 4)
                 return Api.Error<StoryBattleResultResponse>(Api.InvalidParameter, "ストーリーの情報が正しくありません。");
-            p.QuestStates.TryGetValue(questId, out var state);
+            var states = partner ? p.PartnerQuestStates : p.QuestStates;
+            states.TryGetValue(questId, out var state);
             if (step == 1)
             {
                 var battleId = CreateBattle(p, BattleType.CPU_QUEST, questId).Id;
                 _tokenBattles[token] = battleId;
                 p.StoryBattles[battleId] = questId;
-                if (state == QuestNew) p.QuestStates[questId] = QuestPlayed;
+                if (state == QuestNew) states[questId] = QuestPlayed;
                 return new StoryProgressResponse { Story = new UserStoryProgressModel { BattleId = battleId } };
             }
             var before = p.Common.Exp;
             var result = new UserBattleResultModel { ClearReward = new UserRewardItem[0], LevelUpReward = new UserRewardItem[0] };
             if (step != 2 && state != QuestCleared)
             {
-                p.QuestStates[questId] = QuestCleared;
-                var next = MainQuests(p).FirstOrDefault(q => q.QuestId > questId);
-                if (next != null && next.State == QuestLocked) p.QuestStates[next.QuestId] = QuestNew;
-                var seed = StoryQuest(questId);
+                states[questId] = QuestCleared;
+                var next = (partner ? PartnerQuests(p).Select(q => (q.QuestId, q.State)) : MainQuests(p).Select(q => (q.QuestId, q.State))).FirstOrDefault(q => q.QuestId > questId);
+                if (next.State == QuestLocked) states[next.QuestId] = QuestNew;
+                var seed = partner ? null : StoryQuest(questId);
                 p.Common.Exp += seed?.Exp ?? 0;
                 result.ClearReward = seed?.Reward != null ? new[] { seed.Reward } : new UserRewardItem[0];
                 result.LevelUpReward = Master.MasterUserLevels.Where(l => l.TotalExp > before && l.TotalExp <= p.Common.Exp && l.ItemType != 0)
