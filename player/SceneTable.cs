@@ -35,7 +35,7 @@ namespace Player
         private static readonly Dictionary<string, string[]> SceneObjects = new Dictionary<string, string[]>
         {
             ["Title"] = new[] { "TitleScene" },
-            ["Home"] = new[] { "HomeScene", "L2DDraw", "L2DCrossFade", "L2DCameraCtrl", "BgEffectParts", "BattleStarter", "GachaEffectController" },
+            ["Home"] = new[] { "HomeScene", "L2DDraw", "L2DCrossFade", "L2DCameraCtrl", "BgEffectParts", "BattleStarter", "GachaEffectController", "Battle.Network.PhotonManager" },
             ["Battle"] = new[]
             {
                 "Battle.BattleManager", "Battle.BattleApiProvider", "Battle.BattleLogController", "Battle.InputController",

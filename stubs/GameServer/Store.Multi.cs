@@ -1,0 +1,79 @@
+// Stand-in for the game's server storage: each player's multi battle schedule, rank points and lottery, seeded from data/multi.json.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace GameServer
+{
+    public sealed partial class Player
+    {
+        /// <summary>The player's copy of the seed's schedule (a test may end a period here).</summary>
+        public List<MultiBattleScheduleModel> MultiSchedule;
+        public MultiBattleRankMatchStatusModel RankMatch;
+        /// <summary>What the rank match lottery draws: an AI battle id, or 0 for a human opponent.</summary>
+        public int LotteryAiId;
+    }
+
+    public sealed partial class Store
+    {
+        private MultiSeed _multi;
+
+        private Player Multi(Player p)
+        {
+            _multi ??= Seed<MultiSeed>("multi.json");
+            if (p.MultiSchedule != null) return p;
+            p.MultiSchedule = _multi.Schedule.Select(s => new MultiBattleScheduleModel
+            {
+                EventId = s.EventId, EventType = s.EventType, ImagePath = s.ImagePath, StartDate = s.StartDate, EndDate = s.EndDate,
+            }).ToList();
+            p.RankMatch = new MultiBattleRankMatchStatusModel { MatchingTBL = new int[0] };
+            p.LotteryAiId = _multi.AiId;
+            return p;
+        }
+
+        /// <summary>The schedule entries whose period holds now.</summary>
+        private IEnumerable<MultiBattleScheduleModel> Running(Player p) =>
+            Multi(p).MultiSchedule.Where(s => Within(s.StartDate, s.EndDate));
+
+        public MultiBattleHomeResponse MultiHome(Player p) => new MultiBattleHomeResponse
+        {
+            MultiBattleHome = new MultiBattleHomeModel
+            {
+                Schedule = Running(p).ToArray(),
+                UserData = new MultiBattleUserDataModel { Win = Multi(p).RankMatch.Win, MaxWinningStreak = p.RankMatch.MaxWinningStreak },
+            },
+        };
+
+        /// <summary>The player's rank match standing, its tier by points; an event outside its period is an error.</summary>
+        public MultiBattleRankMatchStatusResponse RankStatus(Player p, int eventId)
+        {
+            if (!Running(p).Any(s => s.EventId == eventId && s.EventType == 1))
+                return Api.Error<MultiBattleRankMatchStatusResponse>(Api.PeriodEnded, "開催期間が終了しました。");
+            var s = p.RankMatch;
+            var tier = _multi.Tiers.Last(t => t.Point <= s.Point);
+            (s.Title, s.Rank, s.Hierarchy, s.Banner) = (tier.Title, tier.Rank, tier.Hierarchy, "");
+            return new MultiBattleRankMatchStatusResponse { Status = s };
+        }
+
+        public MultiRankMatchLotteryResponse RankLottery(Player p, int eventId) =>
+            !Running(p).Any(s => s.EventId == eventId)
+                ? Api.Error<MultiRankMatchLotteryResponse>(Api.PeriodEnded, "開催期間が終了しました。")
+                : new MultiRankMatchLotteryResponse { Lottery = new MultiRankMatchLotteryModel { AiId = p.LotteryAiId } };
+    }
+
+    public sealed class MultiSeed
+    {
+        [DataMember(Name = "schedule")] public MultiBattleScheduleModel[] Schedule;
+        [DataMember(Name = "tiers")] public RankTier[] Tiers;
+        [DataMember(Name = "ai_id")] public int AiId;
+    }
+
+    public sealed class RankTier
+    {
+        [DataMember(Name = "point")] public int Point;
+        [DataMember(Name = "title")] public string Title;
+        [DataMember(Name = "rank")] public string Rank;
+        [DataMember(Name = "hierarchy")] public int Hierarchy;
+    }
+}

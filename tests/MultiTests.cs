@@ -1,0 +1,100 @@
+using System.Linq;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Multi battles: the multi top, rank match, room and friend matches, rewards, events and results, from the Home page.</summary>
+    public class MultiTests
+    {
+        private const string Pages = "PageUICanvas/PageUI/", Dialogs = "DialogUICanvas/PageUI/", Top = Pages + "MultiTopPage/";
+
+        private static bool Active(string path) => Commands.Resolve(path) != null;
+        private static string Shown(string path) => Commands.Resolve(path)?.GetComponent<Text>().text;
+
+        /// <summary>The logged-in player as the server stand-in keeps them.</summary>
+        private static GameServer.Player Me => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+
+        /// <summary>Loads Home at this player level's experience and taps the multi button.</summary>
+        private static void OpenTop(int exp = 400)
+        {
+            Game.Home(before: () => Me.Common.Exp = UserDataRepository.Instance.common.Exp = exp);
+            Game.Tap(Pages + "HomePage/_multi");
+            Game.Until(() => (exp < 400 || Active(Top)) && !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        [Fact]
+        public void TheMultiButtonOpensTheMultiTopFromLevel5WithTheRankPeriodAndTheFirstEvent()
+        {
+            OpenTop(399);
+            Game.Until(() => Active(Dialogs + "SingleDialog"));
+            Assert.False(Active(Top));
+            Game.Back();
+
+            OpenTop();
+            Assert.True(Active(Top));
+            Assert.Equal("1/01 00:00 ~ 12/31 23:59", Shown(Top + "_span"));
+            Assert.Equal("イベント開催中!\n<size=21>10/31まで</size>", Shown(Top + "_eventSpan"));
+        }
+    
+        [Fact]
+        public void ARankMatchWhosePeriodEndedShowsTheDialogAndTheTopRedrawsWithoutItsPeriod()
+        {
+            OpenTop();
+            Me.MultiSchedule.Single(s => s.EventType == 1).EndDate = "2026/01/02 00:00:00";
+            Game.Tap(Top + "_rank/_button");
+            Game.Until(() => Shown(Dialogs + "SingleDialog/_content") == "開催期間が終了しました。");
+            Game.Tap(Dialogs + "SingleDialog/_cancel");
+            Game.Until(() => !Active(Top + "_span"));
+            Assert.True(Active(Top) && !Active(Pages + "MultiRankMatchPage"));
+        }
+    
+        /// <summary>Opens the rank match page from the top with the rank match alone on the schedule and this lottery.</summary>
+        private static void OpenRank(int aiId)
+        {
+            Game.Home(before: () =>
+            {
+                Me.Common.Exp = UserDataRepository.Instance.common.Exp = 400;
+                Game.Server.Store.MultiHome(Me);
+                Me.MultiSchedule.RemoveAll(s => s.EventType != 1);
+                Me.LotteryAiId = aiId;
+            });
+            Game.Tap(Pages + "HomePage/_multi");
+            Game.Tap(Top + "_rank/_button");
+            Game.Until(() => Active(Pages + "MultiRankMatchPage") && !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        private static int Requests(string path) => Game.Server.Store.Requests.Count(r => r.StartsWith("GET /api/" + path));
+
+        [Fact]
+        public void ARankMatchStartWithAnAiIdPlaysTheRankedCpuBattleInTheBattleScene()
+        {
+            OpenRank(101);
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Assert.Equal("101/" + UserDataRepository.Instance.battleId, PlayerPrefs.GetString("prefix_playerprefs_battle_result"));
+            Assert.Equal(1, PlayerPrefs.GetInt("EventType"));
+            Assert.True(UserDataRepository.Instance.isRankMatchCPU && UserDataRepository.Instance.isBattleResult);
+        }
+
+        [Fact]
+        public void ARankMatchWithoutAnAiWaitsInTheQueueTimesOutAndRetriesWithoutASecondLottery()
+        {
+            OpenRank(0);
+            var lotteries = Requests("multibattle/lottely/101");
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog"));
+            Game.Until(() => Active(Dialogs + "MultiTimeoutDialog"), 120);
+            Game.Tap(Dialogs + "MultiTimeoutDialog/_reChallenge");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && !Active(Dialogs + "MultiTimeoutDialog"));
+            Game.Until(() => Active(Dialogs + "MultiTimeoutDialog"), 120);
+            Assert.Equal(lotteries + 1, Requests("multibattle/lottely/101"));
+            Game.Tap(Dialogs + "MultiTimeoutDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog"));
+            Assert.True(Active(Pages + "MultiRankMatchPage"));
+        }
+    }
+}
