@@ -96,5 +96,51 @@ namespace Tests
             Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog"));
             Assert.True(Active(Pages + "MultiRankMatchPage"));
         }
+    
+        [Fact]
+        public void TheRoomMatchAsksForAnIdCopiesItAndWaitsInTheRoomOfThatId()
+        {
+            OpenTop();
+            Game.Tap(Top + "_room/_button");
+            const string room = Pages + "MultiRoomPage/";
+            Game.Until(() => Active(room + "_roomContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(room + "_start");
+            Game.Until(() => Shown(Dialogs + "SingleDialog/_content") == "ルームIDが入力されていません。");
+            Game.Tap(Dialogs + "SingleDialog/_cancel");
+            Commands.Text(room + "_roomId", "4321");
+            Game.Tap(room + "_copy");
+            Assert.Equal("4321", UniClipboard.text);
+            Game.Tap(room + "_start");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name.StartsWith("4321") == true);
+        }
+
+        [Fact]
+        public void AFriendMatchListsTheFollowersFromLevel5AndAnInviteCallsTheFriendAndWaitsToItsTimeout()
+        {
+            GameServer.Player friend = null;
+            OpenTop();
+            var store = Game.Server.Store;
+            foreach (var exp in new[] { 400, 0 })
+            {
+                var f = store.BySession(store.Login(store.NewPlayer("")).Auth.SessionId);
+                (f.Common.Exp, f.Common.Name) = (exp, "Lv" + exp);
+                f.Follows.Add(Me);
+                friend ??= f;
+            }
+            const string page = Pages + "MultiRoomPage/";
+            GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRoomPage/_scroll/_itemPrototype").gameObject.AddComponent<MultiFriendItem>();
+            Game.Tap(Top + "_friend/_button");
+            Game.Until(() => Active(page + "_friendContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal(new[] { friend.Common.PlayerId }, UserDataRepository.Instance.friends.Select(f => f.PlayerId));
+            Assert.Equal("Lv400", Shown(page + "_scroll/_itemPrototype0/_name"));
+            Assert.False(Active(page + "_scroll/_itemPrototype1"));
+            var calls = Requests("friends/call/" + friend.Common.PlayerId);
+            Game.Tap(page + "_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name == Me.Common.PlayerId + "_" + friend.Common.PlayerId);
+            Assert.Equal(calls + 1, Requests("friends/call/" + friend.Common.PlayerId));
+            Game.Until(() => Active(Dialogs + "MultiTimeoutDialog"), 60);
+            Game.Tap(Dialogs + "MultiTimeoutDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog") && !Active(Dialogs + "MultiMatchingDialog"));
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the multi battle home, rank match status and lottery, event and room/friend match status.
+// Stand-in for the game's server: the multi battle home, rank match status and lottery, room and friend match status, friend calls.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
@@ -14,6 +14,9 @@ namespace GameServer
             api.MapGet("/multibattle/home", (HttpContext c) => Session(c, store, p => store.MultiHome(p)));
             api.MapGet("/multibattle/rankmatch/status/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.RankStatus(p, id)));
             api.MapGet("/multibattle/lottely/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.RankLottery(p, id)));
+            api.MapGet("/multibattle/roommatch/status", (HttpContext c) => Session(c, store, p => new MultiRoomMatchStatusResponse { Status = p.RoomMatch }));
+            api.MapGet("/multibattle/friendmatch/status", (HttpContext c) => Session(c, store, p => new MultiFriendMatchStatusResponse { Status = p.FriendMatch }));
+            api.MapGet("/friends/call/{pid}", (HttpContext c, string pid) => Session(c, store, p => store.Call(p, pid)));
         }
     }
 }

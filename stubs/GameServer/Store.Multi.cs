@@ -13,6 +13,7 @@ namespace GameServer
         public MultiBattleRankMatchStatusModel RankMatch;
         /// <summary>What the rank match lottery draws: an AI battle id, or 0 for a human opponent.</summary>
         public int LotteryAiId;
+        public MultiStatusModel RoomMatch = new MultiStatusModel(), FriendMatch = new MultiStatusModel();
     }
 
     public sealed partial class Store
@@ -60,6 +61,14 @@ namespace GameServer
             !Running(p).Any(s => s.EventId == eventId)
                 ? Api.Error<MultiRankMatchLotteryResponse>(Api.PeriodEnded, "開催期間が終了しました。")
                 : new MultiRankMatchLotteryResponse { Lottery = new MultiRankMatchLotteryModel { AiId = p.LotteryAiId } };
+    }
+
+    public sealed partial class Store
+    {
+        /// <summary>Calls a friend to a friend match; only a player in the friend list can be called.</summary>
+        public FriendResponse Call(Player p, string pid) => Friends(p).Any(f => f.PlayerId == pid)
+            ? new FriendResponse { Friends = Friends(p) }
+            : Api.Error<FriendResponse>(Api.NotFound, "フレンドが見つかりません。");
     }
 
     public sealed class MultiSeed
