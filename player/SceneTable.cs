@@ -67,6 +67,7 @@ namespace Player
             SceneManager.sceneLoaded += (scene, mode) => BuildRows();
             SceneManager.sceneLoaded += (scene, mode) => AddRows();
             SceneManager.sceneLoaded += (scene, mode) => Frame();
+            SceneManager.sceneLoaded += (scene, mode) => WirePaging();
         }
 
         /// <summary>
@@ -215,6 +216,24 @@ namespace Player
             }
         }
 
+        /// <summary>A ScrollRectPaging of a page or dialog reports each page change to the page's public method that takes it (HomePage.OnValueChange).</summary>
+        private static void WirePaging()
+        {
+            var parents = new[] { "PageUI", "DialogUI", "PageUICanvas/PageUI", "DialogUICanvas/PageUI" }.Select(Commands.Resolve).Where(g => g != null).Select(g => g.transform);
+            foreach (Transform child in parents.SelectMany(p => p.Cast<Transform>()))
+            {
+                var owner = child.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == child.name);
+                if (owner == null) continue;
+                var hook = owner.GetType().GetMethods().FirstOrDefault(m => m.GetParameters().Select(x => x.ParameterType).SequenceEqual(new[] { Find("ScrollRectPaging") }));
+                foreach (var paging in child.GetComponentsInChildren<Component>(true).Where(p => hook != null && p.GetType() == Find("ScrollRectPaging")))
+                {
+                    var onChanged = paging.GetType().GetField("onPageChanged").GetValue(paging);
+                    var add = onChanged.GetType().GetMethod("AddListener");
+                    add.Invoke(onChanged, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, owner, hook) });
+                }
+            }
+        }
+
         /// <summary>A class of the game by its full name, or by its name in any namespace (as a scene names a script).</summary>
         public static Type Find(string name) => Game.GetType(name) ?? typeof(Object).Assembly.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
 
@@ -273,6 +292,13 @@ namespace Player
             Set(input, "pageActiveChecker", pages.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             var manager = Object.FindObjectOfType(Find("Battle.BattleManager"));
             Set(manager, "menuButton", BattleButtonNamed("btn_menu"));
+            // The UI and the field are told apart by their cameras' layers.
+            foreach (var (name, layer) in new[] { ("uiCamera", 5), ("fieldCamera", 8) })
+            {
+                var camera = new GameObject(name) { layer = layer }.AddComponent<Camera>();
+                camera.transform.SetParent(((Component)manager).transform, false);
+                Set(manager, name, camera);
+            }
             new GameObject("EmoStore").transform.SetParent(((Component)manager).transform, false);
             // Dialogs the code opens under another class's name.
             foreach (var (name, type) in new[] { ("BattleCardDetailDialog", "Battle.BattleCurrentCardDetailDialog"), ("BattleEmoteDialog", "Battle.EmoteSelectDialog") })

@@ -26,7 +26,7 @@ namespace GameServer
             p.QuestStates.TryGetValue(questId, out var state);
             if (step == 1)
             {
-                var battleId = Code(16, "0123456789abcdef");
+                var battleId = CreateBattle(p, BattleType.CPU_QUEST, questId).Id;
                 _tokenBattles[token] = battleId;
                 p.StoryBattles[battleId] = questId;
                 if (state == QuestNew) p.QuestStates[questId] = QuestPlayed;
