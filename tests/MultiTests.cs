@@ -142,5 +142,28 @@ namespace Tests
             Game.Tap(Dialogs + "MultiTimeoutDialog/_cancel");
             Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog") && !Active(Dialogs + "MultiMatchingDialog"));
         }
+    
+        [Fact]
+        public void AResultLeftPendingWhenTheAppClosedIsSentOnceByTheHomePageAndCountedOnce()
+        {
+            string battle = null;
+            Game.Home(before: () =>
+            {
+                var b = Game.Server.Store.CreateBattle(Me, BattleType.CPU, 101);
+                b.End(b.First, 0);
+                battle = b.Id;
+                PlayerPrefs.SetString("prefix_playerprefs_battle_result", "101/" + battle);
+                PlayerPrefs.SetInt("EventType", 1);
+            });
+            var path = "multibattle/rankmatch/battle_result/101/" + battle;
+            Assert.Equal(1, Requests(path + "/1"));
+            Assert.False(PlayerPrefs.HasKey("prefix_playerprefs_battle_result") || PlayerPrefs.HasKey("EventType"));
+            Assert.Equal((GameServer.Store.RankWinPoint, 1), (Me.RankMatch.Point, Me.RankMatch.Win));
+
+            SceneManager.LoadScene("Home");
+            Game.Until(() => Active(Pages + "HomePage") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal(1, Requests(path + "/1"));
+            Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
+        }
     }
 }

@@ -16,6 +16,7 @@ namespace GameServer
             api.MapGet("/multibattle/lottely/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.RankLottery(p, id)));
             api.MapGet("/multibattle/roommatch/status", (HttpContext c) => Session(c, store, p => new MultiRoomMatchStatusResponse { Status = p.RoomMatch }));
             api.MapGet("/multibattle/friendmatch/status", (HttpContext c) => Session(c, store, p => new MultiFriendMatchStatusResponse { Status = p.FriendMatch }));
+            api.MapGet("/multibattle/rankmatch/battle_result/{id:int}/{battle}/{closed?}", (HttpContext c, int id, string battle) => Session(c, store, p => store.RankResult(p, id, battle)));
             api.MapGet("/friends/call/{pid}", (HttpContext c, string pid) => Session(c, store, p => store.Call(p, pid)));
         }
     }

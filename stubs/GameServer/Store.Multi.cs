@@ -13,6 +13,8 @@ namespace GameServer
         public MultiBattleRankMatchStatusModel RankMatch;
         /// <summary>What the rank match lottery draws: an AI battle id, or 0 for a human opponent.</summary>
         public int LotteryAiId;
+        /// <summary>The battles whose result has been counted.</summary>
+        public readonly HashSet<string> Reported = new HashSet<string>();
         public MultiStatusModel RoomMatch = new MultiStatusModel(), FriendMatch = new MultiStatusModel();
     }
 
@@ -65,6 +67,37 @@ namespace GameServer
 
     public sealed partial class Store
     {
+        public const int RankWinPoint = 30;
+
+        /// <summary>
+        /// Counts a rank match battle once: a win adds points, a win and the streak; anything else (also a battle left
+        /// unfinished when the app closed) ends the streak. A second report answers the standing without counting.
+        /// </summary>
+        public MultiBattleRankMatchResultResponse RankResult(Player p, int eventId, string battleId)
+        {
+            if (!_battles.TryGetValue(battleId, out var b) || b.Owner != p)
+                return Api.Error<MultiBattleRankMatchResultResponse>(Api.NotFound, "バトルが見つかりません。");
+            var s = RankStatus(p, eventId).Status;
+            if (s == null) return Api.Error<MultiBattleRankMatchResultResponse>(Api.PeriodEnded, "開催期間が終了しました。");
+            var before = new MultiBattleRankMatchStatusModel
+            {
+                Point = s.Point, Win = s.Win, WinningStreak = s.WinningStreak, MaxWinningStreak = s.MaxWinningStreak,
+                Title = s.Title, Rank = s.Rank, Hierarchy = s.Hierarchy, Banner = s.Banner, MatchingTBL = s.MatchingTBL,
+            };
+            if (p.Reported.Add(battleId))
+            {
+                var won = b.Over && b.Winner == p.UserId;
+                s.Point += won ? RankWinPoint : 0;
+                s.Win += won ? 1 : 0;
+                s.WinningStreak = won ? s.WinningStreak + 1 : 0;
+                s.MaxWinningStreak = Math.Max(s.MaxWinningStreak, s.WinningStreak);
+            }
+            return new MultiBattleRankMatchResultResponse { RankMatchResult = new MultiBattleRankMatchResultModel
+            {
+                BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = new UserRewardItem[0], MultiPlayRewardItems = new UserRewardItem[0],
+            } };
+        }
+
         /// <summary>Calls a friend to a friend match; only a player in the friend list can be called.</summary>
         public FriendResponse Call(Player p, string pid) => Friends(p).Any(f => f.PlayerId == pid)
             ? new FriendResponse { Friends = Friends(p) }
