@@ -165,5 +165,22 @@ namespace Tests
             Assert.Equal(1, Requests(path + "/1"));
             Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
         }
+    
+        [Fact]
+        public void TheRankMatchRewardListShowsThePointRewardsGotAndTheRankingAndTitleRewardsGroupedByRange()
+        {
+            OpenRank(0);
+            Me.RankMatch.Point = GameServer.Store.RankWinPoint;
+            // The row prefab's digit images (scene content) for the ranges' numbers.
+            var row = GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRewardPage/_rewardProto").gameObject.GetComponent<RankMatchRankRewardItem>();
+            foreach (var digits in new[] { "_rankTop", "_rankBottom" })
+                for (int i = 0; i < 3; i++) new GameObject("digit" + i).AddComponent<Image>().transform.SetParent(row.transform.Find(digits), false);
+            Game.Tap(Pages + "MultiRankMatchPage/_rewardList");
+            Game.Until(() => Active(Pages + "MultiRewardPage") && !UIManager.Instance.isUIChangingOrGuarding);
+            var repo = UserDataRepository.Instance;
+            Assert.Equal(new[] { true, false }, repo.rankMatchPointReward.Select(r => r.IsGet));
+            Assert.Equal(new[] { (1, 1, 2), (2, 10, 1) }, repo.rankingRewardList.Select(r => (r.Min, r.Max, r.rewards.Length)));
+            Assert.Equal(new[] { (1, 2), (3, 4) }, repo.titleRewardList.Select(r => (r.Min, r.Max)));
+        }
     }
 }

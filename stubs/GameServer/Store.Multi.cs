@@ -59,6 +59,17 @@ namespace GameServer
             return new MultiBattleRankMatchStatusResponse { Status = s };
         }
 
+        /// <summary>The point rewards, each got once the player's points reach it.</summary>
+        public MultiBattleRankMatchPointRewardResponse PointRewards(Player p) => new MultiBattleRankMatchPointRewardResponse
+        {
+            PointReward = _multi.PointRewards.Select(r => new MultiBattleRankMatchPointRewardModel
+            {
+                Point = r.Point, ItemType = r.ItemType, ItemId = r.ItemId, ItemName = r.ItemName, Num = r.Num, IsGet = Multi(p).RankMatch.Point >= r.Point,
+            }).ToArray(),
+        };
+
+        public MultiBattleRankMatchRankRewardModel RankRewards => (_multi ??= Seed<MultiSeed>("multi.json")).RankReward;
+
         public MultiRankMatchLotteryResponse RankLottery(Player p, int eventId) =>
             !Running(p).Any(s => s.EventId == eventId)
                 ? Api.Error<MultiRankMatchLotteryResponse>(Api.PeriodEnded, "開催期間が終了しました。")
@@ -109,6 +120,8 @@ namespace GameServer
         [DataMember(Name = "schedule")] public MultiBattleScheduleModel[] Schedule;
         [DataMember(Name = "tiers")] public RankTier[] Tiers;
         [DataMember(Name = "ai_id")] public int AiId;
+        [DataMember(Name = "point_rewards")] public MultiBattleRankMatchPointRewardModel[] PointRewards;
+        [DataMember(Name = "rank_reward")] public MultiBattleRankMatchRankRewardModel RankReward;
     }
 
     public sealed class RankTier

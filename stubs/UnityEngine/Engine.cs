@@ -393,7 +393,13 @@ namespace UnityEngine
                 return child.gameObject.AddComponent(ft);
             }
             if (ft.IsAbstract) return null;
-            if (typeof(ScriptableObject).IsAssignableFrom(ft)) return ScriptableObject.CreateInstance(ft);
+            if (typeof(ScriptableObject).IsAssignableFrom(ft))
+            {
+                // Unity gives a serialized asset's own serializable fields (a dictionary, a list) as empty values.
+                var so = ScriptableObject.CreateInstance(ft);
+                FillObject(so, ft, owner, depth, 1);
+                return so;
+            }
             var asset = (Object)Activator.CreateInstance(ft, true);
             asset.name = name;
             return asset;
