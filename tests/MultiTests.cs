@@ -53,13 +53,13 @@ namespace Tests
         }
     
         /// <summary>Opens the rank match page from the top with the rank match alone on the schedule and this lottery.</summary>
-        private static void OpenRank(int aiId)
+        private static void OpenRank(int aiId, int eventType = 1)
         {
             Game.Home(before: () =>
             {
                 Me.Common.Exp = UserDataRepository.Instance.common.Exp = 400;
                 Game.Server.Store.MultiHome(Me);
-                Me.MultiSchedule.RemoveAll(s => s.EventType != 1);
+                Me.MultiSchedule.RemoveAll(s => s.EventType != 1 && s.EventType != eventType);
                 Me.LotteryAiId = aiId;
             });
             Game.Tap(Pages + "HomePage/_multi");
@@ -181,6 +181,20 @@ namespace Tests
             Assert.Equal(new[] { true, false }, repo.rankMatchPointReward.Select(r => r.IsGet));
             Assert.Equal(new[] { (1, 1, 2), (2, 10, 1) }, repo.rankingRewardList.Select(r => (r.Min, r.Max, r.rewards.Length)));
             Assert.Equal(new[] { (1, 2), (3, 4) }, repo.titleRewardList.Select(r => (r.Min, r.Max)));
+        }
+    
+        [Fact]
+        public void TheHomunculusEventBannerOpensItsStatusWithThePlayersCatchPointsAndEveryonesCatch()
+        {
+            OpenRank(0, 5);
+            (Me.HomuSelf, Me.HomuPoint) = (3, 120);
+            var total = Game.Server.Store.HomuStatus(Me, 501).Status.Total;
+            Game.Tap(Pages + "MultiRankMatchPage/_bannerBtn");
+            const string page = Pages + "MultiEventStatusPage/";
+            Game.Until(() => Active(page) && !UIManager.Instance.isUIChangingOrGuarding);
+            // The homunculus panel's labels come after the halloween panel's of the same name.
+            var labels = Commands.Resolve(page).transform.Cast<Transform>();
+            Assert.Equal(new[] { total + "体", "3体", "120pt" }, new[] { "total", "self", "point" }.Select(f => labels.Last(t => t.name == f).GetComponent<Text>().text));
         }
     }
 }

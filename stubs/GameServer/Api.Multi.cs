@@ -16,6 +16,8 @@ namespace GameServer
             api.MapGet("/multibattle/lottely/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.RankLottery(p, id)));
             api.MapGet("/multibattle/rankmatch/point_reward/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.PointRewards(p)));
             api.MapGet("/multibattle/rankmatch/rank_reward/{id:int}", (HttpContext c, int id) => Session(c, store, p => new MultiBattleRankMatchRankRewardResponse { RankReward = store.RankRewards }));
+            api.MapGet("/multibattle/homunculus/rate/{id:int}", (HttpContext c, int id) => Session(c, store, p => new EventHomunculusRateResponse { Rate = new EventHomunculusRateModel { Rate = p.HomuRate } }));
+            api.MapGet("/multibattle/homunculus/status/{id:int}", (HttpContext c, int id) => Session(c, store, p => store.HomuStatus(p, id)));
             api.MapGet("/multibattle/roommatch/status", (HttpContext c) => Session(c, store, p => new MultiRoomMatchStatusResponse { Status = p.RoomMatch }));
             api.MapGet("/multibattle/friendmatch/status", (HttpContext c) => Session(c, store, p => new MultiFriendMatchStatusResponse { Status = p.FriendMatch }));
             api.MapGet("/multibattle/rankmatch/battle_result/{id:int}/{battle}/{closed?}", (HttpContext c, int id, string battle) => Session(c, store, p => store.RankResult(p, id, battle)));

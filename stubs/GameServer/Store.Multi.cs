@@ -13,6 +13,8 @@ namespace GameServer
         public MultiBattleRankMatchStatusModel RankMatch;
         /// <summary>What the rank match lottery draws: an AI battle id, or 0 for a human opponent.</summary>
         public int LotteryAiId;
+        /// <summary>The homunculus event: those this player caught, its points and its lottery rate.</summary>
+        public int HomuSelf, HomuPoint, HomuRate;
         /// <summary>The battles whose result has been counted.</summary>
         public readonly HashSet<string> Reported = new HashSet<string>();
         public MultiStatusModel RoomMatch = new MultiStatusModel(), FriendMatch = new MultiStatusModel();
@@ -69,6 +71,11 @@ namespace GameServer
         };
 
         public MultiBattleRankMatchRankRewardModel RankRewards => (_multi ??= Seed<MultiSeed>("multi.json")).RankReward;
+
+        /// <summary>The homunculus event's standing: the player's catch and points, and the catch of every player.</summary>
+        public EventHomunculusStatusResponse HomuStatus(Player p, int eventId) => !Running(p).Any(s => s.EventId == eventId)
+            ? Api.Error<EventHomunculusStatusResponse>(Api.PeriodEnded, "開催期間が終了しました。")
+            : new EventHomunculusStatusResponse { Status = new EventHomunculusStatusModel { Self = p.HomuSelf, Point = p.HomuPoint, Total = _byUuid.Values.Distinct().Sum(q => q.HomuSelf) } };
 
         public MultiRankMatchLotteryResponse RankLottery(Player p, int eventId) =>
             !Running(p).Any(s => s.EventId == eventId)
