@@ -1,0 +1,200 @@
+using System.Linq;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Multi battles: the multi top, rank match, room and friend matches, rewards, events and results, from the Home page.</summary>
+    public class MultiTests
+    {
+        private const string Pages = "PageUICanvas/PageUI/", Dialogs = "DialogUICanvas/PageUI/", Top = Pages + "MultiTopPage/";
+
+        private static bool Active(string path) => Commands.Resolve(path) != null;
+        private static string Shown(string path) => Commands.Resolve(path)?.GetComponent<Text>().text;
+
+        /// <summary>The logged-in player as the server stand-in keeps them.</summary>
+        private static GameServer.Player Me => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+
+        /// <summary>Loads Home at this player level's experience and taps the multi button.</summary>
+        private static void OpenTop(int exp = 400)
+        {
+            Game.Home(before: () => Me.Common.Exp = UserDataRepository.Instance.common.Exp = exp);
+            Game.Tap(Pages + "HomePage/_multi");
+            Game.Until(() => (exp < 400 || Active(Top)) && !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        [Fact]
+        public void TheMultiButtonOpensTheMultiTopFromLevel5WithTheRankPeriodAndTheFirstEvent()
+        {
+            OpenTop(399);
+            Game.Until(() => Active(Dialogs + "SingleDialog"));
+            Assert.False(Active(Top));
+            Game.Back();
+
+            OpenTop();
+            Assert.True(Active(Top));
+            Assert.Equal("1/01 00:00 ~ 12/31 23:59", Shown(Top + "_span"));
+            Assert.Equal("イベント開催中!\n<size=21>10/31まで</size>", Shown(Top + "_eventSpan"));
+        }
+    
+        [Fact]
+        public void ARankMatchWhosePeriodEndedShowsTheDialogAndTheTopRedrawsWithoutItsPeriod()
+        {
+            OpenTop();
+            Me.MultiSchedule.Single(s => s.EventType == 1).EndDate = "2026/01/02 00:00:00";
+            Game.Tap(Top + "_rank/_button");
+            Game.Until(() => Shown(Dialogs + "SingleDialog/_content") == "開催期間が終了しました。");
+            Game.Tap(Dialogs + "SingleDialog/_cancel");
+            Game.Until(() => !Active(Top + "_span"));
+            Assert.True(Active(Top) && !Active(Pages + "MultiRankMatchPage"));
+        }
+    
+        /// <summary>Opens the rank match page from the top with the rank match alone on the schedule and this lottery.</summary>
+        private static void OpenRank(int aiId, int eventType = 1)
+        {
+            Game.Home(before: () =>
+            {
+                Me.Common.Exp = UserDataRepository.Instance.common.Exp = 400;
+                Game.Server.Store.MultiHome(Me);
+                Me.MultiSchedule.RemoveAll(s => s.EventType != 1 && s.EventType != eventType);
+                Me.LotteryAiId = aiId;
+            });
+            Game.Tap(Pages + "HomePage/_multi");
+            Game.Tap(Top + "_rank/_button");
+            Game.Until(() => Active(Pages + "MultiRankMatchPage") && !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        private static int Requests(string path) => Game.Server.Store.Requests.Count(r => r.StartsWith("GET /api/" + path));
+
+        [Fact]
+        public void ARankMatchStartWithAnAiIdPlaysTheRankedCpuBattleInTheBattleScene()
+        {
+            OpenRank(101);
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Assert.Equal("101/" + UserDataRepository.Instance.battleId, PlayerPrefs.GetString("prefix_playerprefs_battle_result"));
+            Assert.Equal(1, PlayerPrefs.GetInt("EventType"));
+            Assert.True(UserDataRepository.Instance.isRankMatchCPU && UserDataRepository.Instance.isBattleResult);
+        }
+
+        [Fact]
+        public void ARankMatchWithoutAnAiWaitsInTheQueueTimesOutAndRetriesWithoutASecondLottery()
+        {
+            OpenRank(0);
+            var lotteries = Requests("multibattle/lottely/101");
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog"));
+            Game.Until(() => Active(Dialogs + "MultiTimeoutDialog"), 120);
+            Game.Tap(Dialogs + "MultiTimeoutDialog/_reChallenge");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && !Active(Dialogs + "MultiTimeoutDialog"));
+            Game.Until(() => Active(Dialogs + "MultiTimeoutDialog"), 120);
+            Assert.Equal(lotteries + 1, Requests("multibattle/lottely/101"));
+            Game.Tap(Dialogs + "MultiTimeoutDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog"));
+            Assert.True(Active(Pages + "MultiRankMatchPage"));
+        }
+    
+        [Fact]
+        public void TheRoomMatchAsksForAnIdCopiesItAndWaitsInTheRoomOfThatId()
+        {
+            OpenTop();
+            Game.Tap(Top + "_room/_button");
+            const string room = Pages + "MultiRoomPage/";
+            Game.Until(() => Active(room + "_roomContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(room + "_start");
+            Game.Until(() => Shown(Dialogs + "SingleDialog/_content") == "ルームIDが入力されていません。");
+            Game.Tap(Dialogs + "SingleDialog/_cancel");
+            Commands.Text(room + "_roomId", "4321");
+            Game.Tap(room + "_copy");
+            Assert.Equal("4321", UniClipboard.text);
+            Game.Tap(room + "_start");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name.StartsWith("4321") == true);
+        }
+
+        [Fact]
+        public void AFriendMatchListsTheFollowersFromLevel5AndAnInviteCallsTheFriendAndWaitsToItsTimeout()
+        {
+            GameServer.Player friend = null;
+            OpenTop();
+            var store = Game.Server.Store;
+            foreach (var exp in new[] { 400, 0 })
+            {
+                var f = store.BySession(store.Login(store.NewPlayer("")).Auth.SessionId);
+                (f.Common.Exp, f.Common.Name) = (exp, "Lv" + exp);
+                f.Follows.Add(Me);
+                friend ??= f;
+            }
+            const string page = Pages + "MultiRoomPage/";
+            GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRoomPage/_scroll/_itemPrototype").gameObject.AddComponent<MultiFriendItem>();
+            Game.Tap(Top + "_friend/_button");
+            Game.Until(() => Active(page + "_friendContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal(new[] { friend.Common.PlayerId }, UserDataRepository.Instance.friends.Select(f => f.PlayerId));
+            Assert.Equal("Lv400", Shown(page + "_scroll/_itemPrototype0/_name"));
+            Assert.False(Active(page + "_scroll/_itemPrototype1"));
+            var calls = Requests("friends/call/" + friend.Common.PlayerId);
+            Game.Tap(page + "_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name == Me.Common.PlayerId + "_" + friend.Common.PlayerId);
+            Assert.Equal(calls + 1, Requests("friends/call/" + friend.Common.PlayerId));
+            Game.Until(() => Active(Dialogs + "MultiTimeoutDialog"), 60);
+            Game.Tap(Dialogs + "MultiTimeoutDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog") && !Active(Dialogs + "MultiMatchingDialog"));
+        }
+    
+        [Fact]
+        public void AResultLeftPendingWhenTheAppClosedIsSentOnceByTheHomePageAndCountedOnce()
+        {
+            string battle = null;
+            Game.Home(before: () =>
+            {
+                var b = Game.Server.Store.CreateBattle(Me, BattleType.CPU, 101);
+                b.End(b.First, 0);
+                battle = b.Id;
+                PlayerPrefs.SetString("prefix_playerprefs_battle_result", "101/" + battle);
+                PlayerPrefs.SetInt("EventType", 1);
+            });
+            var path = "multibattle/rankmatch/battle_result/101/" + battle;
+            Assert.Equal(1, Requests(path + "/1"));
+            Assert.False(PlayerPrefs.HasKey("prefix_playerprefs_battle_result") || PlayerPrefs.HasKey("EventType"));
+            Assert.Equal((GameServer.Store.RankWinPoint, 1), (Me.RankMatch.Point, Me.RankMatch.Win));
+
+            SceneManager.LoadScene("Home");
+            Game.Until(() => Active(Pages + "HomePage") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.Equal(1, Requests(path + "/1"));
+            Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
+        }
+    
+        [Fact]
+        public void TheRankMatchRewardListShowsThePointRewardsGotAndTheRankingAndTitleRewardsGroupedByRange()
+        {
+            OpenRank(0);
+            Me.RankMatch.Point = GameServer.Store.RankWinPoint;
+            // The row prefab's digit images (scene content) for the ranges' numbers.
+            var row = GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRewardPage/_rewardProto").gameObject.GetComponent<RankMatchRankRewardItem>();
+            foreach (var digits in new[] { "_rankTop", "_rankBottom" })
+                for (int i = 0; i < 3; i++) new GameObject("digit" + i).AddComponent<Image>().transform.SetParent(row.transform.Find(digits), false);
+            Game.Tap(Pages + "MultiRankMatchPage/_rewardList");
+            Game.Until(() => Active(Pages + "MultiRewardPage") && !UIManager.Instance.isUIChangingOrGuarding);
+            var repo = UserDataRepository.Instance;
+            Assert.Equal(new[] { true, false }, repo.rankMatchPointReward.Select(r => r.IsGet));
+            Assert.Equal(new[] { (1, 1, 2), (2, 10, 1) }, repo.rankingRewardList.Select(r => (r.Min, r.Max, r.rewards.Length)));
+            Assert.Equal(new[] { (1, 2), (3, 4) }, repo.titleRewardList.Select(r => (r.Min, r.Max)));
+        }
+    
+        [Fact]
+        public void TheHomunculusEventBannerOpensItsStatusWithThePlayersCatchPointsAndEveryonesCatch()
+        {
+            OpenRank(0, 5);
+            (Me.HomuSelf, Me.HomuPoint) = (3, 120);
+            var total = Game.Server.Store.HomuStatus(Me, 501).Status.Total;
+            Game.Tap(Pages + "MultiRankMatchPage/_bannerBtn");
+            const string page = Pages + "MultiEventStatusPage/";
+            Game.Until(() => Active(page) && !UIManager.Instance.isUIChangingOrGuarding);
+            // The homunculus panel's labels come after the halloween panel's of the same name.
+            var labels = Commands.Resolve(page).transform.Cast<Transform>();
+            Assert.Equal(new[] { total + "体", "3体", "120pt" }, new[] { "total", "self", "point" }.Select(f => labels.Last(t => t.name == f).GetComponent<Text>().text));
+        }
+    }
+}
