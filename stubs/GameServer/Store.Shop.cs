@@ -169,9 +169,7 @@ namespace GameServer
             if (shop == null || !p.NamedProducts.Contains(productId) || ReceiptProduct(json) != productId)
                 return Api.Error<ShopCallbackResponse>(Api.InvalidParameter, "購入情報が正しくありません。");
             p.NamedProducts.Remove(productId);
-            var gems = p.Currencies.FirstOrDefault(c => c.Type == Gem);
-            if (gems == null) p.Currencies = p.Currencies.Append(gems = new UserCurrencyModel { Type = Gem }).ToArray();
-            gems.Num += shop.Gems;
+            Grant(p, Gem, 0, shop.Gems);
             p.Spent[Month] = p.Spent.GetValueOrDefault(Month) + shop.Price;
             if (shop.Id == Pass) p.StoneRestDay = Math.Max(p.StoneRestDay, -1) + 30;
             return new ShopCallbackResponse();
