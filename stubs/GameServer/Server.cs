@@ -90,6 +90,7 @@ namespace GameServer
             MapProfile(api, store);
             MapSolo(api, store);
             MapMulti(api, store);
+            MapEvents(api, store);
             // Every answer is written with the game's own model names, gzipped when the client asks with gz=dl.
             api.AddEndpointFilter(async (context, next) =>
             {
@@ -107,6 +108,7 @@ namespace GameServer
         static partial void MapProfile(RouteGroupBuilder api, Store store);
         static partial void MapSolo(RouteGroupBuilder api, Store store);
         static partial void MapMulti(RouteGroupBuilder api, Store store);
+        static partial void MapEvents(RouteGroupBuilder api, Store store);
 
         internal static string Form(HttpContext c, string key) => c.Request.HasFormContentType ? c.Request.Form[key].ToString() : "";
 
