@@ -17,7 +17,7 @@ namespace GameServer
             api.MapGet("/banner/splash", (HttpContext c) => Session(c, store, p => new BannerSlpashResponse { Banner = store.Splash(p) }));
             api.MapGet("/emote", (HttpContext c) => Session(c, store, p => new EmoteResponse { Emotes = store.Emotes(p) }));
             api.MapGet("/missions/panel", (HttpContext c) => Session(c, store, p => new MissionResponse { Missions = store.PanelMissions(p) }));
-            api.MapGet("/multibattle/xmas/status/{id:int}", (HttpContext c, int id) => Session(c, store, p => new EventChristmasStatusResponse { Status = new EventChristmasStatusModel { SockReward = p.SockReward } }));
+            api.MapGet("/multibattle/xmas/status/{id:int}", (HttpContext c, int id) => Session(c, store, p => new EventChristmasStatusResponse { Status = store.XmasStatus(p, id) }));
         }
 
         /// <summary>The notice feed: a bare JSON array.</summary>
