@@ -49,5 +49,75 @@ namespace Tests
             Next("BattleResultHomu");
             Assert.Equal((1, 100, 0), (Me.HomuSelf, Me.HomuPoint, Me.HomuRate));
         }
+
+        [Fact]
+        public void ASantaDrawnAtStartIsFoughtAndLostAndItsResultCountsTheToyOfALoss()
+        {
+            OpenRank(0, 7);
+            Me.XmasRate = 100;
+            Game.Tap(Rank + "_start");
+            Game.Tap(Dialogs + "EventBattleDialog/_battleStart");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            BattleTests.Idle();
+            BattleTests.Touch(Battle.BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_giveUp");
+            Game.Tap("DialogUI/BattleDoubleDialog/_positive");
+            Game.Tap("PageUI/BattleResultRankmatchPage/_next");
+            Game.Tap("PageUI/BattleResultMultiPage/_next");
+            Game.Until(() => Active("PageUI/BattleResultChristmasPage"));
+            Assert.Equal("おもちゃを1個獲得！（合計1個）", Shown("PageUI/BattleResultChristmasPage/ChristmasGetToy"));
+            Next("BattleResultChristmas");
+            Assert.Equal(1, Me.Toys[701].Total);
+        }
+
+        [Fact]
+        public void ARankedCpuBattleWonShowsItsPointsAndTheRankUpItReaches()
+        {
+            OpenRank(3);
+            Me.RankMatch.Point = 90;
+            Game.Tap(Rank + "_start");
+            Win();
+            Assert.Equal("30pt", Shown("PageUI/BattleResultRankmatchPage/rankmatchPt"));
+            Game.Tap("PageUI/BattleResultRankmatchPage/_next");
+            Game.Until(() => Active("PageUI/BattleResultRankupPage"));
+            Assert.Equal("B", UserDataRepository.Instance.rankMatchResultModel.AfterMultiData.Rank);
+            Game.Tap("PageUI/BattleResultRankupPage/_next");
+            Game.Tap("PageUI/BattleResultRankmatchPage/_next");
+            Next("BattleResultMulti");
+            Assert.Equal(120, Me.RankMatch.Point);
+        }
+
+        [Fact]
+        public void ARankedCpuBattleWonInTheHalloweenEventGivesItsCandyAndChocolates()
+        {
+            OpenRank(3, 6);
+            Game.Tap(Rank + "_start");
+            Win();
+            Game.Tap("PageUI/BattleResultRankmatchPage/_next");
+            Game.Tap("PageUI/BattleResultMultiPage/_next");
+            Game.Until(() => Active("PageUI/BattleResultHalloweenPage"));
+            Assert.Equal("キャンディを30個獲得！", Shown("PageUI/BattleResultHalloweenPage/HalloweenGetCandy"));
+            Game.Tap("PageUI/BattleResultHalloweenPage/_next");
+            Next("BattleResultHalloween");
+            Assert.Equal((30, 3), (Me.Candy, Me.Choco));
+        }
+
+        [Fact]
+        public void AnEventBattleWhoseEventEndedBeforeItsResultGoesBackToTheTitleAndIsNotCounted()
+        {
+            OpenRank(0, 5);
+            Me.HomuRate = 100;
+            Game.Tap(Rank + "_start");
+            Game.Tap(Dialogs + "EventBattleDialog/_battleStart");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Me.MultiSchedule.Single(s => s.EventId == 501).EndDate = "2026/01/02 00:00:00";
+            BattleTests.Idle();
+            BattleTests.WinInTwoTurns();
+            Game.Until(() => Shown("DialogUI/SingleDialog/_content") == "日付が変わりました。\nタイトル画面へ戻ります", 60);
+            Assert.False(PlayerPrefs.HasKey("prefix_playerprefs_battle_result"));
+            Game.Tap("DialogUI/SingleDialog/_cancel");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Title");
+            Assert.Equal(0, Me.HomuPoint);
+        }
     }
 }
