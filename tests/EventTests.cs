@@ -119,5 +119,89 @@ namespace Tests
             Game.Until(() => SceneManager.GetActiveScene().name == "Title");
             Assert.Equal(0, Me.HomuPoint);
         }
+
+        /// <summary>A part of the event status page's UI, by its fields' path (the parts of several events share names).</summary>
+        private static T Part<T>(string path) => (T)path.Split('.').Aggregate((object)Object.FindObjectOfType<MultiEventStatusPage>(),
+            (o, f) => o.GetType().GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(o));
+
+        private static void Press(Component button)
+        {
+            Game.Until(() => button.gameObject.activeInHierarchy && !UIManager.Instance.isUIChangingOrGuarding);
+            button.GetComponent<Button>().onClick.Invoke();
+            Engine.RunFrames(2);
+        }
+
+        /// <summary>Opens the running event's status page from the rank match banner.</summary>
+        private static void OpenStatus(int eventType, System.Action before)
+        {
+            OpenRank(0, eventType);
+            before();
+            Game.Tap(Rank + "_bannerBtn");
+            Game.Until(() => Active(Pages + "MultiEventStatusPage") && !UIManager.Instance.isUIChangingOrGuarding);
+        }
+
+        [Fact]
+        public void TheHalloweenStatusShowsTheCandyAndRankAndItsChocolateRewardIsClaimedOnce()
+        {
+            OpenStatus(6, () => (Me.Candy, Me.Choco) = (10000, 4));
+            Assert.Equal(new[] { "10000個", "1位" }, new[] { "candy", "ranking" }.Select(f => Shown(Pages + "MultiEventStatusPage/" + f)));
+            int Card() => Me.Cards.FirstOrDefault(c => c.CardId == 15)?.Num ?? 0;
+            var (card, get) = (Card(), Part<Button>("halloweenUI.halloweenUIProgress.getReward"));
+            Press(get);
+            Game.Until(() => !get.gameObject.activeSelf);
+            Assert.Equal(card + 1, Card());
+            get.onClick.Invoke(); // a second tap that came in before the button hid
+            Game.Until(() => Shown(Dialogs + "SingleDialog/_content")?.Contains("受け取れる報酬はありません。") == true);
+            Assert.Equal(card + 1, Card());
+        }
+
+        [Fact]
+        public void TheChristmasSockOfTheLastDaysToysIsGotOnceFromItsStatus()
+        {
+            OpenStatus(7, () => (Me.SockReward, Me.SockToys) = (1, 12));
+            // The get button's frame (scene content), which the page shows while a sock waits.
+            var (get, frame) = (Part<Button>("christmasUI.christmasUIStatus.get"), new GameObject("frame").transform);
+            frame.SetParent(get.transform.parent, false);
+            get.transform.SetParent(frame, false);
+            Press(get);
+            Game.Until(() => Active(Dialogs + "EventChristmasDialog"));
+            Assert.Equal(0, Me.SockReward);
+            Assert.Contains("Stone", Shown(Dialogs + "EventChristmasDialog/_itemName"));
+            Game.Tap(Dialogs + "EventChristmasDialog/_cancel1");
+            Game.Until(() => !Active(Dialogs + "EventChristmasDialog"));
+            Assert.False(frame.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AValentineProgressRewardClaimedPlaysItsStory()
+        {
+            OpenStatus(7, () =>
+            {
+                Me.MultiSchedule.RemoveAll(s => s.EventId == 701);
+                UserDataRepository.Instance.multiBattleHomeModel.Schedule = UserDataRepository.Instance.multiBattleHomeModel.Schedule.Where(s => s.EventId != 701).ToArray();
+                Me.Toys[204] = (3, 0, System.DateTime.Today);
+            });
+            Press(Part<UI_TabGroup>("valentineUI.tab").transform.Find("_tabs2"));
+            Press(Part<Button>("valentineUI.valentineUIProgress.getReward"));
+            Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+            Assert.Equal("v_map01_1", UserDataRepository.Instance.playingEventAdv);
+            Assert.Contains("204/3", Me.Claimed);
+        }
+
+        [Theory]
+        [InlineData(5, "homunculusUI.reward", "1-1000 1001-5000 | 100 300")]
+        [InlineData(6, "halloweenUI.halloweenUIStatus.pointReward", "1-1 2-100 | True False")]
+        [InlineData(7, "christmasUI.christmasUIStatus.rewardList", "1-10 | 1-9 10-9999")]
+        public void AnEventsRewardListGroupsItsRewardsByRange(int eventType, string button, string rewards)
+        {
+            OpenStatus(eventType, () => Me.Candy = 50);
+            Press(Part<Button>(button));
+            Game.Until(() => Active(Pages + "MultiRewardPage") && !UIManager.Instance.isUIChangingOrGuarding);
+            var repo = UserDataRepository.Instance;
+            string Ranges(System.Collections.Generic.IEnumerable<RewardListModel> l) => string.Join(" ", l.Select(r => r.Min + "-" + r.Max));
+            Assert.Equal(rewards, eventType == 5 ? Ranges(repo.totalRewardList) + " | " + string.Join(" ", repo.rankMatchPointReward.Select(r => r.Point))
+                : eventType == 6 ? Ranges(repo.rankingRewardList) + " | " + string.Join(" ", repo.rankMatchPointReward.Select(r => r.IsGet))
+                : Ranges(repo.rankingRewardList) + " | " + Ranges(repo.eventChristmasSockRewardModel));
+        }
     }
 }
