@@ -51,6 +51,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TheDebugLotteryDrawsTheHomunculusOnlyInDevelopAndFleeingItKeepsTheRankPage()
+        {
+            OpenRank(0, 5);
+            Game.Tap(Rank + "_debugBtnEvent");
+            Engine.RunFor(1);
+            Assert.False(Active(Dialogs + "EventBattleDialog"));
+            Configs.IsDevelop = true;
+            try
+            {
+                OpenRank(0, 5);
+                Game.Tap(Rank + "_debugBtnEvent");
+                Game.Tap(Dialogs + "EventBattleDialog/_cancel");
+                Game.Tap(Dialogs + "EventBattleDialog/_confirmYes");
+                Game.Until(() => !Active(Dialogs + "EventBattleDialog") && !UIManager.Instance.isUIChangingOrGuarding);
+                Assert.Equal(1, Game.Server.Store.Requests.Count(r => r.StartsWith("GET /api/multibattle/homunculus/lottery/501/1")));
+                Assert.Equal("デバッグ用\n出現率 : 0%", Shown(Rank + "_debugLot"));
+                Assert.True(Active(Rank) && SceneManager.GetActiveScene().name == "Home");
+            }
+            finally { Configs.IsDevelop = false; }
+        }
+
+        [Fact]
         public void ASantaDrawnAtStartIsFoughtAndLostAndItsResultCountsTheToyOfALoss()
         {
             OpenRank(0, 7);

@@ -15,8 +15,8 @@ namespace GameServer
             api.MapGet("/multibattle/xmas/rate/{id:int}", (HttpContext c, int id) => Session(c, store, p => new EventHomunculusRateResponse { Rate = new EventHomunculusRateModel { Rate = p.XmasRate } }));
             foreach (var (kind, name) in new[] { (5, "homunculus"), (6, "halloween"), (7, "xmas") })
                 api.MapGet($"/multibattle/{name}/battle_result/{{id:int}}/{{battle}}/{{closed?}}", (HttpContext c, int id, string battle) => Session(c, store, p => store.EventResult(p, kind, id, battle)));
-            api.MapGet("/multibattle/roommatch/battle_result/{battle}", (HttpContext c, string battle) => Session(c, store, p => new DefaultResponse()));
-            api.MapGet("/multibattle/friendmatch/battle_result/{battle}", (HttpContext c, string battle) => Session(c, store, p => new DefaultResponse()));
+            api.MapGet("/multibattle/roommatch/battle_result/{battle}", (HttpContext c, string battle) => Session(c, store, p => store.MatchResult(p, p.RoomMatch, battle)));
+            api.MapGet("/multibattle/friendmatch/battle_result/{battle}", (HttpContext c, string battle) => Session(c, store, p => store.MatchResult(p, p.FriendMatch, battle)));
 
             api.MapGet("/multibattle/homunculus/reward/{id:int}", (HttpContext c, int id) => Session(c, store, p => new EventHomunculusRewardResponse { Reward = store.HomuRewards(id) }));
             api.MapGet("/multibattle/halloween/reward/{id:int}", (HttpContext c, int id) => Session(c, store, p => new EventHalloweenRewardResponse { Reward = store.HalloweenRewards(p, id) }));

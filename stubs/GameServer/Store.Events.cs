@@ -99,6 +99,17 @@ namespace GameServer
             return new MultiBattleRankMatchResultResponse { RankMatchResult = p.EventResults[battleId] = r };
         }
 
+        /// <summary>Counts a room or friend match battle once for the player: a win adds to the wins and the streak, anything else ends it.</summary>
+        public DefaultResponse MatchResult(Player p, MultiStatusModel s, string battleId)
+        {
+            if (!_battles.TryGetValue(battleId, out var b)) return Api.Error<DefaultResponse>(Api.NotFound, "バトルが見つかりません。");
+            if (!p.Reported.Add(battleId)) return new DefaultResponse();
+            var won = b.Over && b.Winner == p.UserId;
+            (s.Win, s.WinningStreak) = (s.Win + (won ? 1 : 0), won ? s.WinningStreak + 1 : 0);
+            s.MaxWinningStreak = Math.Max(s.MaxWinningStreak, s.WinningStreak);
+            return new DefaultResponse();
+        }
+
         private int Level(Player p) => Master.MasterUserLevels.Last(l => l.TotalExp <= p.Common.Exp).Level;
 
         private static HomuNextReward Next(HomuRewardItem x) => x == null ? null : new HomuNextReward { EventId = x.EventID, Point = x.Point, ItemType = x.ItemType, ItemId = x.ItemId, Num = x.ItemNum, Text = x.ItemName };
