@@ -14,6 +14,8 @@ namespace Tests
         private static string Shown(string path) => Commands.Resolve(path)?.GetComponent<Text>().text;
         private static bool Active(string path) => Commands.Resolve(path) != null;
         private static string ServiceEnd => LangaugeManager.Instance.LocalizeText("ServiceEndText");
+        /// <summary>Waits for the title page, shown once `build` has answered, and its one-second opening animation.</summary>
+        private static void Opened() { Game.Until(() => Active("PageUI/TitlePage")); Engine.RunFor(2f); }
 
         [Fact]
         public void BootingTheTitleScenePlaysTheTitleBgm()
@@ -39,7 +41,7 @@ namespace Tests
         public void ATapOnTheTitleAfterTheServiceEndShowsTheServiceEndDialogEveryTime()
         {
             Game.Boot("Title");
-            Engine.RunFor(2f);
+            Opened();
             for (int i = 0; i < 2; i++)
             {
                 Game.Tap("PageUI/TitlePage/_panel");
@@ -56,7 +58,7 @@ namespace Tests
         public void ABuildAnswerOf404AlsoEndsTheService()
         {
             Game.Boot("Title", () => System.Environment.SetEnvironmentVariable("GAME_API_URI", Game.Server.BaseUrl + "missing/"));
-            Engine.RunFor(2f);
+            Opened();
             Game.Tap("PageUI/TitlePage/_panel");
             Game.Until(() => Active("DialogUI/SingleDialog"));
             Assert.Equal(ServiceEnd, Shown("DialogUI/SingleDialog/_content"));
@@ -66,7 +68,7 @@ namespace Tests
         public void TheTitleMenuHidesTakeoverAfterTheServiceEndAndOpensTheContactPage()
         {
             Game.Boot("Title", () => PlayerPrefs.SetInt("prefix_playerprefs_agreement", 1));
-            Engine.RunFor(2f);
+            Opened();
             Game.Tap("PageUI/TitlePage/_menu");
             Game.Until(() => Active("DialogUI/TopMenuDialog"));
             Assert.False(Active("DialogUI/TopMenuDialog/_takeover"));

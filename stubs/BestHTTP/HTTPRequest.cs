@@ -48,6 +48,7 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Processing;
+            Interlocked.Increment(ref Engine.pendingIO);
             Task.Run(Fetch);
             return this;
         }
@@ -67,6 +68,7 @@ namespace BestHTTP
             catch (Exception e) { error = e; state = HTTPRequestStates.Error; }
             Engine.Post(() =>
             {
+                Interlocked.Decrement(ref Engine.pendingIO);
                 Response = response;
                 Exception = error;
                 State = state;

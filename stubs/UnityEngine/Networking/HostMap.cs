@@ -29,24 +29,12 @@ namespace UnityEngine.Networking
         }
 
         /// <summary>The client under UnityWebRequest and WWW: no proxy, no redirects, and it connects to loopback addresses only.</summary>
-        internal static readonly HttpClient Http = new HttpClient(new Pending(new SocketsHttpHandler
+        internal static readonly HttpClient Http = new HttpClient(new SocketsHttpHandler
         {
             UseProxy = false,
             AllowAutoRedirect = false,
             ConnectCallback = ConnectLoopback,
-        })) { Timeout = Timeout.InfiniteTimeSpan };
-
-        /// <summary>Counts requests in flight, so that the frame loop keeps real time while it waits for them.</summary>
-        private sealed class Pending : DelegatingHandler
-        {
-            public Pending(HttpMessageHandler inner) : base(inner) { }
-            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
-            {
-                Interlocked.Increment(ref Engine.pendingIO);
-                try { return await base.SendAsync(request, token); }
-                finally { Interlocked.Decrement(ref Engine.pendingIO); }
-            }
-        }
+        }) { Timeout = Timeout.InfiniteTimeSpan };
 
         private static async ValueTask<Stream> ConnectLoopback(SocketsHttpConnectionContext context, CancellationToken token)
         {

@@ -49,7 +49,8 @@ namespace UnityEngine.Networking
         {
             var op = new UnityWebRequestAsyncOperation(this);
             _cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
-            Task.Run(() => Run(_cancel.Token)).ContinueWith(_ => Engine.Post(op.Complete));
+            Interlocked.Increment(ref Engine.pendingIO);
+            Task.Run(() => Run(_cancel.Token)).ContinueWith(_ => Engine.Post(() => { Interlocked.Decrement(ref Engine.pendingIO); op.Complete(); }));
             return op;
         }
 
