@@ -270,5 +270,43 @@ namespace Tests
             UnityEngine.Input.Release();
             Game.Until(() => Player.Commands.Resolve("DialogUI/BattleCardDetailDialog") != null);
         }
+
+        internal static string Shown(string path) => Player.Commands.Resolve(path)?.GetComponent<UnityEngine.UI.Text>().text;
+
+        /// <summary>On Home at this exp, starts the story's quest and its battle as the Adventure scene does, and loads the scene.</summary>
+        internal static void StartStory(int questId, int exp)
+        {
+            Game.Home(10, before: () => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]).Common.Exp = exp);
+            var quests = ObservableClient.Get<QuestResponse>("story/main");
+            Game.Run(quests);
+            UserDataRepository.Instance.SetQuestData(quests.Result.Quests.First(q => q.QuestId == questId));
+            var start = ObservableClient.Get<QuestStartResponse>("story/start/main/" + questId);
+            Game.Run(start);
+            UserDataRepository.Instance.token = start.Result.Quests.Token;
+            var battle = ObservableClient.Get<StoryProgressResponse>($"story/progress/{start.Result.Quests.Token}/1");
+            Game.Run(battle);
+            UserDataRepository.Instance.battleId = battle.Result.Story.BattleId;
+            UserDataRepository.Instance.mustPlayEndAdv = true;
+            SceneManager.LoadScene("Battle");
+            Game.Until(() => Object.FindObjectOfType<BattleManager>() != null);
+            Idle();
+        }
+
+        [Fact]
+        public void AStoryBattleWonShowsItsRewardAndLevelUpAndGoesOnToTheEndScenario()
+        {
+            StartStory(1, 350);
+            var battle = UserDataRepository.Instance.battleId;
+            WinInTwoTurns();
+            Game.Until(() => Shown("PageUI/BattleResultStoryPage/rewardName") == "ゴールド\u3000×1000", 60);
+            Assert.Contains(Game.Server.Store.Requests, r => r.StartsWith("GET /api/battle/close/" + battle));
+            // From level 4 to 5: the level-up page, then the story page again at the new level.
+            Game.Until(() => Player.Commands.Resolve("PageUI/BattleResultLevelupPage") != null);
+            Game.Tap("PageUI/BattleResultLevelupPage/_next");
+            Game.Until(() => Shown("PageUI/BattleResultStoryPage/level") == "5");
+            Assert.Equal("450", Shown("PageUI/BattleResultStoryPage/levelExpSliderCount"));
+            Game.Tap("PageUI/BattleResultStoryPage/_next");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+        }
     }
 }

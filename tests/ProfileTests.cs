@@ -61,7 +61,7 @@ namespace Tests
 
             Rows<LevelRewardItem>(Pages + "LevelRewardPage/_scroll");
             Game.Tap(profile + "_levelDetail");
-            Game.Until(() => Shown(Pages + "LevelTopPage/_exp") == "0/400");
+            Game.Until(() => Shown(Pages + "LevelTopPage/_exp") == "0/100");
             Assert.Equal("Lv.1", Shown(Pages + "LevelTopPage/_level"));
             Game.Tap(Pages + "LevelTopPage/_reward");
             Game.Until(() => Shown(Pages + "LevelRewardPage/_scroll/_itemPrototype0/_title") == "レベル10報酬");

@@ -44,7 +44,7 @@ namespace GameServer
         public Board CreateBattle(Player p, BattleType type, int target)
         {
             var lessons = type == BattleType.CPU_JUN_LESSON || type == BattleType.CPU_TUTORIAL;
-            (lessons ? BattleSeed.Lessons : BattleSeed.Cpus).TryGetValue(target.ToString(), out var seed);
+            (lessons ? BattleSeed.Lessons : type == BattleType.CPU_QUEST ? BattleSeed.Quests : BattleSeed.Cpus).TryGetValue(target.ToString(), out var seed);
             seed ??= new OpponentSeed();
             var b = new Board { Id = Guid.NewGuid().ToString("N"), Type = type, Owner = p, Lesson = target, Master = Master, Seed = seed };
             b.First = b.NewSide(p.UserId, 100, seed.Deck ?? p.Decks.First(d => d.DeckId == p.Common.DeckId).Decks, BattleSeed.Hp);
@@ -288,7 +288,7 @@ namespace GameServer
         public const int ThinkingTime = 60;
     }
 
-    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's CPU, each lesson's fixed decks, opening logs and rewards.</summary>
+    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards.</summary>
     public sealed class BattleSeed
     {
         [DataMember(Name = "hp")] public int Hp;
@@ -296,6 +296,7 @@ namespace GameServer
         [DataMember(Name = "cpu_deck")] public string CpuDeck;
         [DataMember(Name = "cpus")] public Dictionary<string, OpponentSeed> Cpus;
         [DataMember(Name = "lessons")] public Dictionary<string, OpponentSeed> Lessons;
+        [DataMember(Name = "quests")] public Dictionary<string, OpponentSeed> Quests;
     }
 
     /// <summary>A CPU's HP and deck (by AI battle target), or a lesson's fixed decks; null ones are the common ones.</summary>
