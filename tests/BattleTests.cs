@@ -135,9 +135,10 @@ namespace Tests
         }
 
         /// <summary>Against a CPU of 3000 HP: a card a turn, each card attacking the CPU once it may.</summary>
-        internal static void WinInTwoTurns()
+        internal static void WinInTwoTurns(System.Action afterTheFirstCard = null)
         {
             Play(1, 101);
+            afterTheFirstCard?.Invoke();
             EndTurn();
             Attack(101, 200);
             Play(2, 102);
@@ -195,7 +196,14 @@ namespace Tests
             Assert.Same(Cards.GetPlayerCard(1), Object.FindObjectOfType<InputController>().FirstSelectable);
             Touch(Cards.GetPlayerCard(2));
             Assert.False(Cards.GetPlayerCard(2).isSelect);
-            WinInTwoTurns();
+            // After the first card the lesson lights the turn end alone: a card is not taken.
+            WinInTwoTurns(() =>
+            {
+                Assert.True(Object.FindObjectOfType<InputController>().TurnEndOnlySelectable);
+                Touch(Cards.GetPlayerCard(2));
+                Touch(Cards.GetPlayerCard(2));
+                Assert.False(Cards.GetPlayerCard(2).isSelect);
+            });
             Game.Until(() => Player.Commands.Resolve("PageUI/BattleResultLessonPage") != null, 60);
             Assert.Equal(10, UserDataRepository.Instance.lessonResult.Items[0].ItemNum);
             Game.Tap("PageUI/BattleResultLessonPage/closeButton");
@@ -253,7 +261,7 @@ namespace Tests
     
 
         [Fact]
-        public void TheMenuOpensTheBattleLogAndAHeldCardShowsItsDetail()
+        public void TheMenuOpensTheBattleLogAndTheSettingsAndAHeldCardShowsItsDetail()
         {
             Start();
             Touch(BattleButton.Get("btn_menu"));
@@ -269,6 +277,13 @@ namespace Tests
             Engine.RunFor(1);
             UnityEngine.Input.Release();
             Game.Until(() => Player.Commands.Resolve("DialogUI/BattleCardDetailDialog") != null);
+
+            // The settings page lies over the board, which takes no input meanwhile.
+            Game.Tap("DialogUI/BattleCardDetailDialog/_close");
+            Touch(BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_settings");
+            Game.Until(() => Player.Commands.Resolve("PageUI/MenuSettingPage") != null);
+            Assert.False(Object.FindObjectOfType<InputController>().CanInput);
         }
 
         internal static string Shown(string path) => Player.Commands.Resolve(path)?.GetComponent<UnityEngine.UI.Text>().text;
@@ -307,6 +322,50 @@ namespace Tests
             Assert.Equal("450", Shown("PageUI/BattleResultStoryPage/levelExpSliderCount"));
             Game.Tap("PageUI/BattleResultStoryPage/_next");
             Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+        }
+
+        [Fact]
+        public void MovesOffTurnAreDroppedAndTheServersRefusalsOfAPlaceAndAnAttackAreShown()
+        {
+            Start();
+            Touch(Cards.GetPlayerCard(1));
+            Touch(Cards.GetPlayerCard(1));
+            Touch(Field(100));
+            Game.Until(() => Message == "そこにはカードを置けません。");
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Play(1, 101);
+
+            Touch(Object.FindObjectOfType<TurnEndButton>());
+            Game.Until(() => !Manager.IsSelfTurn && !Object.FindObjectOfType<BattleApiProvider>().Connecting);
+            var places = Game.Server.Store.Requests.Count(r => r.Contains("command=place"));
+            Drag(Cards.GetPlayerCard(2), Field(102));
+            Idle();
+            Assert.Equal(places, Game.Server.Store.Requests.Count(r => r.Contains("command=place")));
+            Assert.Null(Field(102).card);
+
+            Attack(101, 203);
+            Game.Until(() => Message == "このアニマは今攻撃することができません。");
+        }
+
+        [Fact]
+        public void ATapOnTheOwnTurnCutsTheReplayAndTheDrawShort()
+        {
+            Start();
+            int TurnStartFrames(bool tap)
+            {
+                Touch(Object.FindObjectOfType<TurnEndButton>());
+                Game.Until(() => !Manager.IsSelfTurn);
+                Game.Until(() => Manager.IsSelfTurn);
+                var start = Time.frameCount;
+                // The background: far from every card, slot and button.
+                if (tap) UnityEngine.Input.Press(new Vector3(-9999, -9999, 0));
+                Engine.RunFrames(2);
+                UnityEngine.Input.Release();
+                Idle();
+                return Time.frameCount - start;
+            }
+            var played = TurnStartFrames(false);
+            Assert.True(TurnStartFrames(true) < played / 2);
         }
     }
 }
