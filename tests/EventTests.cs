@@ -143,7 +143,7 @@ namespace Tests
         }
 
         /// <summary>A part of the event status page's UI, by its fields' path (the parts of several events share names).</summary>
-        private static T Part<T>(string path) => (T)path.Split('.').Aggregate((object)Object.FindObjectOfType<MultiEventStatusPage>(),
+        private static T Part<T>(string path) => (T)path.Split('.').Aggregate((object)GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiEventStatusPage").GetComponent<MultiEventStatusPage>(),
             (o, f) => o.GetType().GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(o));
 
         private static void Press(Component button)
@@ -165,7 +165,13 @@ namespace Tests
         [Fact]
         public void TheHalloweenStatusShowsTheCandyAndRankAndItsChocolateRewardIsClaimedOnce()
         {
-            OpenStatus(6, () => (Me.Candy, Me.Choco) = (10000, 4));
+            OpenStatus(6, () =>
+            {
+                (Me.Candy, Me.Choco, Me.Common.Name) = (10000, 4, "Top");
+                Part<GameObject>("halloweenUI.halloweenUIRanking.scroll._itemPrototype").AddComponent<EventHalloweenRankingItem>(); // the row prefab (scene content)
+            });
+            var row = Part<InfiniteScrollEx>("halloweenUI.halloweenUIRanking.scroll").transform.Find("_itemPrototype0");
+            Assert.Equal(new[] { "Top", "1位" }, new[] { "_name", "_ranking" }.Select(f => row.Find(f).GetComponent<Text>().text));
             Assert.Equal(new[] { "10000個", "1位" }, new[] { "candy", "ranking" }.Select(f => Shown(Pages + "MultiEventStatusPage/" + f)));
             int Card() => Me.Cards.FirstOrDefault(c => c.CardId == 15)?.Num ?? 0;
             var (card, get) = (Card(), Part<Button>("halloweenUI.halloweenUIProgress.getReward"));
