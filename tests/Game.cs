@@ -35,6 +35,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_API_URI", Server.ApiUri);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")));
             PlayerPrefs.Reload();
+            PhotonNetwork.Disconnect();
             ObservableClient.headers.Clear();
             Sound.SoundDevice.Playing.Clear();
             before?.Invoke();

@@ -97,6 +97,49 @@ namespace Tests
             Assert.True(Active(Pages + "MultiRankMatchPage"));
         }
     
+        /// <summary>A second player (another device, driven here) and its account on the server.</summary>
+        private static (PhotonPeer, GameServer.Player) Other()
+        {
+            var store = Game.Server.Store;
+            return (new PhotonPeer(), store.BySession(store.Login(store.NewPlayer("")).Auth.SessionId));
+        }
+
+        private static void Say(PhotonPeer peer, string text, PhotonTargets target = PhotonTargets.Others) => peer.RPC("MessageRPC", target, text);
+        private static bool Heard(PhotonPeer peer, string text) => peer.Received.Any(r => (string)r.Args[0] == text);
+
+        /// <summary>
+        /// Starts the rank match queue; the other player joins the room the player opened and speaks as its client does:
+        /// its costume and Prepare on joining, Start once readied. Runs until the Battle scene is loaded.
+        /// </summary>
+        private static (PhotonPeer, GameServer.Player) RankMatched()
+        {
+            OpenRank(0);
+            var (peer, other) = Other();
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => PhotonNetwork.room?.PlayerCount == 1);
+            Assert.True(peer.Join(PhotonNetwork.room.Name));
+            Say(peer, $"CostumePath_{other.Common.LeaderCardId}_Costume/2");
+            Say(peer, "Prepare");
+            Game.Until(() => peer.Received.Count > 0 && Active(Dialogs + "MultiMatchingDialog/_enemyInfo"));
+            Say(peer, "Start_" + other.Common.PlayerId, PhotonTargets.All);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            return (peer, other);
+        }
+
+        [Fact]
+        public void ThePlayerWhoJoinsTheRankQueueRoomIsReadiedAndTheBattleTheMasterCreatesForBothIsLoadedWithItsPendingResult()
+        {
+            var (peer, other) = RankMatched();
+            var common = UserDataRepository.Instance.common;
+            var battle = UserDataRepository.Instance.battleId;
+            Assert.Equal($"Ready_{common.PlayerId}_{common.PartnerId}_{common.LeaderCardId}_{common.GetCostumePath()}", (string)peer.Received[0].Args[0]);
+            Assert.True(Heard(peer, "SceneChange_" + battle) && !PhotonNetwork.room.IsOpen);
+            Assert.Equal(other.Common.PlayerId, UserDataRepository.Instance.battleEnemyPid);
+            Assert.Equal("101/" + battle, PlayerPrefs.GetString("prefix_playerprefs_battle_result"));
+            var b = Game.Server.Store.Battle(other, battle).battle.current;
+            Assert.Equal((BattleType.MATCH_RANK, long.Parse(common.PlayerId)), (b.common.BattleType, b.common.firstUserId));
+        }
+
         [Fact]
         public void TheRoomMatchAsksForAnIdCopiesItAndWaitsInTheRoomOfThatId()
         {

@@ -39,16 +39,17 @@ namespace GameServer
 
         /// <summary>
         /// Makes a battle of the player against the CPU: the player's deck (or the lesson's fixed one)
-        /// against the seed's CPU deck, the player moving first. Also for the story's battle.
+        /// against the seed's CPU deck (or the enemy player's deck in a PvP battle), the player moving first. Also for the story's battle.
         /// </summary>
-        public Board CreateBattle(Player p, BattleType type, int target)
+        public Board CreateBattle(Player p, BattleType type, int target, Player enemy = null)
         {
             var lessons = type == BattleType.CPU_JUN_LESSON || type == BattleType.CPU_TUTORIAL;
             (lessons ? BattleSeed.Lessons : BattleSeed.Cpus).TryGetValue(target.ToString(), out var seed);
             seed ??= new OpponentSeed();
             var b = new Board { Id = Guid.NewGuid().ToString("N"), Type = type, Owner = p, Lesson = target, Master = Master, Seed = seed };
-            b.First = b.NewSide(p.UserId, 100, seed.Deck ?? p.Decks.First(d => d.DeckId == p.Common.DeckId).Decks, BattleSeed.Hp);
-            b.After = b.NewSide(CpuUserId, 200, seed.CpuDeck ?? BattleSeed.CpuDeck, seed.Hp > 0 ? seed.Hp : BattleSeed.Hp);
+            string Deck(Player q) => q.Decks.First(d => d.DeckId == q.Common.DeckId).Decks;
+            b.First = b.NewSide(p.UserId, 100, seed.Deck ?? Deck(p), BattleSeed.Hp);
+            b.After = enemy != null ? b.NewSide(enemy.UserId, 200, Deck(enemy), BattleSeed.Hp) : b.NewSide(CpuUserId, 200, seed.CpuDeck ?? BattleSeed.CpuDeck, seed.Hp > 0 ? seed.Hp : BattleSeed.Hp);
             foreach (var n in new[] { 1, 2, 3, 4, 5, 6, 7 }) { b.Fields[(100 + n).ToString()] = null; b.Fields[(200 + n).ToString()] = null; }
             b.Snapshot = b.Model(b.First.UserId, new List<BattleLogs>());
             for (int i = 0; i < BattleSeed.Hand; i++) { b.Draw(b.First); b.Draw(b.After); }
@@ -60,7 +61,7 @@ namespace GameServer
 
         public BattleResponse Battle(Player p, string id, Func<Board, ResponseBase> command = null)
         {
-            if (!_battles.TryGetValue(id ?? "", out var b) || b.Owner != p)
+            if (!_battles.TryGetValue(id ?? "", out var b) || (b.Owner != p && b.After.UserId != p.UserId))
                 return Api.Error<BattleResponse>(Api.NotFound, "バトルが見つかりません。");
             int from = b.Logs.Count;
             var error = command?.Invoke(b);

@@ -1,8 +1,10 @@
-// Stand-in for the game's server storage: each player's multi battle schedule, rank points and lottery, seeded from data/multi.json.
+// Stand-in for the game's server storage: each player's multi battle schedule, rank points and lottery, seeded from data/multi.json;
+// PvP battles of two players on the battle board.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using Battle;
 
 namespace GameServer
 {
@@ -115,6 +117,11 @@ namespace GameServer
                 BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = new UserRewardItem[0], MultiPlayRewardItems = new UserRewardItem[0],
             } };
         }
+
+        /// <summary>A PvP battle of the player (moving first) against the other player of the match, by player id.</summary>
+        public BattleResponse CreatePvp(Player p, BattleType type, string enemyPid) => ByPlayerId(enemyPid) is Player enemy
+            ? Battle(p, CreateBattle(p, type, 0, enemy).Id)
+            : Api.Error<BattleResponse>(Api.NotFound, "対戦相手が見つかりません。");
 
         /// <summary>Calls a friend to a friend match; only a player in the friend list can be called.</summary>
         public FriendResponse Call(Player p, string pid) => Friends(p).Any(f => f.PlayerId == pid)

@@ -1,4 +1,5 @@
-// Stand-in for Photon PUN classic's PhotonNetwork and rooms: in process, no network, nobody else joins.
+// Stand-in for Photon PUN classic's PhotonNetwork and rooms: in process, no network; in the program nobody else joins
+// (a test's PhotonPeer may, as another device would).
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -31,13 +32,16 @@ public class RoomInfo
     public string Name { get; protected set; }
     [System.Obsolete("Please use Name (updated case for naming).")]
     public string name => Name;
-    public int PlayerCount { get; protected set; }
+    public int PlayerCount { get; internal set; }
 }
 
 public class Room : RoomInfo
 {
     public bool IsOpen { get; set; }
     public int MaxPlayers { get; }
+    /// <summary>The other player in the room, and whether that player opened it (is its master client).</summary>
+    internal PhotonPeer Peer;
+    internal bool PeerIsMaster;
 
     internal Room(string roomName, RoomOptions options)
     {
@@ -53,8 +57,9 @@ public class Room : RoomInfo
 }
 
 /// <summary>
-/// Connecting always succeeds on the next frame. A room lives while the local player is in it (Photon closes
-/// an empty room), so the lobby lists no room and joining by name finds none. The local player is the master.
+/// Connecting always succeeds on the next frame. A room the local player creates lives while that player is in it
+/// (Photon closes an empty room); the lobby lists the open rooms that peers opened, and only those can be joined.
+/// The player who opened a room is its master client.
 /// Callbacks reach every active MonoBehaviour by PUN's message names, on the frame loop.
 /// </summary>
 public static class PhotonNetwork
@@ -71,7 +76,8 @@ public static class PhotonNetwork
     public static bool connectedAndReady => _connected && _pending == 0;
     public static TypedLobby lobby { get; } = new TypedLobby();
     public static Room room { get; private set; }
-    public static bool isMasterClient => room != null;
+    public static bool isMasterClient => room != null && !room.PeerIsMaster;
+    internal static readonly System.Collections.Generic.List<Room> Lobby = new System.Collections.Generic.List<Room>();
 
     public static bool ConnectUsingSettings(string gameVersion)
     {
@@ -86,11 +92,11 @@ public static class PhotonNetwork
         _session++;
         _pending = 0;
         _connected = false;
-        room = null;
+        Leave();
         Engine.Post(() => Send("OnDisconnectedFromPhoton"));
     }
 
-    public static RoomInfo[] GetRoomList() => new RoomInfo[0];
+    public static RoomInfo[] GetRoomList() => Lobby.Where(r => r.IsOpen).ToArray<RoomInfo>();
 
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
@@ -107,16 +113,29 @@ public static class PhotonNetwork
     public static bool JoinRoom(string roomName)
     {
         if (!Ready("JoinRoom")) return false;
-        Later(() => Send("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" }));
+        Later(() =>
+        {
+            var r = Lobby.FirstOrDefault(x => x.Name == roomName && x.IsOpen && x.PlayerCount < x.MaxPlayers);
+            if (r == null) { Send("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" }); return; }
+            r.PlayerCount++;
+            room = r;
+            Send("OnJoinedRoom");
+        });
         return true;
     }
 
     public static bool LeaveRoom()
     {
         if (room == null) { Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one."); return false; }
-        room = null;
+        Leave();
         Later(ToMaster);
         return true;
+    }
+
+    private static void Leave()
+    {
+        if (room != null) room.PlayerCount--;
+        room = null;
     }
 
     private static void ToMaster()

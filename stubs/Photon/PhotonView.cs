@@ -1,4 +1,5 @@
-// Stand-in for Photon PUN classic's PhotonView, Photon.MonoBehaviour and RPCs: an RPC runs locally when its targets include the local player.
+// Stand-in for Photon PUN classic's PhotonView, Photon.MonoBehaviour and RPCs: an RPC runs locally when its targets include
+// the local player, and reaches the room's PhotonPeer when they include it.
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -22,11 +23,20 @@ namespace Photon
 
 public class PhotonView : Photon.MonoBehaviour
 {
-    /// <summary>Others receive nothing (there are none); for the local player the [PunRPC] methods of this object run on the next frame.</summary>
+    /// <summary>Runs on the room's other player (a PhotonPeer, if one is in) and on the local player as the targets say.</summary>
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
-        if (PhotonNetwork.room == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all."); return; }
-        if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered) return;
+        var room = PhotonNetwork.room;
+        if (room == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all."); return; }
+        var others = target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered;
+        var master = target == PhotonTargets.MasterClient;
+        if (!master || room.PeerIsMaster) room.Peer?.Receive(methodName, parameters);
+        if (!others && (!master || !room.PeerIsMaster)) Execute(methodName, parameters);
+    }
+
+    /// <summary>The [PunRPC] methods of this object run on the next frame.</summary>
+    internal void Execute(string methodName, object[] parameters)
+    {
         Engine.Post(() =>
         {
             if (this == null) return;
