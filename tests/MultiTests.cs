@@ -186,6 +186,49 @@ namespace Tests
             Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog") && !Active(Dialogs + "MultiMatchingDialog"));
         }
     
+        /// <summary>A friend (another device, driven here) opens its friend match room for the player, who opens the friend list.</summary>
+        private static (PhotonPeer, GameServer.Player) Invited()
+        {
+            OpenTop();
+            var (peer, friend) = Other();
+            friend.Follows.Add(Me);
+            peer.Open(friend.Common.PlayerId + "_" + Me.Common.PlayerId, new RoomOptions { MaxPlayers = 2 });
+            GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRoomPage/_scroll/_itemPrototype").gameObject.AddComponent<MultiFriendItem>();
+            Game.Tap(Top + "_friend/_button");
+            Game.Until(() => Active(Pages + "MultiRoomPage/_friendContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            return (peer, friend);
+        }
+
+        [Fact]
+        public void AFriendsInviteIsListedAndAcceptedAndThePlayerIsReadiedIntoTheBattleTheFriendCreated()
+        {
+            var (peer, friend) = Invited();
+            var common = UserDataRepository.Instance.common;
+            Assert.True(UserDataRepository.Instance.friends.Single().IsCall);
+            Game.Tap(Pages + "MultiRoomPage/_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Heard(peer, "Prepare") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.True(Heard(peer, $"CostumePath_{common.LeaderCardId}_{common.GetCostumePath()}"));
+            Say(peer, $"Ready_{friend.Common.PlayerId}_1_{friend.Common.LeaderCardId}_Costume/2");
+            Game.Until(() => Heard(peer, "Start_" + common.PlayerId));
+            Assert.Equal(friend.Common.PlayerId, UserDataRepository.Instance.battleEnemyPid);
+            var battle = Game.Server.Store.CreateBattle(friend, BattleType.MATCH_FRIEND, 0, Me).Id;
+            Say(peer, "SceneChange_" + battle, PhotonTargets.All);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Assert.Equal(battle, UserDataRepository.Instance.battleId);
+        }
+
+        [Fact]
+        public void AnInviteWhoseRoomClosedBeforeItIsAcceptedShowsTheMissingRoomDialog()
+        {
+            var (peer, _) = Invited();
+            peer.Leave();
+            Game.Tap(Pages + "MultiRoomPage/_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Active(Dialogs + "MultiMissingRoomDialog") && !Active(Dialogs + "MultiMatchingDialog"));
+            Game.Tap(Dialogs + "MultiMissingRoomDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "MultiMissingRoomDialog"));
+            Assert.Null(PhotonNetwork.room);
+        }
+
         [Fact]
         public void AResultLeftPendingWhenTheAppClosedIsSentOnceByTheHomePageAndCountedOnce()
         {
