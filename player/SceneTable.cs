@@ -285,11 +285,13 @@ namespace Player
                 }
             Button("btn_turnend", "Battle.TurnEndButton", new Vector3(900, 0, 0), "Battle.InputController", "OnTurnEnd");
             Button("btn_menu", "Battle.BattleButton", new Vector3(900, 400, 0), "Battle.BattleDialog", "OpenMenuDialog");
+            Button("emoteButton", "Battle.BattleButton", new Vector3(900, -200, 0), "Battle.BattleDialog", "OpenEmoteDialog");
             var input = Object.FindObjectOfType(Find("Battle.InputController"));
             Set(input, "dialogActiveChecker", dialogs.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             Set(input, "pageActiveChecker", pages.gameObject.AddComponent(Find("Battle.ObjectsActiveChecker")));
             var manager = Object.FindObjectOfType(Find("Battle.BattleManager"));
             Set(manager, "menuButton", BattleButtonNamed("btn_menu"));
+            Set(manager, "emoteButton", BattleButtonNamed("emoteButton").gameObject);
             // The UI and the field are told apart by their cameras' layers.
             foreach (var (name, layer) in new[] { ("uiCamera", 5), ("fieldCamera", 8) })
             {

@@ -116,7 +116,7 @@ namespace Tests
             OpenRank(0);
             var (peer, other) = Other();
             Game.Tap(Pages + "MultiRankMatchPage/_start");
-            Game.Until(() => PhotonNetwork.room?.PlayerCount == 1);
+            Game.Until(() => PhotonNetwork.room?.PlayerCount == 1 && !UIManager.Instance.isUIChangingOrGuarding);
             Assert.True(peer.Join(PhotonNetwork.room.Name));
             Say(peer, $"CostumePath_{other.Common.LeaderCardId}_Costume/2");
             Say(peer, "Prepare");
@@ -138,6 +138,50 @@ namespace Tests
             Assert.Equal("101/" + battle, PlayerPrefs.GetString("prefix_playerprefs_battle_result"));
             var b = Game.Server.Store.Battle(other, battle).battle.current;
             Assert.Equal((BattleType.MATCH_RANK, long.Parse(common.PlayerId)), (b.common.BattleType, b.common.firstUserId));
+        }
+
+        [Fact]
+        public void InARankMatchBattleEmotesPingsAndTheOpponentsTurnReachTheOtherSide()
+        {
+            var (peer, other) = RankMatched();
+            BattleTests.Idle();
+            var manager = BattleTests.Manager.transform;
+            BattleTests.Touch(Battle.BattleButton.Get("emoteButton"));
+            Game.Until(() => Active("DialogUI/BattleEmoteDialog"));
+            // In the dialog's prefab the emote buttons sit in its frame; a button's click selects its emote.
+            var dialog = Object.FindObjectOfType<Battle.EmoteSelectDialog>();
+            foreach (var o in dialog.m_SelectObjTBL) o.transform.SetParent(dialog.m_Frame.transform, false);
+            dialog.m_SelectObjTBL[1].SelectEmote();
+            Game.Until(() => Heard(peer, "EmotePlay_2") && manager.Find("playerEmote").gameObject.activeSelf);
+            PlayerPrefs.SetInt("prefix_playerprefs_emote", 1);
+            Say(peer, "EmotePlay_3");
+            Game.Until(() => manager.Find("enemyEmote").gameObject.activeSelf);
+
+            Say(peer, "HandshakePing");
+            Game.Until(() => Heard(peer, "HandshakePong"));
+            Game.Until(() => Heard(peer, "HandshakePing"), 12);
+
+            BattleTests.Touch(Object.FindObjectOfType<Battle.TurnEndButton>());
+            Game.Until(() => Heard(peer, "TurnEndPing"));
+            Say(peer, "TurnEndPong");
+            var store = Game.Server.Store;
+            store.Battle(other, UserDataRepository.Instance.battleId, b => b.TurnEnd(b.Of(other.UserId)));
+            Say(peer, "TurnEndPing");
+            Game.Until(() => Heard(peer, "TurnEndPong"));
+            BattleTests.Idle();
+            Assert.Equal(3, BattleTests.Manager.CurrentTurn);
+        }
+
+        [Fact]
+        public void APlayerWhoseConnectionDropsInAMultiBattleIsToldOfTheLossAndHomeReportsTheBattle()
+        {
+            RankMatched();
+            BattleTests.Idle();
+            var battle = UserDataRepository.Instance.battleId;
+            PhotonNetwork.Disconnect();
+            Game.Until(() => BattleTests.Message == "この端末の通信が切断したため\nバトルに敗北しました。", 10);
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home" && Requests("multibattle/rankmatch/battle_result/101/" + battle) == 1);
         }
 
         [Fact]
