@@ -202,6 +202,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ARoomMatchJoinsTheOpenRoomOfTheSameIdAndGreetsItsMaster()
+        {
+            OpenTop();
+            var (peer, other) = Other();
+            peer.Open("8642" + other.Common.PlayerId, new RoomOptions { MaxPlayers = 2 });
+            Game.Tap(Top + "_room/_button");
+            Game.Until(() => Active(Pages + "MultiRoomPage/_roomContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            Commands.Text(Pages + "MultiRoomPage/_roomId", "8642");
+            Game.Tap(Pages + "MultiRoomPage/_start");
+            Game.Until(() => Heard(peer, "Prepare"));
+            Assert.True(PhotonNetwork.room == peer.Room && !PhotonNetwork.isMasterClient);
+        }
+
+        [Fact]
         public void AFriendMatchListsTheFollowersFromLevel5AndAnInviteCallsTheFriendAndWaitsToItsTimeout()
         {
             GameServer.Player friend = null;
