@@ -185,6 +185,40 @@ namespace Tests
         }
 
         [Fact]
+        public void TheRankQueueJoinsARankedRoomOfANearTierAndPassesAFarOne()
+        {
+            OpenRank(0);
+            PhotonPeer Ranked(int tier)
+            {
+                var (peer, _) = Other();
+                peer.Open("tier" + tier, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { "match_type", "ranked" }, { "tier", tier } } });
+                return peer;
+            }
+            var (far, near) = (Ranked(9), Ranked(2));
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => Heard(near, "Prepare"));
+            Assert.True(PhotonNetwork.room == near.Room && !PhotonNetwork.isMasterClient && far.Received.Count == 0);
+            far.Leave();
+            near.Leave();
+        }
+
+        [Fact]
+        public void AnOpponentWhoseTurnRunsOutLosesByTimeoutAndTheWinIsCounted()
+        {
+            var (peer, other) = RankMatched();
+            BattleTests.Idle();
+            var battle = UserDataRepository.Instance.battleId;
+            BattleTests.Touch(Object.FindObjectOfType<Battle.TurnEndButton>());
+            Game.Until(() => Heard(peer, "TurnEndPing"));
+            // The other device is silent; the server's clock is real time, so its turn is dated back by the thinking time.
+            Game.Server.Store.Battle(other, battle, b => { b.TurnStarted = b.TurnStarted.AddSeconds(-GameServer.Store.ThinkingTime); return null; });
+            Game.Until(() => BattleTests.Message == "対戦相手の通信が切断されたことにより勝利しました。", 80);
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Game.Until(() => Requests("multibattle/rankmatch/battle_result/101/" + battle) == 1);
+            Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
+        }
+
+        [Fact]
         public void TheRoomMatchAsksForAnIdCopiesItAndWaitsInTheRoomOfThatId()
         {
             OpenTop();

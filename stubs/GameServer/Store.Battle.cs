@@ -61,7 +61,7 @@ namespace GameServer
 
         public BattleResponse Battle(Player p, string id, Func<Board, ResponseBase> command = null)
         {
-            if (!_battles.TryGetValue(id ?? "", out var b) || (b.Owner != p && b.After.UserId != p.UserId))
+            if (!_battles.TryGetValue(id ?? "", out var b) || !b.Plays(p))
                 return Api.Error<BattleResponse>(Api.NotFound, "バトルが見つかりません。");
             int from = b.Logs.Count;
             var error = command?.Invoke(b);
@@ -113,6 +113,7 @@ namespace GameServer
                 return new CardStatus { userId = userId, selectId = _nextSelectId++, cardId = cardId, cost = master?.Cost ?? 0, power = master?.Power ?? 0 };
             }
 
+            public bool Plays(Player p) => Owner == p || After.UserId == p.UserId;
             public Side Of(long userId) => First.UserId == userId ? First : After;
             public Side Other(Side s) => s == First ? After : First;
             private Side SideAt(int place) => place / 100 == 1 ? First : After;

@@ -95,7 +95,7 @@ namespace GameServer
         /// </summary>
         public MultiBattleRankMatchResultResponse RankResult(Player p, int eventId, string battleId)
         {
-            if (!_battles.TryGetValue(battleId, out var b) || b.Owner != p)
+            if (!_battles.TryGetValue(battleId, out var b) || !b.Plays(p))
                 return Api.Error<MultiBattleRankMatchResultResponse>(Api.NotFound, "バトルが見つかりません。");
             var s = RankStatus(p, eventId).Status;
             if (s == null) return Api.Error<MultiBattleRankMatchResultResponse>(Api.PeriodEnded, "開催期間が終了しました。");
