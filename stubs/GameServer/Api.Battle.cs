@@ -1,4 +1,4 @@
-// Stand-in for the game server's battle API: creating a battle against the CPU, its commands, closing it, and the lesson result.
+// Stand-in for the game server's battle API: creating a battle against the CPU (or, by player id, another player), its commands, closing it, and the lesson result.
 using System;
 using Battle;
 using Microsoft.AspNetCore.Http;

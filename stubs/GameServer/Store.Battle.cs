@@ -52,6 +52,7 @@ namespace GameServer
             b.After = enemy != null ? b.NewSide(enemy.UserId, 200, Deck(enemy), BattleSeed.Hp) : b.NewSide(CpuUserId, 200, seed.CpuDeck ?? BattleSeed.CpuDeck, seed.Hp > 0 ? seed.Hp : BattleSeed.Hp);
             foreach (var n in new[] { 1, 2, 3, 4, 5, 6, 7 }) { b.Fields[(100 + n).ToString()] = null; b.Fields[(200 + n).ToString()] = null; }
             b.Snapshot = b.Model(b.First.UserId, new List<BattleLogs>());
+            b.AfterSnapshot = b.Model(b.After.UserId, new List<BattleLogs>());
             for (int i = 0; i < BattleSeed.Hand; i++) { b.Draw(b.First); b.Draw(b.After); }
             b.StartTurn(b.First);
             if (seed.Logs != null) b.Logs.AddRange(seed.Logs);
@@ -95,7 +96,7 @@ namespace GameServer
             public bool Over;
             public BattleVictoryReason Reason;
             public DateTime TurnStarted;
-            public BattleModel Snapshot;
+            public BattleModel Snapshot, AfterSnapshot;
             public readonly Dictionary<string, CardStatus> Fields = new Dictionary<string, CardStatus>();
             public readonly List<BattleLogs> Logs = new List<BattleLogs>();
             private long _nextSelectId = 1;
@@ -282,7 +283,7 @@ namespace GameServer
             /// <summary>The state now, with the logs from the index on (all of them for a refresh), and the state the board is built from.</summary>
             public BattleResponse Answer(long self, int from) => new BattleResponse
             {
-                battle = new BattleResponse.BattleData { current = Model(self, Logs.Skip(from).ToList()), snapshot = Snapshot },
+                battle = new BattleResponse.BattleData { current = Model(self, Logs.Skip(from).ToList()), snapshot = self == After.UserId ? AfterSnapshot : Snapshot },
             };
         }
 
