@@ -135,9 +135,10 @@ namespace Tests
         }
 
         /// <summary>Against a CPU of 3000 HP: a card a turn, each card attacking the CPU once it may.</summary>
-        internal static void WinInTwoTurns()
+        internal static void WinInTwoTurns(System.Action afterTheFirstCard = null)
         {
             Play(1, 101);
+            afterTheFirstCard?.Invoke();
             EndTurn();
             Attack(101, 200);
             Play(2, 102);
@@ -195,7 +196,14 @@ namespace Tests
             Assert.Same(Cards.GetPlayerCard(1), Object.FindObjectOfType<InputController>().FirstSelectable);
             Touch(Cards.GetPlayerCard(2));
             Assert.False(Cards.GetPlayerCard(2).isSelect);
-            WinInTwoTurns();
+            // After the first card the lesson lights the turn end alone: a card is not taken.
+            WinInTwoTurns(() =>
+            {
+                Assert.True(Object.FindObjectOfType<InputController>().TurnEndOnlySelectable);
+                Touch(Cards.GetPlayerCard(2));
+                Touch(Cards.GetPlayerCard(2));
+                Assert.False(Cards.GetPlayerCard(2).isSelect);
+            });
             Game.Until(() => Player.Commands.Resolve("PageUI/BattleResultLessonPage") != null, 60);
             Assert.Equal(10, UserDataRepository.Instance.lessonResult.Items[0].ItemNum);
             Game.Tap("PageUI/BattleResultLessonPage/closeButton");
@@ -253,7 +261,7 @@ namespace Tests
     
 
         [Fact]
-        public void TheMenuOpensTheBattleLogAndAHeldCardShowsItsDetail()
+        public void TheMenuOpensTheBattleLogAndTheSettingsAndAHeldCardShowsItsDetail()
         {
             Start();
             Touch(BattleButton.Get("btn_menu"));
@@ -269,6 +277,95 @@ namespace Tests
             Engine.RunFor(1);
             UnityEngine.Input.Release();
             Game.Until(() => Player.Commands.Resolve("DialogUI/BattleCardDetailDialog") != null);
+
+            // The settings page lies over the board, which takes no input meanwhile.
+            Game.Tap("DialogUI/BattleCardDetailDialog/_close");
+            Touch(BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_settings");
+            Game.Until(() => Player.Commands.Resolve("PageUI/MenuSettingPage") != null);
+            Assert.False(Object.FindObjectOfType<InputController>().CanInput);
+        }
+
+        internal static string Shown(string path) => Player.Commands.Resolve(path)?.GetComponent<UnityEngine.UI.Text>().text;
+
+        /// <summary>On Home at this exp, starts the story's quest and its battle as the Adventure scene does, and loads the scene.</summary>
+        internal static void StartStory(int questId, int exp)
+        {
+            Game.Home(10, before: () => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]).Common.Exp = exp);
+            var quests = ObservableClient.Get<QuestResponse>("story/main");
+            Game.Run(quests);
+            UserDataRepository.Instance.SetQuestData(quests.Result.Quests.First(q => q.QuestId == questId));
+            var start = ObservableClient.Get<QuestStartResponse>("story/start/main/" + questId);
+            Game.Run(start);
+            UserDataRepository.Instance.token = start.Result.Quests.Token;
+            var battle = ObservableClient.Get<StoryProgressResponse>($"story/progress/{start.Result.Quests.Token}/1");
+            Game.Run(battle);
+            UserDataRepository.Instance.battleId = battle.Result.Story.BattleId;
+            UserDataRepository.Instance.mustPlayEndAdv = true;
+            SceneManager.LoadScene("Battle");
+            Game.Until(() => Object.FindObjectOfType<BattleManager>() != null);
+            Idle();
+        }
+
+        [Fact]
+        public void AStoryBattleWonShowsItsRewardAndLevelUpAndGoesOnToTheEndScenario()
+        {
+            StartStory(1, 350);
+            var battle = UserDataRepository.Instance.battleId;
+            WinInTwoTurns();
+            Game.Until(() => Shown("PageUI/BattleResultStoryPage/rewardName") == "ゴールド\u3000×1000", 60);
+            Assert.Contains(Game.Server.Store.Requests, r => r.StartsWith("GET /api/battle/close/" + battle));
+            // From level 4 to 5: the level-up page, then the story page again at the new level.
+            Game.Until(() => Player.Commands.Resolve("PageUI/BattleResultLevelupPage") != null);
+            Game.Tap("PageUI/BattleResultLevelupPage/_next");
+            Game.Until(() => Shown("PageUI/BattleResultStoryPage/level") == "5");
+            Assert.Equal("450", Shown("PageUI/BattleResultStoryPage/levelExpSliderCount"));
+            Game.Tap("PageUI/BattleResultStoryPage/_next");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
+        }
+
+        [Fact]
+        public void MovesOffTurnAreDroppedAndTheServersRefusalsOfAPlaceAndAnAttackAreShown()
+        {
+            Start();
+            Touch(Cards.GetPlayerCard(1));
+            Touch(Cards.GetPlayerCard(1));
+            Touch(Field(100));
+            Game.Until(() => Message == "そこにはカードを置けません。");
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Play(1, 101);
+
+            Touch(Object.FindObjectOfType<TurnEndButton>());
+            Game.Until(() => !Manager.IsSelfTurn && !Object.FindObjectOfType<BattleApiProvider>().Connecting);
+            var places = Game.Server.Store.Requests.Count(r => r.Contains("command=place"));
+            Drag(Cards.GetPlayerCard(2), Field(102));
+            Idle();
+            Assert.Equal(places, Game.Server.Store.Requests.Count(r => r.Contains("command=place")));
+            Assert.Null(Field(102).card);
+
+            Attack(101, 203);
+            Game.Until(() => Message == "このアニマは今攻撃することができません。");
+        }
+
+        [Fact]
+        public void ATapOnTheOwnTurnCutsTheReplayAndTheDrawShort()
+        {
+            Start();
+            int TurnStartFrames(bool tap)
+            {
+                Touch(Object.FindObjectOfType<TurnEndButton>());
+                Game.Until(() => !Manager.IsSelfTurn);
+                Game.Until(() => Manager.IsSelfTurn);
+                var start = Time.frameCount;
+                // The background: far from every card, slot and button.
+                if (tap) UnityEngine.Input.Press(new Vector3(-9999, -9999, 0));
+                Engine.RunFrames(2);
+                UnityEngine.Input.Release();
+                Idle();
+                return Time.frameCount - start;
+            }
+            var played = TurnStartFrames(false);
+            Assert.True(TurnStartFrames(true) < played / 2);
         }
     }
 }
