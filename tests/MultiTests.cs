@@ -97,6 +97,127 @@ namespace Tests
             Assert.True(Active(Pages + "MultiRankMatchPage"));
         }
     
+        /// <summary>A second player (another device, driven here) and its account on the server.</summary>
+        private static (PhotonPeer, GameServer.Player) Other()
+        {
+            var store = Game.Server.Store;
+            return (new PhotonPeer(), store.BySession(store.Login(store.NewPlayer("")).Auth.SessionId));
+        }
+
+        private static void Say(PhotonPeer peer, string text, PhotonTargets target = PhotonTargets.Others) => peer.RPC("MessageRPC", target, text);
+        private static bool Heard(PhotonPeer peer, string text) => peer.Received.Any(r => (string)r.Args[0] == text);
+
+        /// <summary>
+        /// Starts the rank match queue; the other player joins the room the player opened and speaks as its client does:
+        /// its costume and Prepare on joining, Start once readied. Runs until the Battle scene is loaded.
+        /// </summary>
+        private static (PhotonPeer, GameServer.Player) RankMatched()
+        {
+            OpenRank(0);
+            var (peer, other) = Other();
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => PhotonNetwork.room?.PlayerCount == 1 && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.True(peer.Join(PhotonNetwork.room.Name));
+            Say(peer, $"CostumePath_{other.Common.LeaderCardId}_Costume/2");
+            Say(peer, "Prepare");
+            Game.Until(() => peer.Received.Count > 0 && Active(Dialogs + "MultiMatchingDialog/_enemyInfo"));
+            Say(peer, "Start_" + other.Common.PlayerId, PhotonTargets.All);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            return (peer, other);
+        }
+
+        [Fact]
+        public void ThePlayerWhoJoinsTheRankQueueRoomIsReadiedAndTheBattleTheMasterCreatesForBothIsLoadedWithItsPendingResult()
+        {
+            var (peer, other) = RankMatched();
+            var common = UserDataRepository.Instance.common;
+            var battle = UserDataRepository.Instance.battleId;
+            Assert.Equal($"Ready_{common.PlayerId}_{common.PartnerId}_{common.LeaderCardId}_{common.GetCostumePath()}", (string)peer.Received[0].Args[0]);
+            Assert.True(Heard(peer, "SceneChange_" + battle) && !PhotonNetwork.room.IsOpen);
+            Assert.Equal(other.Common.PlayerId, UserDataRepository.Instance.battleEnemyPid);
+            Assert.Equal("101/" + battle, PlayerPrefs.GetString("prefix_playerprefs_battle_result"));
+            var b = Game.Server.Store.Battle(other, battle).battle.current;
+            Assert.Equal((BattleType.MATCH_RANK, long.Parse(common.PlayerId)), (b.common.BattleType, b.common.firstUserId));
+        }
+
+        [Fact]
+        public void InARankMatchBattleEmotesPingsAndTheOpponentsTurnReachTheOtherSide()
+        {
+            var (peer, other) = RankMatched();
+            BattleTests.Idle();
+            var manager = BattleTests.Manager.transform;
+            BattleTests.Touch(Battle.BattleButton.Get("emoteButton"));
+            Game.Until(() => Active("DialogUI/BattleEmoteDialog"));
+            // In the dialog's prefab the emote buttons sit in its frame; a button's click selects its emote.
+            var dialog = Object.FindObjectOfType<Battle.EmoteSelectDialog>();
+            foreach (var o in dialog.m_SelectObjTBL) o.transform.SetParent(dialog.m_Frame.transform, false);
+            dialog.m_SelectObjTBL[1].SelectEmote();
+            Game.Until(() => Heard(peer, "EmotePlay_2") && manager.Find("playerEmote").gameObject.activeSelf);
+            PlayerPrefs.SetInt("prefix_playerprefs_emote", 1);
+            Say(peer, "EmotePlay_3");
+            Game.Until(() => manager.Find("enemyEmote").gameObject.activeSelf);
+
+            Say(peer, "HandshakePing");
+            Game.Until(() => Heard(peer, "HandshakePong"));
+            Game.Until(() => Heard(peer, "HandshakePing"), 12);
+
+            BattleTests.Touch(Object.FindObjectOfType<Battle.TurnEndButton>());
+            Game.Until(() => Heard(peer, "TurnEndPing"));
+            Say(peer, "TurnEndPong");
+            var store = Game.Server.Store;
+            store.Battle(other, UserDataRepository.Instance.battleId, b => b.TurnEnd(b.Of(other.UserId)));
+            Say(peer, "TurnEndPing");
+            Game.Until(() => Heard(peer, "TurnEndPong"));
+            BattleTests.Idle();
+            Assert.Equal(3, BattleTests.Manager.CurrentTurn);
+        }
+
+        [Fact]
+        public void APlayerWhoseConnectionDropsInAMultiBattleIsToldOfTheLossAndHomeReportsTheBattle()
+        {
+            RankMatched();
+            BattleTests.Idle();
+            var battle = UserDataRepository.Instance.battleId;
+            PhotonNetwork.Disconnect();
+            Game.Until(() => BattleTests.Message == "この端末の通信が切断したため\nバトルに敗北しました。", 10);
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home" && Requests("multibattle/rankmatch/battle_result/101/" + battle) == 1);
+        }
+
+        [Fact]
+        public void TheRankQueueJoinsARankedRoomOfANearTierAndPassesAFarOne()
+        {
+            OpenRank(0);
+            PhotonPeer Ranked(int tier)
+            {
+                var (peer, _) = Other();
+                peer.Open("tier" + tier, new RoomOptions { MaxPlayers = 2, CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { "match_type", "ranked" }, { "tier", tier } } });
+                return peer;
+            }
+            var (far, near) = (Ranked(9), Ranked(2));
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => Heard(near, "Prepare"));
+            Assert.True(PhotonNetwork.room == near.Room && !PhotonNetwork.isMasterClient && far.Received.Count == 0);
+            far.Leave();
+            near.Leave();
+        }
+
+        [Fact]
+        public void AnOpponentWhoseTurnRunsOutLosesByTimeoutAndTheWinIsCounted()
+        {
+            var (peer, other) = RankMatched();
+            BattleTests.Idle();
+            var battle = UserDataRepository.Instance.battleId;
+            BattleTests.Touch(Object.FindObjectOfType<Battle.TurnEndButton>());
+            Game.Until(() => Heard(peer, "TurnEndPing"));
+            // The other device is silent; the server's clock is real time, so its turn is dated back by the thinking time.
+            Game.Server.Store.Battle(other, battle, b => { b.TurnStarted = b.TurnStarted.AddSeconds(-GameServer.Store.ThinkingTime); return null; });
+            Game.Until(() => BattleTests.Message == "対戦相手の通信が切断されたことにより勝利しました。", 80);
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Game.Until(() => Requests("multibattle/rankmatch/battle_result/101/" + battle) == 1);
+            Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
+        }
+
         [Fact]
         public void TheRoomMatchAsksForAnIdCopiesItAndWaitsInTheRoomOfThatId()
         {
@@ -112,6 +233,20 @@ namespace Tests
             Assert.Equal("4321", UniClipboard.text);
             Game.Tap(room + "_start");
             Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name.StartsWith("4321") == true);
+        }
+
+        [Fact]
+        public void ARoomMatchJoinsTheOpenRoomOfTheSameIdAndGreetsItsMaster()
+        {
+            OpenTop();
+            var (peer, other) = Other();
+            peer.Open("8642" + other.Common.PlayerId, new RoomOptions { MaxPlayers = 2 });
+            Game.Tap(Top + "_room/_button");
+            Game.Until(() => Active(Pages + "MultiRoomPage/_roomContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            Commands.Text(Pages + "MultiRoomPage/_roomId", "8642");
+            Game.Tap(Pages + "MultiRoomPage/_start");
+            Game.Until(() => Heard(peer, "Prepare"));
+            Assert.True(PhotonNetwork.room == peer.Room && !PhotonNetwork.isMasterClient);
         }
 
         [Fact]
@@ -143,6 +278,49 @@ namespace Tests
             Game.Until(() => !Active(Dialogs + "MultiTimeoutDialog") && !Active(Dialogs + "MultiMatchingDialog"));
         }
     
+        /// <summary>A friend (another device, driven here) opens its friend match room for the player, who opens the friend list.</summary>
+        private static (PhotonPeer, GameServer.Player) Invited()
+        {
+            OpenTop();
+            var (peer, friend) = Other();
+            friend.Follows.Add(Me);
+            peer.Open(friend.Common.PlayerId + "_" + Me.Common.PlayerId, new RoomOptions { MaxPlayers = 2 });
+            GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRoomPage/_scroll/_itemPrototype").gameObject.AddComponent<MultiFriendItem>();
+            Game.Tap(Top + "_friend/_button");
+            Game.Until(() => Active(Pages + "MultiRoomPage/_friendContent") && !UIManager.Instance.isUIChangingOrGuarding);
+            return (peer, friend);
+        }
+
+        [Fact]
+        public void AFriendsInviteIsListedAndAcceptedAndThePlayerIsReadiedIntoTheBattleTheFriendCreated()
+        {
+            var (peer, friend) = Invited();
+            var common = UserDataRepository.Instance.common;
+            Assert.True(UserDataRepository.Instance.friends.Single().IsCall);
+            Game.Tap(Pages + "MultiRoomPage/_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Heard(peer, "Prepare") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.True(Heard(peer, $"CostumePath_{common.LeaderCardId}_{common.GetCostumePath()}"));
+            Say(peer, $"Ready_{friend.Common.PlayerId}_1_{friend.Common.LeaderCardId}_Costume/2");
+            Game.Until(() => Heard(peer, "Start_" + common.PlayerId));
+            Assert.Equal(friend.Common.PlayerId, UserDataRepository.Instance.battleEnemyPid);
+            var battle = Game.Server.Store.CreateBattle(friend, BattleType.MATCH_FRIEND, 0, Me).Id;
+            Say(peer, "SceneChange_" + battle, PhotonTargets.All);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Assert.Equal(battle, UserDataRepository.Instance.battleId);
+        }
+
+        [Fact]
+        public void AnInviteWhoseRoomClosedBeforeItIsAcceptedShowsTheMissingRoomDialog()
+        {
+            var (peer, _) = Invited();
+            peer.Leave();
+            Game.Tap(Pages + "MultiRoomPage/_scroll/_itemPrototype0/_submit");
+            Game.Until(() => Active(Dialogs + "MultiMissingRoomDialog") && !Active(Dialogs + "MultiMatchingDialog"));
+            Game.Tap(Dialogs + "MultiMissingRoomDialog/_cancel");
+            Game.Until(() => !Active(Dialogs + "MultiMissingRoomDialog"));
+            Assert.Null(PhotonNetwork.room);
+        }
+
         [Fact]
         public void AResultLeftPendingWhenTheAppClosedIsSentOnceByTheHomePageAndCountedOnce()
         {
