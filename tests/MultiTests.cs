@@ -16,7 +16,7 @@ namespace Tests
         private static string Shown(string path) => Commands.Resolve(path)?.GetComponent<Text>().text;
 
         /// <summary>The logged-in player as the server stand-in keeps them.</summary>
-        private static GameServer.Player Me => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
+        internal static GameServer.Player Me => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
 
         /// <summary>Loads Home at this player level's experience and taps the multi button.</summary>
         private static void OpenTop(int exp = 400)
@@ -53,7 +53,7 @@ namespace Tests
         }
     
         /// <summary>Opens the rank match page from the top with the rank match alone on the schedule and this lottery.</summary>
-        private static void OpenRank(int aiId, int eventType = 1)
+        internal static void OpenRank(int aiId, int eventType = 1)
         {
             Game.Home(before: () =>
             {

@@ -25,6 +25,7 @@ namespace GameServer
     public sealed partial class Player
     {
         public long UserId => long.Parse(Common.PlayerId);
+        public readonly HashSet<string> CampaignBattles = new HashSet<string>();
     }
 
     public sealed partial class Store
@@ -68,6 +69,19 @@ namespace GameServer
             // A lesson's scripted logs that follow the player's n-th command.
             if (command != null && b.Seed.Steps != null && b.Seed.Steps.TryGetValue((++b.Commands).ToString(), out var step)) b.Logs.AddRange(step);
             return b.Answer(p.UserId, command == null ? 0 : from);
+        }
+
+        /// <summary>
+        /// The multi battle campaign: the seed's reward for each of the player's first rank match results, as many as it
+        /// gives (a result asked again shows its reward again); rest is how many remain.
+        /// </summary>
+        public UserRewardItem[] Campaign(Player p, string battleId, out int rest)
+        {
+            var c = BattleSeed.Campaign;
+            if (c == null) { rest = 0; return new UserRewardItem[0]; }
+            if (p.CampaignBattles.Count < c.Times && p.CampaignBattles.Add(battleId)) Grant(p, c.Reward);
+            rest = c.Times - p.CampaignBattles.Count;
+            return p.CampaignBattles.Contains(battleId) ? new[] { c.Reward } : new UserRewardItem[0];
         }
 
         public LessonResultResponse LessonResult(Player p, int lessonId) =>
@@ -288,7 +302,7 @@ namespace GameServer
         public const int ThinkingTime = 60;
     }
 
-    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards.</summary>
+    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards; the multi campaign.</summary>
     public sealed class BattleSeed
     {
         [DataMember(Name = "hp")] public int Hp;
@@ -297,6 +311,14 @@ namespace GameServer
         [DataMember(Name = "cpus")] public Dictionary<string, OpponentSeed> Cpus;
         [DataMember(Name = "lessons")] public Dictionary<string, OpponentSeed> Lessons;
         [DataMember(Name = "quests")] public Dictionary<string, OpponentSeed> Quests;
+        [DataMember(Name = "campaign")] public CampaignSeed Campaign;
+    }
+
+    /// <summary>A campaign's reward for a rank match result, and for how many results.</summary>
+    public sealed class CampaignSeed
+    {
+        [DataMember(Name = "reward")] public UserRewardItem Reward;
+        [DataMember(Name = "times")] public int Times;
     }
 
     /// <summary>A CPU's HP and deck (by AI battle target), or a lesson's fixed decks; null ones are the common ones.</summary>

@@ -112,7 +112,7 @@ namespace GameServer
             }
             return new MultiBattleRankMatchResultResponse { RankMatchResult = new MultiBattleRankMatchResultModel
             {
-                BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = new UserRewardItem[0], MultiPlayRewardItems = new UserRewardItem[0],
+                BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = Campaign(p, battleId, out var rest), MultiStartRewardRest = rest, MultiPlayRewardItems = new UserRewardItem[0],
             } };
         }
 
