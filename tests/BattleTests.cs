@@ -374,6 +374,7 @@ namespace Tests
             MultiTests.OpenRank(3);
             var store = Game.Server.Store;
             var enemy = store.BySession(store.Login(store.NewPlayer("")).Auth.SessionId);
+            MultiTests.Me.CampaignRest = 3;
             Game.Tap("PageUICanvas/PageUI/MultiRankMatchPage/_start");
             Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
             Idle();

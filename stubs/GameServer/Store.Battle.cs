@@ -25,6 +25,8 @@ namespace GameServer
     public sealed partial class Player
     {
         public long UserId => long.Parse(Common.PlayerId);
+        // The rank match results still rewarded by the multi campaign (none unless the player is in one), and those that were.
+        public int CampaignRest;
         public readonly HashSet<string> CampaignBattles = new HashSet<string>();
     }
 
@@ -72,16 +74,18 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The multi battle campaign: the seed's reward for each of the player's first rank match results, as many as it
-        /// gives (a result asked again shows its reward again); rest is how many remain.
+        /// The multi battle campaign: while the player has campaign rewards left, each new rank match result gives the
+        /// seed's reward (a result asked again shows it again); rest is how many remain.
         /// </summary>
         public UserRewardItem[] Campaign(Player p, string battleId, out int rest)
         {
-            var c = BattleSeed.Campaign;
-            if (c == null) { rest = 0; return new UserRewardItem[0]; }
-            if (p.CampaignBattles.Count < c.Times && p.CampaignBattles.Add(battleId)) Grant(p, c.Reward);
-            rest = c.Times - p.CampaignBattles.Count;
-            return p.CampaignBattles.Contains(battleId) ? new[] { c.Reward } : new UserRewardItem[0];
+            if (p.CampaignRest > 0 && p.CampaignBattles.Add(battleId))
+            {
+                p.CampaignRest--;
+                Grant(p, BattleSeed.CampaignReward);
+            }
+            rest = p.CampaignRest;
+            return p.CampaignBattles.Contains(battleId) ? new[] { BattleSeed.CampaignReward } : new UserRewardItem[0];
         }
 
         public LessonResultResponse LessonResult(Player p, int lessonId) =>
@@ -302,7 +306,7 @@ namespace GameServer
         public const int ThinkingTime = 60;
     }
 
-    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards; the multi campaign.</summary>
+    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards; the multi campaign's reward.</summary>
     public sealed class BattleSeed
     {
         [DataMember(Name = "hp")] public int Hp;
@@ -311,14 +315,7 @@ namespace GameServer
         [DataMember(Name = "cpus")] public Dictionary<string, OpponentSeed> Cpus;
         [DataMember(Name = "lessons")] public Dictionary<string, OpponentSeed> Lessons;
         [DataMember(Name = "quests")] public Dictionary<string, OpponentSeed> Quests;
-        [DataMember(Name = "campaign")] public CampaignSeed Campaign;
-    }
-
-    /// <summary>A campaign's reward for a rank match result, and for how many results.</summary>
-    public sealed class CampaignSeed
-    {
-        [DataMember(Name = "reward")] public UserRewardItem Reward;
-        [DataMember(Name = "times")] public int Times;
+        [DataMember(Name = "campaign_reward")] public UserRewardItem CampaignReward;
     }
 
     /// <summary>A CPU's HP and deck (by AI battle target), or a lesson's fixed decks; null ones are the common ones.</summary>
