@@ -25,6 +25,9 @@ namespace GameServer
     public sealed partial class Player
     {
         public long UserId => long.Parse(Common.PlayerId);
+        // The rank match results still rewarded by the multi campaign (none unless the player is in one), and those that were.
+        public int CampaignRest;
+        public readonly HashSet<string> CampaignBattles = new HashSet<string>();
     }
 
     public sealed partial class Store
@@ -70,6 +73,21 @@ namespace GameServer
             // A lesson's scripted logs that follow the player's n-th command.
             if (command != null && b.Seed.Steps != null && b.Seed.Steps.TryGetValue((++b.Commands).ToString(), out var step)) b.Logs.AddRange(step);
             return b.Answer(p.UserId, command == null ? 0 : from);
+        }
+
+        /// <summary>
+        /// The multi battle campaign: while the player has campaign rewards left, each new rank match result gives the
+        /// seed's reward (a result asked again shows it again); rest is how many remain.
+        /// </summary>
+        public UserRewardItem[] Campaign(Player p, string battleId, out int rest)
+        {
+            if (p.CampaignRest > 0 && p.CampaignBattles.Add(battleId))
+            {
+                p.CampaignRest--;
+                Grant(p, BattleSeed.CampaignReward);
+            }
+            rest = p.CampaignRest;
+            return p.CampaignBattles.Contains(battleId) ? new[] { BattleSeed.CampaignReward } : new UserRewardItem[0];
         }
 
         public LessonResultResponse LessonResult(Player p, int lessonId) =>
@@ -291,7 +309,7 @@ namespace GameServer
         public const int ThinkingTime = 60;
     }
 
-    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards.</summary>
+    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards; the multi campaign's reward.</summary>
     public sealed class BattleSeed
     {
         [DataMember(Name = "hp")] public int Hp;
@@ -300,6 +318,7 @@ namespace GameServer
         [DataMember(Name = "cpus")] public Dictionary<string, OpponentSeed> Cpus;
         [DataMember(Name = "lessons")] public Dictionary<string, OpponentSeed> Lessons;
         [DataMember(Name = "quests")] public Dictionary<string, OpponentSeed> Quests;
+        [DataMember(Name = "campaign_reward")] public UserRewardItem CampaignReward;
     }
 
     /// <summary>A CPU's HP and deck (by AI battle target), or a lesson's fixed decks; null ones are the common ones.</summary>
