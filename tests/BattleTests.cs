@@ -367,29 +367,5 @@ namespace Tests
             var played = TurnStartFrames(false);
             Assert.True(TurnStartFrames(true) < played / 2);
         }
-
-        [Fact]
-        public void ARankMatchWonAgainstAPlayerShowsItsCampaignRewardAndOffersToFollowTheOpponent()
-        {
-            MultiTests.OpenRank(3);
-            var store = Game.Server.Store;
-            var enemy = store.BySession(store.Login(store.NewPlayer("")).Auth.SessionId);
-            MultiTests.Me.CampaignRest = 3;
-            Game.Tap("PageUICanvas/PageUI/MultiRankMatchPage/_start");
-            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
-            Idle();
-            // As after a match against a player: the opponent's id, and no CPU.
-            UserDataRepository.Instance.isRankMatchCPU = false;
-            UserDataRepository.Instance.battleEnemyPid = enemy.Common.PlayerId;
-            WinInTwoTurns();
-            Game.Tap("PageUI/BattleResultRankmatchPage/_next");
-            Game.Tap("PageUI/BattleResultMultiPage/_next");
-            Game.Until(() => Shown("PageUI/BattleResultCampaignPage/rewardText") == "ゴールド　×100");
-            Assert.Equal("残り　<color=#FFFF00>2回</color>", Shown("PageUI/BattleResultCampaignPage/receiveNum"));
-            Game.Tap("PageUI/BattleResultCampaignPage/_next");
-            Game.Tap("PageUI/BattleResultFollowFriendPage/_follow");
-            Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
-            Assert.Contains(enemy, MultiTests.Me.Follows);
-        }
     }
 }

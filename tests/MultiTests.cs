@@ -203,9 +203,10 @@ namespace Tests
         }
 
         [Fact]
-        public void AnOpponentWhoseTurnRunsOutLosesByTimeoutAndTheWinIsCounted()
+        public void AnOpponentWhoseTurnRunsOutLosesByTimeoutTheWinIsCountedAndTheOpponentCanBeFollowed()
         {
             var (peer, other) = RankMatched();
+            Me.CampaignRest = 3;
             BattleTests.Idle();
             var battle = UserDataRepository.Instance.battleId;
             BattleTests.Touch(Object.FindObjectOfType<Battle.TurnEndButton>());
@@ -216,6 +217,14 @@ namespace Tests
             Game.Tap("DialogUI/BattleSingleDialog/_ok");
             Game.Until(() => Requests("multibattle/rankmatch/battle_result/101/" + battle) == 1);
             Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
+            Game.Tap("PageUI/BattleResultRankmatchPage/_next");
+            Game.Tap("PageUI/BattleResultMultiPage/_next");
+            Game.Until(() => Shown("PageUI/BattleResultCampaignPage/rewardText") == "ゴールド　×100");
+            Assert.Equal("残り　<color=#FFFF00>2回</color>", Shown("PageUI/BattleResultCampaignPage/receiveNum"));
+            Game.Tap("PageUI/BattleResultCampaignPage/_next");
+            Game.Tap("PageUI/BattleResultFollowFriendPage/_follow");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
+            Assert.Contains(other, Me.Follows);
         }
 
         [Fact]
@@ -292,7 +301,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AFriendsInviteIsListedAndAcceptedAndThePlayerIsReadiedIntoTheBattleTheFriendCreated()
+        public void AFriendsInviteIsListedAndAcceptedIntoTheFriendsBattleAndItsResultIsReported()
         {
             var (peer, friend) = Invited();
             var common = UserDataRepository.Instance.common;
@@ -307,6 +316,12 @@ namespace Tests
             Say(peer, "SceneChange_" + battle, PhotonTargets.All);
             Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
             Assert.Equal(battle, UserDataRepository.Instance.battleId);
+            // The friend, who moves first, goes silent: the game wins by timeout and reports the friend match's result.
+            Game.Server.Store.Battle(friend, battle, b => { b.TurnStarted = b.TurnStarted.AddSeconds(-GameServer.Store.ThinkingTime); return null; });
+            Game.Until(() => BattleTests.Message == "対戦相手の通信が切断されたことにより勝利しました。", 80);
+            Game.Tap("DialogUI/BattleSingleDialog/_ok");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
+            Assert.Equal(1, Requests("multibattle/friendmatch/battle_result/" + battle));
         }
 
         [Fact]
