@@ -27,7 +27,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheMultiButtonOpensTheMultiTopFromLevel5WithTheRankPeriodAndTheFirstEvent()
+        public void TheMultiButtonOpensTheMultiTopFromLevel5WithTheRankPeriodAndTheFirstEventAndItsReplayPage()
         {
             OpenTop(399);
             Game.Until(() => Active(Dialogs + "SingleDialog"));
@@ -38,6 +38,10 @@ namespace Tests
             Assert.True(Active(Top));
             Assert.Equal("1/01 00:00 ~ 12/31 23:59", Shown(Top + "_span"));
             Assert.Equal("イベント開催中!\n<size=21>10/31まで</size>", Shown(Top + "_eventSpan"));
+            Game.Tap(Top + "_replay/_button");
+            Game.Until(() => Active(Pages + "MultiReplayPage") && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Back();
+            Game.Until(() => Active(Top) && !Active(Pages + "MultiReplayPage"));
         }
     
         [Fact]
