@@ -232,7 +232,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRoomMatchAsksForAnIdCopiesItAndWaitsInTheRoomOfThatId()
+        public void TheRoomMatchAsksForAnIdCopiesAndSharesItAndWaitsInTheRoomOfThatId()
         {
             OpenTop();
             Game.Tap(Top + "_room/_button");
@@ -244,6 +244,8 @@ namespace Tests
             Commands.Text(room + "_roomId", "4321");
             Game.Tap(room + "_copy");
             Assert.Equal("4321", UniClipboard.text);
+            Game.Tap(room + "_line");
+            Assert.Matches("^http://line.me/R/msg/text/\\?.*4321", Application.openedURLs.Last());
             Game.Tap(room + "_start");
             Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name.StartsWith("4321") == true);
         }
