@@ -143,6 +143,7 @@ public class UserDataRepository : SingletonMonoBehaviour<UserDataRepository>
         isRoomMatchResult = false;
         isHomunculusResult = false;
         isChristmasResult = false;
+        isHalloweenResult = false;
         isRankMatchCPU = false;
         isRoomMatchResult = false;
         isFriendMatchResult = false;

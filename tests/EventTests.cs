@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ARankedCpuBattleWonInTheHalloweenEventGivesItsCandyAndChocolates()
+        public void ARankedCpuBattleWonInTheHalloweenEventGivesItsCandyAndChocolatesAndHomeClearsItsFlag()
         {
             OpenRank(3, 6);
             Game.Tap(Rank + "_start");
@@ -122,6 +122,8 @@ namespace Tests
             Game.Tap("PageUI/BattleResultHalloweenPage/_next");
             Next("BattleResultHalloween");
             Assert.Equal((30, 3), (Me.Candy, Me.Choco));
+            // Home clears the result flags, so a later battle's result isn't sent as a halloween one.
+            Game.Until(() => !UserDataRepository.Instance.isHalloweenResult);
         }
 
         [Fact]
