@@ -115,6 +115,7 @@ namespace GameServer
             return new MultiBattleRankMatchResultResponse { RankMatchResult = new MultiBattleRankMatchResultModel
             {
                 BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = Campaign(p, battleId, out var rest), MultiStartRewardRest = rest, MultiPlayRewardItems = new UserRewardItem[0],
+                BeforeLevel = Level(p), AfterLevel = Level(p), BeforeExp = p.Common.Exp, AfterExp = p.Common.Exp,
             } };
         }
 
