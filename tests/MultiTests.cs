@@ -74,6 +74,20 @@ namespace Tests
         private static int Requests(string path) => Game.Server.Store.Requests.Count(r => r.StartsWith("GET /api/" + path));
 
         [Fact]
+        public void ARankMatchWhosePeriodEndsBeforeItsResultGoesBackToTheTitleWithTheServersMessage()
+        {
+            OpenRank(3);
+            Game.Tap(Pages + "MultiRankMatchPage/_start");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Me.MultiSchedule.Single(s => s.EventType == 1).EndDate = "2026/01/02 00:00:00";
+            BattleTests.Idle();
+            BattleTests.WinInTwoTurns();
+            Game.Until(() => Shown("DialogUI/SingleDialog/_content")?.EndsWith("開催期間が終了しました。") == true, 60);
+            Game.Tap("DialogUI/SingleDialog/_cancel");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Title");
+        }
+
+        [Fact]
         public void ARankMatchStartWithAnAiIdPlaysTheRankedCpuBattleInTheBattleScene()
         {
             OpenRank(101);

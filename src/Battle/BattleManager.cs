@@ -549,7 +549,7 @@ namespace Battle
                     }
                     else
                     {
-                        yield return ChangeSceneTitle(api.Result.Errors.Message, 0);
+                        yield return ChangeSceneTitle(api.Error.Message, 0);
                     }
                     yield break;
                 }
@@ -596,7 +596,7 @@ namespace Battle
                     }
                     else
                     {
-                        yield return ChangeSceneTitle(api.Result.Errors.Message, 0);
+                        yield return ChangeSceneTitle(api.Error.Message, 0);
                     }
                     yield break;
                 }
@@ -619,7 +619,7 @@ namespace Battle
                     }
                     else
                     {
-                        yield return ChangeSceneTitle(api.Result.Errors.Message, 0);
+                        yield return ChangeSceneTitle(api.Error.Message, 0);
                     }
                     yield break;
                 }
@@ -642,7 +642,7 @@ namespace Battle
                     }
                     else
                     {
-                        yield return ChangeSceneTitle(api.Result.Errors.Message, 0);
+                        yield return ChangeSceneTitle(api.Error.Message, 0);
                     }
                     yield break;
                 }
