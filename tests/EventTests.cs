@@ -25,6 +25,15 @@ namespace Tests
             Game.Until(() => Active("PageUI/BattleResultRankmatchPage/_next"), 60);
         }
 
+        /// <summary>Opens the rank page with this event (5 homunculus, 7 christmas), draws its enemy at the start for sure and accepts its battle.</summary>
+        private static void FightDrawn(int eventType)
+        {
+            OpenRank(0, eventType);
+            if (eventType == 5) Me.HomuRate = 100; else Me.XmasRate = 100;
+            Game.Tap(Rank + "_start");
+            Game.Tap(Dialogs + "EventBattleDialog/_battleStart");
+        }
+
         /// <summary>Taps each result page's next button in turn and lands on Home.</summary>
         private static void Next(params string[] pages)
         {
@@ -35,10 +44,7 @@ namespace Tests
         [Fact]
         public void AHomunculusDrawnAtStartIsFoughtFromItsDialogAndItsResultAddsItsPoints()
         {
-            OpenRank(0, 5);
-            Me.HomuRate = 100;
-            Game.Tap(Rank + "_start");
-            Game.Tap(Dialogs + "EventBattleDialog/_battleStart");
+            FightDrawn(5);
             Win();
             Assert.True(UserDataRepository.Instance.isHomunculusResult);
             Assert.Equal("0pt", Shown("PageUI/BattleResultRankmatchPage/rankmatchPt"));
@@ -75,10 +81,7 @@ namespace Tests
         [Fact]
         public void ASantaDrawnAtStartIsFoughtAndLostAndItsResultCountsTheToyOfALoss()
         {
-            OpenRank(0, 7);
-            Me.XmasRate = 100;
-            Game.Tap(Rank + "_start");
-            Game.Tap(Dialogs + "EventBattleDialog/_battleStart");
+            FightDrawn(7);
             Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
             BattleTests.Idle();
             BattleTests.Touch(Battle.BattleButton.Get("btn_menu"));
@@ -129,10 +132,7 @@ namespace Tests
         [Fact]
         public void AnEventBattleWhoseEventEndedBeforeItsResultGoesBackToTheTitleAndIsNotCounted()
         {
-            OpenRank(0, 5);
-            Me.HomuRate = 100;
-            Game.Tap(Rank + "_start");
-            Game.Tap(Dialogs + "EventBattleDialog/_battleStart");
+            FightDrawn(5);
             Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
             Me.MultiSchedule.Single(s => s.EventId == 501).EndDate = "2026/01/02 00:00:00";
             BattleTests.Idle();
