@@ -4,7 +4,8 @@ using UnityEngine.UI;
 using UniRx;
 
 /// <summary>
-/// Tabs of which one is selected; a tap on a tab selects it and reports OnTabChanged.
+/// Tabs of which one is selected; a tap on a tab selects it and reports OnTabChanged. A group that
+/// is not shown (its event root hidden, say) selects the tab silently.
 /// </summary>
 public class UI_TabGroup : MonoBehaviour
 {
@@ -38,7 +39,7 @@ public class UI_TabGroup : MonoBehaviour
         {
             _tabs[i].SetOn(i == index);
         }
-        if (OnTabChanged != null)
+        if (OnTabChanged != null && isActiveAndEnabled)
         {
             OnTabChanged(index, _tabs[index]);
         }

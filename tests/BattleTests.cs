@@ -261,7 +261,7 @@ namespace Tests
     
 
         [Fact]
-        public void TheMenuOpensTheBattleLogAndTheSettingsAndAHeldCardShowsItsDetail()
+        public void TheMenuOpensTheBattleLogAndTheSettingsWhichCloseAndAHeldCardShowsItsDetail()
         {
             Start();
             Touch(BattleButton.Get("btn_menu"));
@@ -284,6 +284,8 @@ namespace Tests
             Game.Tap("DialogUI/BattleMenuDialog/_settings");
             Game.Until(() => Player.Commands.Resolve("PageUI/MenuSettingPage") != null);
             Assert.False(Object.FindObjectOfType<InputController>().CanInput);
+            Game.Tap("PageUI/MenuSettingPage/_close");
+            Game.Until(() => Object.FindObjectOfType<InputController>().CanInput);
         }
 
         internal static string Shown(string path) => Player.Commands.Resolve(path)?.GetComponent<UnityEngine.UI.Text>().text;

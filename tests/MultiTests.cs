@@ -171,7 +171,16 @@ namespace Tests
             foreach (var o in dialog.m_SelectObjTBL) o.transform.SetParent(dialog.m_Frame.transform, false);
             dialog.m_SelectObjTBL[1].SelectEmote();
             Game.Until(() => Heard(peer, "EmotePlay_2") && manager.Find("playerEmote").gameObject.activeSelf);
-            PlayerPrefs.SetInt("prefix_playerprefs_emote", 1);
+            // The opponent's emotes show once the settings page's switch is on; the page closes over the battle.
+            Say(peer, "EmotePlay_3");
+            Engine.RunFor(1);
+            Assert.False(manager.Find("enemyEmote").gameObject.activeSelf);
+            BattleTests.Touch(Battle.BattleButton.Get("btn_menu"));
+            Game.Tap("DialogUI/BattleMenuDialog/_settings");
+            Game.Tap("PageUI/MenuSettingPage/_emote/_on");
+            Game.Tap("PageUI/MenuSettingPage/_close");
+            Game.Until(() => !Active("PageUI/MenuSettingPage"));
+            Assert.Equal(1, PlayerPrefs.GetInt("prefix_playerprefs_emote"));
             Say(peer, "EmotePlay_3");
             Game.Until(() => manager.Find("enemyEmote").gameObject.activeSelf);
 
