@@ -246,7 +246,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRoomMatchAsksForAnIdCopiesAndSharesItAndWaitsInTheRoomOfThatId()
+        public void TheRoomMatchAsksForAnIdCopiesAndSharesItAndWaitsInTheRoomOfThatIdOpenedAgainWhenNobodyComes()
         {
             OpenTop();
             Game.Tap(Top + "_room/_button");
@@ -262,6 +262,9 @@ namespace Tests
             Assert.Matches("^http://line.me/R/msg/text/\\?.*4321", Application.openedURLs.Last());
             Game.Tap(room + "_start");
             Game.Until(() => Active(Dialogs + "MultiMatchingDialog") && PhotonNetwork.room?.Name.StartsWith("4321") == true);
+            // Nobody comes within 30 to 90 seconds: the page leaves the room and opens another of that id.
+            var first = PhotonNetwork.room;
+            Game.Until(() => PhotonNetwork.room != null && PhotonNetwork.room != first && PhotonNetwork.room.Name.StartsWith("4321"), 100);
         }
 
         [Fact]

@@ -88,9 +88,13 @@ namespace UnityEngine
         {
             Object[] all;
             lock (Live) all = Live.ToArray();
-            return all.Where(o => !o.destroyed && type.IsInstanceOfType(o) &&
+            var found = all.Where(o => !o.destroyed && type.IsInstanceOfType(o) &&
                 ((o as GameObject)?.activeInHierarchy ?? ((o as Component)?.gameObject.activeInHierarchy ?? false)) &&
                 (!(o is Behaviour b) || b.enabled)).ToArray();
+            // An array of the asked type, as the engine returns (callers cast it to GameObject[] and the like).
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
     }
 
