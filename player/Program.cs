@@ -7,7 +7,7 @@ namespace Player
 {
     /// <summary>
     /// Starts the game: loads the Title scene and runs the frame loop, taking commands from standard input
-    /// (tap PATH, text PATH VALUE, wait SECONDS, dump [PATH], quit) until quit or the end of input.
+    /// (tap PATH, drag FROM TO [down], text PATH VALUE, back, wait SECONDS, dump [PATH], quit) until quit or the end of input.
     /// </summary>
     public static class Program
     {
@@ -58,6 +58,11 @@ namespace Player
                 case "text":
                     var pv = (arg ?? "").Split(' ', 2);
                     return Commands.Text(pv[0], pv.Length > 1 ? pv[1] : "");
+                case "drag":
+                    var ft = (arg ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (ft.Length < 2) return "drag FROM TO [down]";
+                    return Commands.Drag(ft[0], ft[1], ft.Length > 2 && ft[2] == "down");
+                case "back": return Commands.Back();
                 case "wait":
                     waitUntil = Time.time + float.Parse(arg ?? "0", System.Globalization.CultureInfo.InvariantCulture);
                     return null;

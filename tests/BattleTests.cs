@@ -35,25 +35,17 @@ namespace Tests
 
         internal static FieldController Field(int number) => FieldManager.Instance.GetField(number);
 
-        /// <summary>A finger taps the object where the (identity) cameras show it.</summary>
+        /// <summary>A finger taps the object where the (identity) cameras show it, through the player's tap.</summary>
         internal static void Touch(Component target)
         {
             Engine.RunFor(0.5f);
-            UnityEngine.Input.Press(target.transform.position);
-            Engine.RunFrames(2);
-            UnityEngine.Input.Release();
-            Engine.RunFrames(2);
+            Assert.StartsWith("tapped", Player.Commands.Tap(Player.Commands.PathOf(target)));
         }
 
         internal static void Drag(Component from, Component to)
         {
             Engine.RunFor(0.5f);
-            UnityEngine.Input.Press(from.transform.position);
-            Engine.RunFrames(2);
-            UnityEngine.Input.Press(to.transform.position);
-            Engine.RunFrames(2);
-            UnityEngine.Input.Release();
-            Engine.RunFrames(2);
+            Assert.StartsWith("dragged", Player.Commands.Drag(Player.Commands.PathOf(from), Player.Commands.PathOf(to)));
         }
 
         internal static string Message => Player.Commands.Resolve("DialogUI/BattleSingleDialog")?.GetComponentInChildren<UnityEngine.UI.Text>().text;
@@ -307,12 +299,40 @@ namespace Tests
             Idle();
         }
 
+        /// <summary>Taps PATH as a user types it in the player.</summary>
+        private static void Tap(string path)
+        {
+            Engine.RunFor(0.5f);
+            Assert.Equal("tapped " + path, Player.Commands.Tap(path));
+        }
+
         [Fact]
-        public void AStoryBattleWonShowsItsRewardAndLevelUpAndGoesOnToTheEndScenario()
+        public void AStoryBattleWonByTapsAndDragsShowsItsRewardAndLevelUpAndGoesOnToTheEndScenario()
         {
             StartStory(1, 350);
             var battle = UserDataRepository.Instance.battleId;
-            WinInTwoTurns();
+            // The hand's cards 1 and 2, as dump names them: the first and third copies of the card (the CPU's come between).
+            const string Card1 = "CardManager/_cardPrefab(Clone)#0", Card2 = "CardManager/_cardPrefab(Clone)#2";
+            Assert.Equal("dragged " + Card1 + " to field_101", Player.Commands.Drag(Card1, "field_101"));
+            Idle();
+            Tap("btn_turnend");
+            Game.Until(() => !Manager.IsSelfTurn);
+            Idle();
+            Tap("field_101");
+            Tap("field_200");
+            Idle();
+            Tap(Card2);
+            Tap(Card2);
+            Tap("field_102");
+            Idle();
+            Tap("btn_turnend");
+            Game.Until(() => !Manager.IsSelfTurn);
+            Idle();
+            Tap("field_101");
+            Tap("field_200");
+            Idle();
+            Tap("field_102");
+            Tap("field_200");
             Game.Until(() => Shown("PageUI/BattleResultStoryPage/rewardName") == "ゴールド\u3000×1000", 60);
             Assert.Contains(Game.Server.Store.Requests, r => r.StartsWith("GET /api/battle/close/" + battle));
             // From level 4 to 5: the level-up page, then the story page again at the new level.

@@ -182,16 +182,10 @@ namespace Tests
             Game.Until(() => Active(Edit) && !UIManager.Instance.isUIChangingOrGuarding);
         }
 
-        /// <summary>Drags the card at SLOT (up or down, as far as UP says) and drops it on the area, as a finger would.</summary>
-        private static void Drag(string slot, float up, string area)
+        /// <summary>Drags the card at SLOT (upward, or downward out of the deck) onto the area, through the player's drag.</summary>
+        private static void Drag(string slot, string area, bool down = false)
         {
-            var card = Commands.Resolve(slot).GetComponent<CardItemDraggable>();
-            var e = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { pointerId = 1, pressPosition = Vector2.zero, position = new Vector2(0, up) };
-            ((UnityEngine.EventSystems.IPointerDownHandler)card).OnPointerDown(e);
-            ((UnityEngine.EventSystems.IBeginDragHandler)card).OnBeginDrag(e);
-            Game.Until(() => Active(area));
-            ((UnityEngine.EventSystems.IDropHandler)Commands.Resolve(area).GetComponent<UniRx.Triggers.ObservableDropTrigger>()).OnDrop(e);
-            ((UnityEngine.EventSystems.IEndDragHandler)card).OnEndDrag(e);
+            Assert.Equal("dragged " + slot + " to " + area, Commands.Drag(slot, area, down));
             Engine.RunFrames(3);
         }
 
@@ -203,9 +197,9 @@ namespace Tests
             DeckEdit();
             // The pool holds the copies that are not in the deck: one of cards 1-10, three of 11 and 12.
             Assert.Equal(11, Commands.Resolve(Edit + "_cardScroll/_itemPrototype2/CardItemDraggable0").GetComponent<CardItemBase>().userModel.CardId);
-            Drag(Edit + "_cardScroll/_itemPrototype2/CardItemDraggable0", 100, Edit + "_deckArea");
+            Drag(Edit + "_cardScroll/_itemPrototype2/CardItemDraggable0", Edit + "_deckArea");
             Assert.Equal(1, Count(Repository.editingDeck.Decks, 11));
-            Drag(Edit + "_deckScroll/_itemPrototype0/CardItemDraggable0", -100, Edit + "_listArea");
+            Drag(Edit + "_deckScroll/_itemPrototype0/CardItemDraggable0", Edit + "_listArea", down: true);
             Assert.Equal(1, Count(Repository.editingDeck.Decks, 1));
             Assert.Equal(2, Repository.editingCards.First(x => x.CardId == 1).Num);
 
@@ -223,7 +217,7 @@ namespace Tests
         {
             DeckEdit();
             var before = Repository.editingDeck.Decks;
-            Drag(Edit + "_deckScroll/_itemPrototype0/CardItemDraggable0", -100, Edit + "_deckArea");
+            Drag(Edit + "_deckScroll/_itemPrototype0/CardItemDraggable0", Edit + "_deckArea", down: true);
             Assert.Equal(before, Repository.editingDeck.Decks);
 
             // The detail dialog's In button adds the pool's last copy of card 1; another one is not added.
@@ -256,8 +250,8 @@ namespace Tests
             Assert.Equal(3, Commands.Resolve(Powerup + "_baseCard").GetComponent<CardItemBase>().masterModel.CardId);
 
             // Materials, one a copy: cards 1, 1, 1, 2, 2, 2, 3, 3 (the base card's own copy is not one), ...
-            Drag(Powerup + "_scroll/_itemPrototype0/CardItemDraggable1", 100, Powerup + "_baseCard");
-            Drag(Powerup + "_scroll/_itemPrototype1/CardItemDraggable2", 100, Powerup + "_baseCard");
+            Drag(Powerup + "_scroll/_itemPrototype0/CardItemDraggable1", Powerup + "_baseCard");
+            Drag(Powerup + "_scroll/_itemPrototype1/CardItemDraggable2", Powerup + "_baseCard");
             Assert.Equal(new[] { 1, 7 }, Repository.displayingMaterialCards.Select((x, i) => (x, i)).Where(x => x.x.isSelected).Select(x => x.i));
             Game.Tap(Powerup + "_powerup");
             Game.Until(() => Active(Powerup + "_resultCard"));

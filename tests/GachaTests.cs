@@ -212,10 +212,8 @@ namespace Tests
             TapGem();
             Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
             Game.Until(() => Active(Dialogs + "AgeVerificationDialog"));
-            var year = Commands.Resolve(Dialogs + "AgeVerificationDialog/_year").GetComponent<Dropdown>();
-            year.value = year.options.FindIndex(o => o.text == "2000");
-            Commands.Resolve(Dialogs + "AgeVerificationDialog/_month").GetComponent<Dropdown>().value = 1;
-            Commands.Resolve(Dialogs + "AgeVerificationDialog/_day").GetComponent<Dropdown>().value = 28;
+            foreach (var (dropdown, value) in new[] { ("_year", "2000"), ("_month", "2"), ("_day", "29") })
+                Assert.Equal("chose " + value + " at " + Dialogs + "AgeVerificationDialog/" + dropdown, Commands.Text(Dialogs + "AgeVerificationDialog/" + dropdown, value));
             Answer(Dialogs + "AgeVerificationDialog/", "_submit");
             Game.Until(() => Active(Dialogs + "AgeVerificationConfirmDialog"));
             Assert.Equal("2000年2月29日", Shown(Dialogs + "AgeVerificationConfirmDialog/_age"));

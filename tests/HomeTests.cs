@@ -150,15 +150,16 @@ namespace Tests
         }
 
         [Fact]
-        public void TheNewsBadgeCountsTheUnreadNoticesAndARowOpensItsBody()
+        public void TheNewsBadgeCountsTheUnreadNoticesAndTheSecondRowOpensItsBody()
         {
-            Game.Home(10, true, () => PlayerPrefs.SetString("OpenNewsID", "{\"IdList\":[1]}"));
+            Game.Home(10, true, () => PlayerPrefs.SetString("OpenNewsID", "{\"IdList\":[2]}"));
             Assert.Equal("1", Shown(Home + "/_newsNum"));
             Game.Tap(Home + "/_notice");
-            Game.Until(() => Active(Dialog("Notification") + "/_scrollParent/_proto(Clone)"));
-            Game.Tap(Dialog("Notification") + "/_scrollParent/_proto(Clone)/_submit");
-            Game.Until(() => Active(Dialog("WebView")));
-            Assert.Equal("{\"IdList\":[1,2]}", PlayerPrefs.GetString("OpenNewsID"));
+            // The rows (Maintenance, then Welcome) are copies of one prototype: dump names the second "_proto(Clone)#1".
+            Game.Until(() => Commands.Dump(Dialog("Notification")).Contains("_proto(Clone)#1"));
+            Game.Tap(Dialog("Notification") + "/_scrollParent/_proto(Clone)#1/_submit");
+            Game.Until(() => Shown(Dialog("WebView") + "/_title") == "Welcome");
+            Assert.Equal("{\"IdList\":[2,1]}", PlayerPrefs.GetString("OpenNewsID"));
         }
     
         [Fact]

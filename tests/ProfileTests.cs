@@ -150,6 +150,10 @@ namespace Tests
             Assert.Equal(new[] { "http://game-site.example/webview/help/", "https://appmedia.jp/revolve" }, Application.openedURLs.Skip(Application.openedURLs.Count - 2));
             Game.Tap(Pages + "MenuTopPage/_contact/_button");
             Assert.StartsWith("https://game-site.example/webview/support/?user_id=" + UserDataRepository.Instance.common.PlayerId + "&", UniWebView.LoadedUrls.Last());
+            // The back key closes the web view, which ends the page's guard: the menu takes taps again.
+            Assert.Equal("closed the web view", Commands.Back());
+            Game.Tap(Pages + "MenuTopPage/_other/_button");
+            Game.Until(() => Active(Pages + "MenuOtherPage"));
         }
 
         [Fact]

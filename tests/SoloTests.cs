@@ -236,18 +236,11 @@ namespace Tests
             Set(page.transform.Find("_itemScroll/_elementPrototype").gameObject.AddComponent<EmoteItem>(), "_openDisplayType", EmoteItem.OpenDisplayType.EmotoEditOut);
         }
 
-        /// <summary>Drags the emote at PATH vertically onto the set (deck) or the list, as a finger would.</summary>
+        /// <summary>Drags the emote at PATH onto the set (deck) or the list, through the player's drag.</summary>
         private static void Drag(string path, bool toDeck)
         {
-            var item = Commands.Resolve(path);
-            var data = new UnityEngine.EventSystems.PointerEventData(null) { pressPosition = Vector2.zero, position = new Vector2(0, 100) };
-            ((UnityEngine.EventSystems.IPointerDownHandler)item.GetComponent<EmoteItem>()).OnPointerDown(data);
-            ((UnityEngine.EventSystems.IBeginDragHandler)item.GetComponent<EmoteItem>()).OnBeginDrag(data);
-            Engine.RunFrames(3);
-            var page = Find<SoloEmotePage>();
-            var area = (CardItemDropAreaBase)page.GetType().GetField(toDeck ? "_deckArea" : "_listArea", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
-            ((UnityEngine.EventSystems.IDropHandler)area.dropTrigger).OnDrop(data);
-            ((UnityEngine.EventSystems.IEndDragHandler)item.GetComponent<EmoteItem>()).OnEndDrag(data);
+            var area = P + "SoloEmotePage/" + (toDeck ? "_deckArea" : "_listArea");
+            Assert.Equal("dragged " + path + " to " + area, Commands.Drag(path, area));
             Engine.RunFor(0.5f);
         }
 
@@ -342,7 +335,7 @@ namespace Tests
                 new object[] { "test", 1, new Dictionary<string, int> { { "Command", 0 }, { "Storage", 1 } }, new[] { "TutorialWindowOpen", "lesson_001" } }, null);
             new AdvTutorialWindow(row).DoCommand(engine);
             Game.Until(() => Active(P + "TutorialWindowPage/lessonTitle"));
-            Assert.Contains("title \"Lesson 1\"", Commands.Dump(P + "TutorialWindowPage"));
+            Assert.Contains("title#1 \"Lesson 1\"", Commands.Dump(P + "TutorialWindowPage"));
             Game.Tap(P + "TutorialWindowPage/lessonTitleButton");
             Game.Until(() => Shown(P + "TutorialWindowPage/title") == "Lesson 1");
             Game.Tap(P + "TutorialWindowPage/okButton");

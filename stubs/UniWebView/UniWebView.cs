@@ -1,4 +1,4 @@
-// Stand-in for UniWebView 3: records the pages it would show and shows nothing (no network).
+// Stand-in for UniWebView 3: records the pages it would show and shows nothing (no network); closes on the device's back key.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -26,6 +26,14 @@ public class UniWebView : MonoBehaviour
     public bool Show(bool fade = false) => IsShowing = true;
     public bool Hide(bool fade = false) { IsShowing = false; return true; }
     public void SetWindowUserResizeEnabled(bool enabled) { }
+
+    /// <summary>The device's close (its back key): OnShouldClose decides, and a view that may close goes.</summary>
+    public void Close()
+    {
+        if (OnShouldClose != null && !OnShouldClose(this)) return;
+        IsShowing = false;
+        Destroy(this);
+    }
 }
 
 public static class UniWebViewHelper

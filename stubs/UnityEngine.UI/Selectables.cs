@@ -209,7 +209,7 @@ namespace UnityEngine.UI
         public List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
         [SerializeField] private int m_Value;
-        public int value { get => m_Value; set { if (m_Value == value) return; m_Value = value; onValueChanged.Invoke(value); } }
+        public int value { get => m_Value; set { if (m_Value == value) return; m_Value = value; RefreshShownValue(); onValueChanged.Invoke(value); } }
         public Text captionText;
         public void AddOptions(List<string> opts) { foreach (var o in opts) options.Add(new OptionData(o)); }
         public void AddOptions(List<OptionData> opts) => options.AddRange(opts);
