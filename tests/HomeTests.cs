@@ -19,7 +19,8 @@ namespace Tests
         {
             Game.Home();
             Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
-            Assert.Equal("1", Shown(Home + "/_presentNum"));
+            // The box's three seeded presents and the day's login bonus; the two cleared missions.
+            Assert.Equal(("4", "2"), (Shown(Home + "/_presentNum"), Shown(Home + "/_missionNum")));
             Assert.True(Active(Home + "/_stone") && Active(Home + "/_store") && Active(Home + "/_lesson") && Active(Home + "/_panel"));
             Assert.False(Active(Home + "/_debug"));
             Assert.Equal("1", Shown("PageUICanvas/HeaderParts/_rankText1"));

@@ -44,12 +44,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ThePresentBoxListsPresentsAndClaimsOneThenAll()
+        public void ThePresentBoxListsPresentsWithTheDaysLoginBonusAndClaimsOneThenAllAndHomeCountsWhatIsLeft()
         {
             Open("_present", Page.PresentBox);
             const string page = Pages + "PresentBoxPage/", rows = page + "_scroll";
-            Assert.Equal(new[] { "夜光石x10", "カードx1", "夜光石x5" }, Rows(rows, "_itemtext"));
-            Assert.Equal("3", Shown(page + "_badgeFrame/_badge"));
+            Assert.Equal(new[] { "夜光石x10", "カードx1", "夜光石x5", "Stonex50" }, Rows(rows, "_itemtext"));
+            Assert.Equal("4", Shown(page + "_badgeFrame/_badge"));
             Assert.NotEmpty(Shown(rows + "/_itemPrototype0/_limit"));
             Game.Tap(page + "_tab/_tabs1");
             Assert.Equal(new[] { "夜光石x3" }, Rows(rows, "_itemtext"));
@@ -59,15 +59,17 @@ namespace Tests
             // A claim-all tapped while one claim runs is not sent.
             Game.Tap(rows + "/_itemPrototype0/_receive");
             Commands.Tap(page + "_allReceive");
-            Game.Until(() => Rows(rows, "_itemtext").Length == 2);
-            Assert.Equal(new[] { "カードx1", "夜光石x5" }, Rows(rows, "_itemtext"));
-            Assert.Equal((10, "2"), (UserDataRepository.Instance.currencies.Single(c => c.Type == 11).Num, Shown(page + "_badgeFrame/_badge")));
+            Game.Until(() => Rows(rows, "_itemtext").Length == 3);
+            Assert.Equal((10, "3"), (UserDataRepository.Instance.currencies.Single(c => c.Type == 11).Num, Shown(page + "_badgeFrame/_badge")));
             Assert.Equal(10, Held(11));
-            Assert.Equal(new[] { 2, 3 }, Me.Presents.Where(x => x.State == 1).Select(x => x.Id));
+            Assert.Equal(new[] { 2, 3, 5 }, Me.Presents.Where(x => x.State == 1).Select(x => x.Id));
+            Game.Back();
+            Game.Until(() => Shown(Pages + "HomePage/_presentNum") == "3" && !UIManager.Instance.isUIChangingOrGuarding);
 
+            Game.Tap(Pages + "HomePage/_present");
             Game.Tap(page + "_allReceive");
             Game.Until(() => !Active(page + "_allReceive"));
-            Assert.Equal(15, Held(11));
+            Assert.Equal((15, 50), (Held(11), Held(1)));
             Assert.Equal(1, Me.Cards.Single(c => c.CardId == 13).Num);
             Assert.DoesNotContain(Me.Presents, x => x.State == 1);
             Assert.False(Active(page + "_badgeFrame") || Active(rows + "/_itemPrototype0"));

@@ -10,7 +10,6 @@ namespace GameServer
     {
         public int LoginBonusCount;
         public DateTime LoginBonusDay, SplashDay, StoneDay;
-        public int UnopenPresents;
         public int SockReward;
         public EmoteModel[] Emotes;
     }
@@ -31,7 +30,12 @@ namespace GameServer
             var b = Home.LoginBonus;
             if (!Within(b.StartDate, b.EndDate)) return new UserLoginBonusModel[0];
             var now = p.LoginBonusDay != DateTime.Today && p.LoginBonusCount < b.Contents.Length;
-            if (now) { p.LoginBonusCount++; p.LoginBonusDay = DateTime.Today; p.UnopenPresents++; }
+            if (now)
+            {
+                var c = b.Contents[p.LoginBonusCount++];
+                p.LoginBonusDay = DateTime.Today;
+                Present(p, c.ItemType, c.ItemId, c.Num, c.ItemName, b.Text);
+            }
             return new[] { new UserLoginBonusModel
             {
                 LoginBonusId = b.LoginBonusId, Text = b.Text, ImagePath = b.ImagePath, StartDate = b.StartDate, EndDate = b.EndDate,
@@ -67,15 +71,19 @@ namespace GameServer
             return Home.Splash.Where(s => Within(s.StartDatetime, s.EndDatetime)).ToArray();
         }
 
+        /// <summary>Home's counts from the player's present box, missions, panel missions, stories and lessons; the friend call and gacha flag from the seed.</summary>
         public UserHomeModel HomeOf(Player p)
         {
             var h = Home.Home;
+            int[] Ids(IEnumerable<UserMissionModel> missions, int state) => missions.Where(m => m.State == state).Select(m => m.MissionId).ToArray();
             return new UserHomeModel
             {
-                UnopenPresents = p.UnopenPresents, FriendCall = h.FriendCall,
-                SoloNewStories = MainQuests(p).Where(q => q.State == QuestNew).Select(q => q.QuestId).ToArray(), PartnerNewStories = h.PartnerNewStories,
-                NewMission = h.NewMission, RewardMission = h.RewardMission, NewPanelMission = h.NewPanelMission, RewardPanelMission = h.RewardPanelMission,
-                Banner = Home.Banners, Events = Home.Events, LessonNum = h.LessonNum, ClearLessonNum = h.ClearLessonNum, SetGacha = h.SetGacha,
+                UnopenPresents = Stocked(p).Presents.Count(x => x.State == Unclaimed), FriendCall = h.FriendCall,
+                SoloNewStories = MainQuests(p).Where(q => q.State == QuestNew).Select(q => q.QuestId).ToArray(),
+                PartnerNewStories = PartnerQuests(p).Where(q => q.State == QuestNew).Select(q => q.QuestId).ToArray(),
+                NewMission = Ids(p.Missions, MissionNew), RewardMission = Ids(p.Missions, Clear),
+                NewPanelMission = Ids(p.PanelMissions, MissionNew), RewardPanelMission = Ids(p.PanelMissions, Clear),
+                Banner = Home.Banners, Events = Home.Events, LessonNum = Lessons(p).Length, ClearLessonNum = Lessons(p).Count(l => l.Status == LessonCleared), SetGacha = h.SetGacha,
             };
         }
 

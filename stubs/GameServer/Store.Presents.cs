@@ -18,7 +18,7 @@ namespace GameServer
 
     public sealed partial class Store
     {
-        private const int Unclaimed = 1, Claimed = 0, Clear = 3, Received = 4;
+        private const int Unclaimed = 1, Claimed = 0, MissionNew = 1, Clear = 3, Received = 4;
         private PresentsSeed _presents;
 
         /// <summary>Gives the player the seeded presents, missions and boxes the first time they are asked for.</summary>
@@ -36,6 +36,17 @@ namespace GameServer
             p.PanelMissions = _presents.PanelMissions.Select(m => m.Copy()).ToList();
             p.Boxes = _presents.Boxgacha.ToDictionary(b => b.SetItemId, b => b.Contents.Select(c => c.Rest).ToArray());
             return p;
+        }
+
+        /// <summary>Puts a present in the player's box, unclaimed, to be received within 14 days.</summary>
+        private void Present(Player p, int type, int id, int num, string name, string text)
+        {
+            var presents = Stocked(p).Presents;
+            presents.Add(new UserPresentBoxModel
+            {
+                Id = presents.Select(x => x.Id).DefaultIfEmpty().Max() + 1, State = Unclaimed, ItemType = type, ItemId = id, Num = num, ItemName = name, Text = text,
+                ReceiptDt = (uint)Now + 14 * 86400, UpdatedAt = (uint)Now,
+            });
         }
 
         /// <summary>Moves a reward to the player: cards to the card list, anything else to the currency of its type.</summary>
