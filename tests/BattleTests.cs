@@ -206,6 +206,8 @@ namespace Tests
             });
             Game.Until(() => Player.Commands.Resolve("PageUI/BattleResultLessonPage") != null, 60);
             Assert.Equal(10, UserDataRepository.Instance.lessonResult.Items[0].ItemNum);
+            // The lesson is cleared and the next one opens.
+            Assert.Equal(new[] { 2, 1, 0 }, Game.Server.Store.Lessons(Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"])).Select(l => l.Status));
             Game.Tap("PageUI/BattleResultLessonPage/closeButton");
             Game.Until(() => SceneManager.GetActiveScene().name == "Home");
         }

@@ -153,6 +153,56 @@ namespace Tests
         }
 
         [Fact]
+        public void APartnerStoryPlaysItsScenariosAroundItsPartnerBattleWithItsArtAndIsCleared()
+        {
+            Game.Home(10, before: () => Game.Run(AssetBundleManager.Instance.Download()));
+            Solo("_storyPartner");
+            Game.Tap(P + "SoloPartnerStoryPage/_itemPrototype0/_button");
+            Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype1/_button");
+            Game.Until(() => Commands.Resolve(D + "StoryDialog/_leftC")?.GetComponent<Image>().sprite?.name == "user");
+            Game.Tap(D + "StoryDialog/_battleStart");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Assert.True(Logged("パートナーストーリー1、はじまり。"));
+            BattleTests.Idle();
+            Assert.Equal(BattleType.CPU_PARTNER_QUEST, BattleTests.Manager.BattleType);
+            Assert.Equal("card_1", BattleTests.Cards.GetPlayerCard(1).transform.Find("_image").GetComponent<SpriteRenderer>().sprite.name);
+            BattleTests.WinInTwoTurns();
+            Game.Tap("PageUI/BattleResultStoryPage/_next");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
+            Assert.True(Logged("パートナーストーリー1、おわり。"));
+            Assert.Equal(2, Server.PartnerQuestStates[1]);
+        }
+
+        [Fact]
+        public void ANewPlayerWhoPlaysTheFirstTwoStoriesReachesLevel5AndOpensMulti()
+        {
+            Game.Home(10);
+            // Home opens the story list of the last story played, as after a story.
+            (UserDataRepository.Instance.lastPageType, UserDataRepository.Instance.storyLastId) = (UserDataRepository.LastPage_Type.Story_Main, 1);
+            SceneManager.LoadScene("Home");
+            foreach (var quest in new[] { 1, 2 })
+            {
+                // The list shows the last story first; after a story Home opens the list again.
+                Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype" + (3 - quest) + "/_button");
+                Game.Tap(D + "StoryDialog/_battleStart");
+                Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+                BattleTests.Idle();
+                BattleTests.WinInTwoTurns();
+                // The level-up page takes a press for each level gained, then the story's page comes again.
+                do Game.Tap("PageUI/BattleResultLevelupPage/_next");
+                while (!Engine.RunUntil(() => Active("PageUI/BattleResultStoryPage/_next"), 2f));
+                Game.Tap("PageUI/BattleResultStoryPage/_next");
+                Game.Until(() => SceneManager.GetActiveScene().name == "Home", 60);
+            }
+            Assert.Equal(400, Server.Common.Exp);
+            // The second story's first play brings the appeal on the list.
+            Game.Tap(D + "AppealDialog/_cancel");
+            Game.Tap("PageUICanvas/FooterParts/_home");
+            Game.Tap(P + "HomePage/_multi");
+            Game.Until(() => Active(P + "MultiTopPage"));
+        }
+
+        [Fact]
         public void ALockedStoryTakesNoTapAndTheServerRefusesItThroughTheReplayButton()
         {
             Game.Home(10);
@@ -169,7 +219,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ALessonShowsItsStateAndInfoAndStartsItsBattleWithItsTutorialKey()
+        public void ALessonShowsItsStateAndInfoAndStartsItsBattleWithItsTutorialKeyAndALockedOneIsRefused()
         {
             Game.Home(10);
             Rows<SoloLessonPage, LessonItem>();
@@ -178,6 +228,12 @@ namespace Tests
             Game.Until(() => Active(row + "1"));
             Assert.True(Active(row + "1/_lock"));
             Assert.False(Active(row + "0/_lock"));
+            Game.Tap(row + "1/_go");
+            Game.Until(() => Active(D + "SingleDialog"));
+            Assert.EndsWith("このレッスンはまだ開始できません。", Shown(D + "SingleDialog/_content"));
+            Game.Tap(D + "SingleDialog/_cancel");
+            Game.Until(() => !Active(D + "SingleDialog"));
+            Assert.Equal("Home", SceneManager.GetActiveScene().name);
             Game.Tap(row + "0/_info");
             Game.Until(() => Active(D + "LessonDialog"));
             Assert.Equal("Play a card and attack.", Shown(D + "LessonDialog/_content"));
@@ -186,6 +242,23 @@ namespace Tests
             Game.Tap(row + "0/_go");
             Game.Until(() => Logged("battle/create/5/1"));
             Assert.Equal("lesson_001", UserDataRepository.Instance.tutorialKey);
+        }
+
+        [Fact]
+        public void AnOpenedSecondLessonPlaysItsOwnTextsIntoItsBattle()
+        {
+            Game.Home(10);
+            Game.Server.Store.Lessons(Server)[1].Status = 1;
+            Game.Tap(P + "HomePage/_lesson");
+            Game.Tap(P + "SoloLessonPage/_scroll/_itemPrototype1/_go");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
+            Game.Until(() => Active("PageUI/TutorialWindowPage/lessonTitle"));
+            Assert.Contains("title \"Lesson 2\"", Commands.Dump("PageUI/TutorialWindowPage"));
+            Game.Tap("PageUI/TutorialWindowPage/lessonTitleButton");
+            Game.Until(() => Shown("PageUI/TutorialWindowPage/descriptionMain") == "lesson text 2");
+            Game.Tap("PageUI/TutorialWindowPage/okButton");
+            BattleTests.Idle();
+            Assert.Equal(BattleType.CPU_JUN_LESSON, BattleTests.Manager.BattleType);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace GameServer
         {
             api.MapGet("/battle/create/{type:int}/{target}/{eventId?}", (HttpContext c, int type, string target) =>
                 Session(c, store, p => c.Request.Query["mode"] == "pid" ? store.CreatePvp(p, (BattleType)type, target)
-                    : store.Battle(p, store.CreateBattle(p, (BattleType)type, int.TryParse(target, out var t) ? t : 0).Id)));
+                    : store.StartBattle(p, (BattleType)type, int.TryParse(target, out var t) ? t : 0)));
             api.MapGet("/battle/close/{id}", (HttpContext c, string id) => Session(c, store, p => store.Battle(p, id)));
             api.MapGet("/battles/{id}", (HttpContext c, string id) => Session(c, store, p => store.Battle(p, id)));
             // A refresh answers every log so far, the other commands the logs they made.

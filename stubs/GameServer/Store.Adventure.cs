@@ -29,7 +29,7 @@ namespace GameServer
             states.TryGetValue(questId, out var state);
             if (step == 1)
             {
-                var battleId = CreateBattle(p, BattleType.CPU_QUEST, questId).Id;
+                var battleId = CreateBattle(p, partner ? BattleType.CPU_PARTNER_QUEST : BattleType.CPU_QUEST, questId).Id;
                 _tokenBattles[token] = battleId;
                 p.StoryBattles[battleId] = questId;
                 if (state == QuestNew) states[questId] = QuestPlayed;

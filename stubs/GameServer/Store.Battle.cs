@@ -47,7 +47,8 @@ namespace GameServer
         public Board CreateBattle(Player p, BattleType type, int target, Player enemy = null)
         {
             var lessons = type == BattleType.CPU_JUN_LESSON || type == BattleType.CPU_TUTORIAL;
-            (lessons ? BattleSeed.Lessons : type == BattleType.CPU_QUEST ? BattleSeed.Quests : BattleSeed.Cpus).TryGetValue(target.ToString(), out var seed);
+            var seeds = lessons ? BattleSeed.Lessons : type == BattleType.CPU_QUEST ? BattleSeed.Quests : type == BattleType.CPU_PARTNER_QUEST ? BattleSeed.PartnerQuests : BattleSeed.Cpus;
+            seeds.TryGetValue(target.ToString(), out var seed);
             seed ??= new OpponentSeed();
             var b = new Board { Id = Guid.NewGuid().ToString("N"), Type = type, Owner = p, Lesson = target, Master = Master, Seed = seed };
             string Deck(Player q) => q.Decks.First(d => d.DeckId == q.Common.DeckId).Decks;
@@ -90,8 +91,7 @@ namespace GameServer
             return p.CampaignBattles.Contains(battleId) ? new[] { BattleSeed.CampaignReward } : new UserRewardItem[0];
         }
 
-        public LessonResultResponse LessonResult(Player p, int lessonId) =>
-            new LessonResultResponse { Lesson = new LessonResultModel { Items = BattleSeed.Lessons.TryGetValue(lessonId.ToString(), out var l) ? l.Rewards : new UserRewardItem[0] } };
+        private UserRewardItem[] LessonRewards(int lessonId) => BattleSeed.Lessons.TryGetValue(lessonId.ToString(), out var l) && l.Rewards != null ? l.Rewards : new UserRewardItem[0];
 
         public sealed class Side
         {
@@ -309,7 +309,7 @@ namespace GameServer
         public const int ThinkingTime = 60;
     }
 
-    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's and story quest's CPU, each lesson's fixed decks, opening logs and rewards; the multi campaign's reward.</summary>
+    /// <summary>The battles' seed: HP, the opening hand, the CPU's deck; each AI target's, story quest's and partner quest's CPU, each lesson's fixed decks, opening logs and rewards; the multi campaign's reward.</summary>
     public sealed class BattleSeed
     {
         [DataMember(Name = "hp")] public int Hp;
@@ -318,6 +318,7 @@ namespace GameServer
         [DataMember(Name = "cpus")] public Dictionary<string, OpponentSeed> Cpus;
         [DataMember(Name = "lessons")] public Dictionary<string, OpponentSeed> Lessons;
         [DataMember(Name = "quests")] public Dictionary<string, OpponentSeed> Quests;
+        [DataMember(Name = "partner_quests")] public Dictionary<string, OpponentSeed> PartnerQuests;
         [DataMember(Name = "campaign_reward")] public UserRewardItem CampaignReward;
     }
 

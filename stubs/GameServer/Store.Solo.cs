@@ -1,8 +1,9 @@
-// Stand-in for the game's server storage: partner quests, partners owned, lessons and the emote set.
+// Stand-in for the game's server storage: partner quests, partners owned, lessons (opened one by one as each is cleared) and the emote set.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using Battle;
 
 namespace GameServer
 {
@@ -16,6 +17,7 @@ namespace GameServer
     public sealed partial class Store
     {
         public const int EmoteDeckSize = 7, EmoteDeckError = 30001;
+        private const int LessonLocked = 0, LessonOpen = 1, LessonCleared = 2;
 
         /// <summary>Partner story tokens, apart from the main story's.</summary>
         public readonly Dictionary<int, int> PartnerTokens = new Dictionary<int, int>();
@@ -41,6 +43,29 @@ namespace GameServer
             var token = _random.Next(100000, 1000000);
             PartnerTokens[token] = questId;
             return new QuestStartResponse { Quests = new UserBattleStartModel { Token = token } };
+        }
+
+        /// <summary>Makes a battle against the CPU; a lesson's only while the lesson is open.</summary>
+        public BattleResponse StartBattle(Player p, BattleType type, int target) =>
+            type == BattleType.CPU_JUN_LESSON && (Lessons(p).FirstOrDefault(l => l.LessonId == target)?.Status ?? LessonLocked) == LessonLocked
+                ? Api.Error<BattleResponse>(Api.InvalidParameter, "このレッスンはまだ開始できません。")
+                : Battle(p, CreateBattle(p, type, target).Id);
+
+        /// <summary>A lesson's result: the first one of an open lesson clears it, grants its rewards and opens the next lesson.</summary>
+        public LessonResultResponse LessonResult(Player p, int lessonId)
+        {
+            var lessons = Lessons(p);
+            var i = Array.FindIndex(lessons, l => l.LessonId == lessonId);
+            if (i < 0 || lessons[i].Status == LessonLocked)
+                return Api.Error<LessonResultResponse>(Api.InvalidParameter, "このレッスンはまだ開始できません。");
+            var rewards = LessonRewards(lessonId);
+            if (lessons[i].Status == LessonOpen)
+            {
+                lessons[i].Status = LessonCleared;
+                foreach (var reward in rewards) Grant(p, reward);
+                if (i + 1 < lessons.Length && lessons[i + 1].Status == LessonLocked) lessons[i + 1].Status = LessonOpen;
+            }
+            return new LessonResultResponse { Lesson = new LessonResultModel { Items = rewards } };
         }
 
         /// <summary>The set is seven distinct owned emotes, in slot order; the others go back to the list.</summary>
