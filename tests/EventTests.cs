@@ -96,20 +96,23 @@ namespace Tests
         }
 
         [Fact]
-        public void ARankedCpuBattleWonShowsItsPointsAndTheRankUpItReaches()
+        public void ARankedCpuBattleWonShowsItsPointsTheRankUpItReachesItsBannerAndTheCampaignsReward()
         {
             OpenRank(3);
+            Game.Run(AssetBundleManager.Instance.Download());
             Me.RankMatch.Point = 90;
             Game.Tap(Rank + "_start");
             Win();
-            Assert.Equal("30pt", Shown("PageUI/BattleResultRankmatchPage/rankmatchPt"));
+            Assert.Equal(("30pt", "100"), (Shown("PageUI/BattleResultRankmatchPage/rankmatchPt"), Shown("PageUI/BattleResultRankmatchPage/rankupPtSliderMax")));
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
             Game.Until(() => Active("PageUI/BattleResultRankupPage"));
             Assert.Equal("B", UserDataRepository.Instance.rankMatchResultModel.AfterMultiData.Rank);
             Game.Tap("PageUI/BattleResultRankupPage/_next");
+            Game.Until(() => Shown("PageUI/BattleResultRankmatchPage/rankupPtSliderMax") == "300");
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
-            Next("BattleResultMulti");
-            Assert.Equal(120, Me.RankMatch.Point);
+            Game.Until(() => Commands.Resolve("PageUI/BattleResultMultiPage/banner")?.GetComponent<Image>().sprite?.name == "silver");
+            Next("BattleResultMulti", "BattleResultCampaign");
+            Assert.Equal((120, 2), (Me.RankMatch.Point, Me.CampaignRest));
         }
 
         [Fact]

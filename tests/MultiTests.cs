@@ -38,6 +38,7 @@ namespace Tests
             Assert.True(Active(Top));
             Assert.Equal("1/01 00:00 ~ 12/31 23:59", Shown(Top + "_span"));
             Assert.Equal("イベント開催中!\n<size=21>10/31まで</size>", Shown(Top + "_eventSpan"));
+            Assert.Equal(new[] { 101, 501 }, UserDataRepository.Instance.multiBattleHomeModel.Schedule.Select(s => s.EventId));
             Game.Tap(Top + "_replay/_button");
             Game.Until(() => Active(Pages + "MultiReplayPage") && !UIManager.Instance.isUIChangingOrGuarding);
             Game.Back();
@@ -56,7 +57,7 @@ namespace Tests
             Assert.True(Active(Top) && !Active(Pages + "MultiRankMatchPage"));
         }
     
-        /// <summary>Opens the rank match page from the top with the rank match alone on the schedule and this lottery.</summary>
+        /// <summary>Opens the rank match page from the top with the rank match and the events of this type (their period running) on the schedule and this lottery.</summary>
         internal static void OpenRank(int aiId, int eventType = 1)
         {
             Game.Home(before: () =>
@@ -64,6 +65,7 @@ namespace Tests
                 Me.Common.Exp = UserDataRepository.Instance.common.Exp = 400;
                 Game.Server.Store.MultiHome(Me);
                 Me.MultiSchedule.RemoveAll(s => s.EventType != 1 && s.EventType != eventType);
+                Me.MultiSchedule.ForEach(s => s.EndDate = "2099/12/31 23:59:59");
                 Me.LotteryAiId = aiId;
             });
             Game.Tap(Pages + "HomePage/_multi");
@@ -224,7 +226,6 @@ namespace Tests
         public void AnOpponentWhoseTurnRunsOutLosesByTimeoutTheWinIsCountedAndTheOpponentCanBeFollowed()
         {
             var (peer, other) = RankMatched();
-            Me.CampaignRest = 3;
             BattleTests.Idle();
             var battle = UserDataRepository.Instance.battleId;
             BattleTests.Touch(Object.FindObjectOfType<Battle.TurnEndButton>());

@@ -25,7 +25,7 @@ namespace GameServer
     public sealed partial class Player
     {
         public long UserId => long.Parse(Common.PlayerId);
-        // The rank match results still rewarded by the multi campaign (none unless the player is in one), and those that were.
+        // The rank match results still rewarded by the multi campaign (a new player's from the seed), and those that were.
         public int CampaignRest;
         public readonly HashSet<string> CampaignBattles = new HashSet<string>();
     }

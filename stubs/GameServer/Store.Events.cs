@@ -58,11 +58,11 @@ namespace GameServer
             if (p.EventResults.TryGetValue(battleId, out var r)) return new MultiBattleRankMatchResultResponse { RankMatchResult = r };
             var won = b.Over && b.Winner == p.UserId;
             var s = RankStatus(p, Running(p).First(x => x.EventType == 1).EventId).Status;
-            r = new MultiBattleRankMatchResultModel
+            r = WithRank(new MultiBattleRankMatchResultModel
             {
                 BeforeMultiData = s, AfterMultiData = s, PointRewardItems = new UserRewardItem[0], Homu_RewardItems = new HomuRewardItem[0],
                 BeforeLevel = Level(p), AfterLevel = Level(p), BeforeExp = p.Common.Exp, AfterExp = p.Common.Exp,
-            };
+            });
             var rewards = Events.PointRewards.Where(x => x.EventID == eventId).OrderBy(x => x.Point).ToArray();
             int before, after;
             if (kind == 5)

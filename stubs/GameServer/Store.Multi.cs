@@ -59,7 +59,7 @@ namespace GameServer
                 return Api.Error<MultiBattleRankMatchStatusResponse>(Api.PeriodEnded, "開催期間が終了しました。");
             var s = p.RankMatch;
             var tier = _multi.Tiers.Last(t => t.Point <= s.Point);
-            (s.Title, s.Rank, s.Hierarchy, s.Banner) = (tier.Title, tier.Rank, tier.Hierarchy, "");
+            (s.Title, s.Rank, s.Hierarchy, s.Banner) = (tier.Title, tier.Rank, tier.Hierarchy, tier.Banner);
             return new MultiBattleRankMatchStatusResponse { Status = s };
         }
 
@@ -112,11 +112,19 @@ namespace GameServer
                 s.WinningStreak = won ? s.WinningStreak + 1 : 0;
                 s.MaxWinningStreak = Math.Max(s.MaxWinningStreak, s.WinningStreak);
             }
-            return new MultiBattleRankMatchResultResponse { RankMatchResult = new MultiBattleRankMatchResultModel
+            return new MultiBattleRankMatchResultResponse { RankMatchResult = WithRank(new MultiBattleRankMatchResultModel
             {
                 BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = Campaign(p, battleId, out var rest), MultiStartRewardRest = rest, MultiPlayRewardItems = new UserRewardItem[0],
                 BeforeLevel = Level(p), AfterLevel = Level(p), BeforeExp = p.Common.Exp, AfterExp = p.Common.Exp,
-            } };
+            }) };
+        }
+
+        /// <summary>The result's banner and rank bar, by the player's tier after the battle: its points and the next tier's (its own at the top).</summary>
+        private MultiBattleRankMatchResultModel WithRank(MultiBattleRankMatchResultModel r)
+        {
+            var tier = _multi.Tiers.Last(t => t.Point <= r.AfterMultiData.Point);
+            (r.Banner, r.StartRankPoint, r.NextRankPoint) = (tier.Banner, tier.Point, _multi.Tiers.FirstOrDefault(t => t.Point > tier.Point)?.Point ?? tier.Point);
+            return r;
         }
 
         /// <summary>A PvP battle of the player (moving first) against the other player of the match, by player id.</summary>
@@ -141,6 +149,7 @@ namespace GameServer
 
     public sealed class RankTier
     {
+        [DataMember(Name = "banner")] public string Banner;
         [DataMember(Name = "point")] public int Point;
         [DataMember(Name = "title")] public string Title;
         [DataMember(Name = "rank")] public string Rank;

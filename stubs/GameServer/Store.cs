@@ -56,7 +56,7 @@ namespace GameServer
             var seed = Seed<NewPlayerSeed>("new_player.json");
             lock (this)
             {
-                var player = new Player { Common = seed.Commons, Costumes = seed.PartnerCostumes, Currencies = seed.Currencies, Cards = seed.Cards, Decks = seed.Decks, TakeoverCode = Code(12, "ABCDEFGHJKLMNPQRSTUVWXYZ23456789") };
+                var player = new Player { Common = seed.Commons, Costumes = seed.PartnerCostumes, Currencies = seed.Currencies, Cards = seed.Cards, Decks = seed.Decks, CampaignRest = seed.CampaignRest, TakeoverCode = Code(12, "ABCDEFGHJKLMNPQRSTUVWXYZ23456789") };
                 player.Common.PlayerId = Code(9, "0123456789");
                 var uuid = Guid.NewGuid().ToString();
                 _byUuid[uuid] = player;
@@ -145,5 +145,7 @@ namespace GameServer
     {
         [System.Runtime.Serialization.DataMember(Name = "cards")] public UserCardModel[] Cards;
         [System.Runtime.Serialization.DataMember(Name = "decks")] public UserDeckModel[] Decks;
+        /// <summary>The multi campaign's rank match rewards a new player has (Store.Battle).</summary>
+        [System.Runtime.Serialization.DataMember(Name = "campaign_rest")] public int CampaignRest;
     }
 }
