@@ -263,11 +263,14 @@ namespace Tests
         }
 
         [Fact]
-        public void AMinorsListMarksWhatIsOverTheMonthlyLimit()
+        public void AMinorsListMarksWhatIsOverTheMonthlyLimitAndTheServerRefusesIt()
         {
             GemShop(DateTime.Today.AddYears(-12).ToString("yyyyMMdd"), Pages + "HomePage/_stone");
             Assert.False(Active(Shop + "_scroll/_itemPrototype2/_disable"));
             Assert.True(Active(Shop + "_scroll/_itemPrototype3/_disable"));
+            Game.Tap(Shop + "_scroll/_itemPrototype3/_submit");
+            Game.Until(() => Shown(Single + "_content")?.EndsWith("今月の購入上限を超えるため購入できません。") == true);
+            Assert.Empty(Server.NamedProducts);
             var error = ObservableClient.Get<ShopResponse>("shops/20001340");
             Game.Run(error);
             Assert.True(error.HasError);

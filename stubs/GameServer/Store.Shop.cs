@@ -16,6 +16,8 @@ namespace GameServer
         public readonly HashSet<string> NamedProducts = new HashSet<string>();
         /// <summary>Yen spent in the shop by month (yyyyMM), for the age limits.</summary>
         public readonly Dictionary<string, int> Spent = new Dictionary<string, int>();
+        /// <summary>Yen a month that the buyer's age allows, as the last shop list was asked for.</summary>
+        public int ShopLimit = int.MaxValue;
         /// <summary>Days left on the monthly pass; -1 when the player has none.</summary>
         public int StoneRestDay = -1;
     }
@@ -141,23 +143,28 @@ namespace GameServer
             if (!DateTime.TryParseExact(birthday, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var born) || born > DateTime.Today)
                 return Api.Error<ShopResponse>(Api.InvalidParameter, "生年月日が正しくありません。");
             var age = (int.Parse(DateTime.Today.ToString("yyyyMMdd")) - int.Parse(birthday)) / 10000;
-            var left = (age < 16 ? 5000 : age < 20 ? 10000 : int.MaxValue) - p.Spent.GetValueOrDefault(Month);
+            p.ShopLimit = age < 16 ? 5000 : age < 20 ? 10000 : int.MaxValue;
             return new ShopResponse
             {
                 Shops = Shops.Select(s => new UserShopModel
                 {
                     Id = s.Id, Name = s.Name, Description = s.Description, Price = s.Price, StoneItems = s.StoneItems,
-                    IsPossible = s.Price <= left ? 1 : 0, StoneRestDay = s.Id == Pass ? p.StoneRestDay : -1,
+                    IsPossible = Possible(p, s) ? 1 : 0, StoneRestDay = s.Id == Pass ? p.StoneRestDay : -1,
                 }).ToArray(),
             };
         }
 
-        /// <summary>Names the store product to pay for; only a receipt for a named product is granted.</summary>
+        /// <summary>A product is possible while its price fits in what is left of the month's limit.</summary>
+        private static bool Possible(Player p, ShopSeed s) => s.Price <= p.ShopLimit - p.Spent.GetValueOrDefault(Month);
+
+        /// <summary>Names the store product to pay for, one that is possible; only a receipt for a named product is granted.</summary>
         public ShopBuyResponse BuyShop(Player p, int id, int platform)
         {
             var shop = Shops.FirstOrDefault(s => s.Id == id);
             if (shop == null || platform != 1 && platform != 2)
                 return Api.Error<ShopBuyResponse>(Api.InvalidParameter, "この商品は購入できません。");
+            if (!Possible(p, shop))
+                return Api.Error<ShopBuyResponse>(Api.InvalidParameter, "今月の購入上限を超えるため購入できません。");
             p.NamedProducts.Add(shop.ProductId);
             return new ShopBuyResponse { Shops = shop.ProductId };
         }
