@@ -253,7 +253,7 @@ namespace Tests
             Game.Tap(P + "SoloLessonPage/_scroll/_itemPrototype1/_go");
             Game.Until(() => SceneManager.GetActiveScene().name == "Battle");
             Game.Until(() => Active("PageUI/TutorialWindowPage/lessonTitle"));
-            Assert.Contains("title \"Lesson 2\"", Commands.Dump("PageUI/TutorialWindowPage"));
+            Assert.Contains("title#1 \"Lesson 2\"", Commands.Dump("PageUI/TutorialWindowPage"));
             Game.Tap("PageUI/TutorialWindowPage/lessonTitleButton");
             Game.Until(() => Shown("PageUI/TutorialWindowPage/descriptionMain") == "lesson text 2");
             Game.Tap("PageUI/TutorialWindowPage/okButton");
