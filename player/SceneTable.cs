@@ -66,13 +66,20 @@ namespace Player
             SceneManager.sceneLoaded += (scene, mode) => LayOutCharaAppearance();
             SceneManager.sceneLoaded += (scene, mode) => BuildRows();
             SceneManager.sceneLoaded += (scene, mode) => AddRows();
+            SceneManager.sceneLoaded += (scene, mode) => AddParts();
+            SceneManager.sceneLoaded += (scene, mode) => Grow();
+            SceneManager.sceneLoaded += (scene, mode) => MakeOwn();
             SceneManager.sceneLoaded += (scene, mode) => Frame();
+            SceneManager.sceneLoaded += (scene, mode) => PutInside();
+            SceneManager.sceneLoaded += (scene, mode) => WireClicks();
+            SceneManager.sceneLoaded += (scene, mode) => FullScreen();
             SceneManager.sceneLoaded += (scene, mode) => WirePaging();
         }
 
         /// <summary>
-        /// The rows of the lists (prefab content that is not here): the page or dialog, its InfiniteScrollEx
-        /// field, the row class on the row prototype, and the card slots of a row with their drag direction.
+        /// The rows of the lists (prefab content that is not here): the page or dialog, its list field (or the row
+        /// prototype itself), the row class on the row prototype, and the card slots of a row with their drag
+        /// direction (a row without slots takes the direction itself).
         /// </summary>
         private static readonly (string Owner, string Scroll, string Row, string Slot, string Open)[] Rows =
         {
@@ -82,22 +89,40 @@ namespace Player
             ("DeckEditPage", "_cardScroll", "CardItemGroupEditingCard", "CardItemDraggable", "DeckEditIn"),
             ("DeckTopPage", "_scroll", "DeckItem", null, null),
             ("DeckDialog", "_scroll", "CardSleeveItem", null, null),
+            ("GachaContentDialog", "_scroll", "CardItemGroupGachaContentDialog", "CardItemScrollable", null),
+            ("SoloMainStoryPage", "_scroll", "ChapterItem", null, null),
+            ("SoloPartnerPage", "_scroll", "PartnerOrCostumeItem", null, null),
+            ("SoloEmotePage", "_itemScroll", "EmoteItem", null, "EmotoEditOut"),
+            ("MultiRewardPage", "_rewardProto", "RankMatchRankRewardItem", null, null),
+            ("MultiEventStatusPage", "halloweenUI.halloweenUIRanking.scroll", "EventHalloweenRankingItem", null, null),
         };
 
         private const int RowSlots = 5;
 
-        private static object Field(object o, string name) =>
-            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        /// <summary>A field's value, by its name or its path of names (an array's entry by its index).</summary>
+        private static object Field(object o, string path) => path.Split('.').Aggregate(o, (x, name) => int.TryParse(name, out var i) ? ((Array)x).GetValue(i)
+            : x.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(x));
+
+        /// <summary>Every game component of the scene, also on inactive objects.</summary>
+        private static List<MonoBehaviour> Scene() => Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
+            .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+
+        private static Transform Of(object part) => part is GameObject go ? go.transform : ((Component)part).transform;
+
+        /// <summary>A list's row prototype: an InfiniteScrollEx's _itemPrototype, an ItemScrollView's _elementPrototype, or the prototype itself.</summary>
+        private static GameObject Prototype(object list) => list as GameObject ?? (Find("InfiniteScrollEx").IsInstanceOfType(list) ? Field(list, "_itemPrototype") as GameObject
+            : Find("ItemScrollView").IsInstanceOfType(list)
+                ? (Find("ItemScrollView").GetField("_elementPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as Component)?.gameObject : null);
 
         private static void BuildRows()
         {
-            var all = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-                .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+            var all = Scene();
             foreach (var row in Rows)
             foreach (var owner in all.Where(c => c.GetType().Name == row.Owner))
             {
-                var proto = (GameObject)Field(Field(owner, row.Scroll), "_itemPrototype");
-                proto.AddComponent(Find(row.Row));
+                var proto = Prototype(Field(owner, row.Scroll));
+                var item = proto.AddComponent(Find(row.Row));
+                if (row.Slot == null) Open(item, row.Open);
                 for (int i = 0; row.Slot != null && i < RowSlots; i++)
                 {
                     var go = new GameObject(row.Slot + i);
@@ -106,10 +131,16 @@ namespace Player
                     var slot = go.AddComponent(Find(row.Slot));
                     if (row.Open == null) continue;
                     slot.GetType().GetField("_parent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(slot, owner.gameObject);
-                    var open = slot.GetType().GetField("_openDisplayType", BindingFlags.Instance | BindingFlags.NonPublic);
-                    open.SetValue(slot, Enum.Parse(open.FieldType, row.Open));
+                    Open(slot, row.Open);
                 }
             }
+        }
+
+        private static void Open(Component item, string type)
+        {
+            if (type == null) return;
+            var open = item.GetType().GetField("_openDisplayType", BindingFlags.Instance | BindingFlags.NonPublic);
+            open.SetValue(item, Enum.Parse(open.FieldType, type));
         }
 
         /// <summary>
@@ -145,45 +176,200 @@ namespace Player
             ["MissionPage"] = new[] { "_tabNormalBadge", "_tabDailyBadge", "_tabEventBadge" },
             ["MissionItem"] = new[] { "_dateTime" },
             ["SpecialStoreContentItem"] = new[] { "_num" },
+            ["GachaContentPageDetailItemGroup"] = new[] { "_ticket" },
+            ["MultiEventStatusPage"] = new[] { "christmasUI.christmasUIStatus.get", "valentineUI.valentineUIStatus.get" },
         };
 
         private static void Frame()
         {
-            foreach (var c in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-                         .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)).Where(c => Framed.ContainsKey(c.GetType().Name)))
+            foreach (var c in Scene().Where(c => Framed.ContainsKey(c.GetType().Name)))
                 foreach (var name in Framed[c.GetType().Name])
                 {
-                    var field = ((Component)c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).transform;
+                    var field = ((Component)Field(c, name)).transform;
                     if (field.parent != c.transform) continue;
-                    var frame = new GameObject(name + "Frame");
-                    frame.AddComponent<RectTransform>();
-                    frame.transform.SetParent(c.transform, false);
-                    field.SetParent(frame.transform, false);
+                    field.SetParent(Box(c.transform, name.Split('.').Last() + "Frame"), false);
+                }
+        }
+
+        /// <summary>A new empty part named so under the parent.</summary>
+        private static Transform Box(Transform parent, string name)
+        {
+            var box = new GameObject(name);
+            box.AddComponent<RectTransform>();
+            box.transform.SetParent(parent, false);
+            return box.transform;
+        }
+
+        /// <summary>
+        /// Parts that sit in another part of their page or dialog, the box the code shows or hides (or a new one of
+        /// the named class, which the code looks for above them): a group of parts (a [Serializable] class) goes
+        /// in whole, each group within it in a box named after its field.
+        /// </summary>
+        private static readonly (string Owner, string Field, string Holder)[] Inside =
+        {
+            ("SoloStoryListPage", "_multi", "_multiObj"),
+            ("SoloEmotePage", "item", "EmoteDeckArea"),
+            ("SoloEmotePage", "_itemScroll", "EmoteListArea"),
+            ("EmoteSelectDialog", "m_SelectObjTBL", "m_Frame"),
+            ("RankMatchRankRewardItem", "_rankBottom", "_rankObject"),
+            ("RankMatchRankRewardItem", "_rankImgBottom", "_rankObject"),
+            ("MultiEventStatusPage", "homunculusUI", "eventUI.0"),
+            ("MultiEventStatusPage", "halloweenUI", "eventUI.1"),
+            ("MultiEventStatusPage", "christmasUI", "eventUI.2"),
+            ("MultiEventStatusPage", "valentineUI", "eventUI.3"),
+        };
+
+        private static void PutInside()
+        {
+            foreach (var c in Scene())
+            foreach (var (_, field, holder) in Inside.Where(x => x.Owner == c.GetType().Name))
+            {
+                var area = Find(holder);
+                Put(c.transform, Field(c, field), area != null ? Box(c.transform, holder).gameObject.AddComponent(area).transform : Of(Field(c, holder)));
+            }
+        }
+
+        /// <summary>Moves a part of the owner (with the frame it sits in), an array of them or a group of them into the box.</summary>
+        private static void Put(Transform owner, object part, Transform box)
+        {
+            if (part is Array parts)
+                foreach (var p in parts) Put(owner, p, box);
+            else if (part is Object)
+            {
+                var t = Of(part);
+                while (t.parent != null && t.parent != owner) t = t.parent;
+                if (t.parent == owner && t != box) t.SetParent(box, false);
+            }
+            else if (part != null && part.GetType().Assembly == Game)
+                foreach (var f in part.GetType().GetFields())
+                {
+                    var value = f.GetValue(part);
+                    Put(owner, value, value != null && !(value is Object) && value.GetType().Assembly == Game ? Box(box, f.Name) : box);
                 }
         }
 
         /// <summary>
+        /// Parts that a part holds as children of a class, as many as its layout has: the draw option groups of each
+        /// gacha layout, the deck dialog's stat texts, a rank reward row's digit images, a Home notice's text and button.
+        /// </summary>
+        private static readonly (string Owner, string Field, string Part, int Count)[] Parts =
+        {
+            ("GachaContentPage", "_gachas", "GachaContentPageDetailItemGroup", 2),
+            ("GachaContentPage", "_deck", "GachaContentPageDetailItemGroup", 2),
+            ("DeckDialog", "_costParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
+            ("DeckDialog", "_raceParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
+            ("DeckDialog", "_elementParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
+            ("RankMatchRankRewardItem", "_rankTop", "UnityEngine.UI.Image", Engine.PlaceholderCount),
+            ("RankMatchRankRewardItem", "_rankBottom", "UnityEngine.UI.Image", Engine.PlaceholderCount),
+            ("HomePage", "_notifyProto", "UnityEngine.UI.Text", 1),
+            ("HomePage", "_notifyProto", "UnityEngine.UI.Button", 1),
+        };
+
+        private static void AddParts()
+        {
+            foreach (var c in Scene())
+            foreach (var (_, field, part, count) in Parts.Where(x => x.Owner == c.GetType().Name))
+            {
+                var value = Field(c, field);
+                foreach (var holder in value as Array ?? new[] { value })
+                    for (int i = 0; i < count; i++)
+                        Box(Of(holder), Find(part).Name + i).gameObject.AddComponent(Find(part));
+            }
+        }
+
+        /// <summary>Arrays the code reads past the blank few entries: the emote set's seven slots, a draw option's eight looks.</summary>
+        private static readonly (string Owner, string Field, int Count)[] Counts =
+        {
+            ("SoloEmotePage", "item", 7),
+            ("GachaContentPageDetailItem", "_main._sprites", 8),
+        };
+
+        private static void Grow()
+        {
+            foreach (var c in Scene())
+            foreach (var (_, path, count) in Counts.Where(x => x.Owner == c.GetType().Name))
+            {
+                var dot = path.LastIndexOf('.');
+                var target = dot < 0 ? c : Field(c, path.Substring(0, dot));
+                var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic);
+                var old = (Array)field.GetValue(target);
+                var type = old.GetType().GetElementType();
+                var grown = Array.CreateInstance(type, count);
+                old.CopyTo(grown, 0);
+                for (int i = old.Length; i < count; i++)
+                {
+                    var blank = typeof(Component).IsAssignableFrom(type)
+                        ? Box(Of(old.GetValue(0)).parent, field.Name + i).gameObject.AddComponent(type) : (Object)Activator.CreateInstance(type, true);
+                    blank.name = field.Name + i;
+                    grown.SetValue(blank, i);
+                }
+                field.SetValue(target, grown);
+            }
+        }
+
+        /// <summary>Parts that are their component's own object: a draw option is tapped as a whole.</summary>
+        private static readonly (string Owner, string Field)[] Own = { ("GachaContentPageDetailItem", "_submit") };
+
+        private static void MakeOwn()
+        {
+            foreach (var c in Scene())
+            foreach (var (_, name) in Own.Where(x => x.Owner == c.GetType().Name))
+            {
+                var field = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+                Object.DestroyImmediate(((Component)field.GetValue(c)).gameObject);
+                field.SetValue(c, c.gameObject.AddComponent(field.FieldType));
+            }
+        }
+
+        /// <summary>Buttons whose click calls a method of the part they sit on, as their persistent listener: an emote button selects its emote.</summary>
+        private static readonly (string Owner, string Button, string Class, string Method)[] Clicks = { ("EmoteSelectObj", "EmoteBtn", "UI_Button", "SelectEmote") };
+
+        private static void WireClicks()
+        {
+            foreach (var c in Scene())
+            foreach (var (_, child, type, method) in Clicks.Where(x => x.Owner == c.GetType().Name))
+            {
+                var button = (UnityEngine.UI.Button)Box(c.transform, child).gameObject.AddComponent(Find(type));
+                button.onClick.AddListener(() => c.GetType().GetMethod(method).Invoke(c, null));
+            }
+        }
+
+        /// <summary>Full screen leaves the partner and its own toggle: the header, the footer and the Home page's other parts hide and come back.</summary>
+        private static void FullScreen()
+        {
+            foreach (var home in Scene().Where(c => c.GetType().Name == "HomePage"))
+            {
+                var toggle = ((Component)Field(home, "_fullScreen")).transform;
+                var parts = home.transform.Cast<Transform>().Where(t => t != toggle)
+                    .Concat(home.transform.root.Cast<Transform>().Where(t => t.name == "HeaderParts" || t.name == "FooterParts")).ToList();
+                var helpers = Array.CreateInstance(Find("UI_FullScreenHelperBase"), parts.Count);
+                for (int i = 0; i < parts.Count; i++) helpers.SetValue(parts[i].gameObject.AddComponent(Find("UI_FullScreenHelper")), i);
+                Set(home, "_fullScreenComponents", helpers);
+            }
+        }
+
+        /// <summary>
         /// The row prefab of each list on a page or dialog: the row class that names that page or dialog in a
-        /// serialized field (an IScrollItem for an InfiniteScrollEx, OnRefreshElement for an ItemScrollView)
-        /// goes on the list's prototype.
+        /// serialized field (an IScrollItem for an InfiniteScrollEx, OnRefreshElement for an ItemScrollView), or whose
+        /// name holds the page's or dialog's name less its Page or Dialog (GachaTopPageBannerItem, TitleItems), goes on
+        /// the list's prototype.
         /// </summary>
         private static void AddRows()
         {
-            foreach (var list in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-                         .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)))
+            foreach (var list in Scene())
             {
                 bool infinite = Find("InfiniteScrollEx").IsInstanceOfType(list);
-                var prototype = infinite ? Field(list, "_itemPrototype") as GameObject
-                    : Find("ItemScrollView").IsInstanceOfType(list)
-                        ? (Find("ItemScrollView").GetField("_elementPrototype", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list) as Component)?.gameObject : null;
+                var prototype = Prototype(list);
                 if (prototype == null || prototype.GetComponents<MonoBehaviour>().Any(c => c.GetType().Assembly == Game && c.GetType().Name != "LayoutElementEx")) continue;
                 for (var owner = list.transform.parent; owner != null; owner = owner.parent)
                 {
                     var types = owner.GetComponents<MonoBehaviour>().Select(c => c.GetType()).ToList();
+                    var stems = types.Where(x => Find("PagePresenter").IsAssignableFrom(x) || Find("DialogPresenter").IsAssignableFrom(x))
+                        .Select(x => System.Text.RegularExpressions.Regex.Replace(x.Name, "(Page|Dialog)$", "")).ToList();
                     var rows = Game.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract
                         && (infinite ? Find("IScrollItem").IsAssignableFrom(t) : t.GetMethod("OnRefreshElement") != null)
-                        && t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(f => types.Any(x => f.FieldType == x
-                            || !f.FieldType.IsAbstract && f.FieldType.IsSubclassOf(Find("PresenterBase")) && f.FieldType.IsAssignableFrom(x)))).ToList();
+                        && (stems.Any(t.Name.Contains) || t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(f => types.Any(x => f.FieldType == x
+                            || !f.FieldType.IsAbstract && f.FieldType.IsSubclassOf(Find("PresenterBase")) && f.FieldType.IsAssignableFrom(x))))).ToList();
                     if (rows.Count == 0) continue;
                     foreach (var row in rows) prototype.AddComponent(row);
                     break;
@@ -197,8 +383,7 @@ namespace Player
         /// </summary>
         private static void WireInputFields()
         {
-            foreach (var c in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)
-                         .SelectMany(t => t.GetComponentsInChildren<MonoBehaviour>(true)))
+            foreach (var c in Scene())
             {
                 var changed = c.GetType().GetMethod("OnValueChanged", new[] { typeof(string) });
                 var ended = c.GetType().GetMethod("OnEndEdit", new[] { typeof(string) });

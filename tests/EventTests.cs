@@ -144,15 +144,13 @@ namespace Tests
             Assert.Equal(0, Me.HomuPoint);
         }
 
-        /// <summary>A part of the event status page's UI, by its fields' path (the parts of several events share names).</summary>
-        private static T Part<T>(string path) => (T)path.Split('.').Aggregate((object)GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiEventStatusPage").GetComponent<MultiEventStatusPage>(),
-            (o, f) => o.GetType().GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(o));
+        private const string Status = Pages + "MultiEventStatusPage/";
 
-        private static void Press(Component button)
+        private static void Press(string path)
         {
-            Game.Until(() => button.gameObject.activeInHierarchy && !UIManager.Instance.isUIChangingOrGuarding);
-            button.GetComponent<Button>().onClick.Invoke();
-            Engine.RunFrames(2);
+            Game.Until(() => Active(path) && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Tap(path);
+            Engine.RunFrames(1);
         }
 
         /// <summary>Opens the running event's status page from the rank match banner.</summary>
@@ -167,17 +165,13 @@ namespace Tests
         [Fact]
         public void TheHalloweenStatusShowsTheCandyAndRankAndItsChocolateRewardIsClaimedOnce()
         {
-            OpenStatus(6, () =>
-            {
-                (Me.Candy, Me.Choco, Me.Common.Name) = (10000, 4, "Top");
-                Part<GameObject>("halloweenUI.halloweenUIRanking.scroll._itemPrototype").AddComponent<EventHalloweenRankingItem>(); // the row prefab (scene content)
-            });
-            var row = Part<InfiniteScrollEx>("halloweenUI.halloweenUIRanking.scroll").transform.Find("_itemPrototype0");
-            Assert.Equal(new[] { "Top", "1位" }, new[] { "_name", "_ranking" }.Select(f => row.Find(f).GetComponent<Text>().text));
-            Assert.Equal(new[] { "10000個", "1位" }, new[] { "candy", "ranking" }.Select(f => Shown(Pages + "MultiEventStatusPage/" + f)));
+            OpenStatus(6, () => (Me.Candy, Me.Choco, Me.Common.Name) = (10000, 4, "Top"));
+            const string ui = Status + "eventUI1/";
+            Assert.Equal(new[] { "Top", "1位" }, new[] { "_name", "_ranking" }.Select(f => Shown(ui + "halloweenUIRanking/scroll/_itemPrototype0/" + f)));
+            Assert.Equal(new[] { "10000個", "1位" }, new[] { "candy", "ranking" }.Select(f => Shown(ui + "halloweenUIStatus/" + f)));
             int Card() => Me.Cards.FirstOrDefault(c => c.CardId == 15)?.Num ?? 0;
-            var (card, get) = (Card(), Part<Button>("halloweenUI.halloweenUIProgress.getReward"));
-            Press(get);
+            var (card, get) = (Card(), Commands.Resolve(ui + "halloweenUIProgress/getReward").GetComponent<Button>());
+            Press(ui + "halloweenUIProgress/getReward");
             Game.Until(() => !get.gameObject.activeSelf);
             Assert.Equal(card + 1, Card());
             get.onClick.Invoke(); // a second tap that came in before the button hid
@@ -189,17 +183,14 @@ namespace Tests
         public void TheChristmasSockOfTheLastDaysToysIsGotOnceFromItsStatus()
         {
             OpenStatus(7, () => (Me.SockReward, Me.SockToys) = (1, 12));
-            // The get button's frame (scene content), which the page shows while a sock waits.
-            var (get, frame) = (Part<Button>("christmasUI.christmasUIStatus.get"), new GameObject("frame").transform);
-            frame.SetParent(get.transform.parent, false);
-            get.transform.SetParent(frame, false);
-            Press(get);
+            const string status = Status + "eventUI2/christmasUIStatus/";
+            Press(status + "getFrame/get");
             Game.Until(() => Active(Dialogs + "EventChristmasDialog"));
             Assert.Equal(0, Me.SockReward);
             Assert.Contains("Stone", Shown(Dialogs + "EventChristmasDialog/_itemName"));
             Game.Tap(Dialogs + "EventChristmasDialog/_cancel1");
             Game.Until(() => !Active(Dialogs + "EventChristmasDialog"));
-            Assert.False(frame.gameObject.activeSelf);
+            Assert.True(Active(status) && !Active(status + "getFrame"));
         }
 
         [Fact]
@@ -211,21 +202,21 @@ namespace Tests
                 UserDataRepository.Instance.multiBattleHomeModel.Schedule = UserDataRepository.Instance.multiBattleHomeModel.Schedule.Where(s => s.EventId != 701).ToArray();
                 Me.Toys[204] = (3, 0, System.DateTime.Today);
             });
-            Press(Part<UI_TabGroup>("valentineUI.tab").transform.Find("_tabs2"));
-            Press(Part<Button>("valentineUI.valentineUIProgress.getReward"));
+            Press(Status + "eventUI3/tab/_tabs2");
+            Press(Status + "eventUI3/valentineUIProgress/getReward");
             Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");
             Assert.Equal("v_map01_1", UserDataRepository.Instance.playingEventAdv);
             Assert.Contains("204/3", Me.Claimed);
         }
 
         [Theory]
-        [InlineData(5, "homunculusUI.reward", "1-1000 1001-5000 | 100 300")]
-        [InlineData(6, "halloweenUI.halloweenUIStatus.pointReward", "1-1 2-100 | True False")]
-        [InlineData(7, "christmasUI.christmasUIStatus.rewardList", "1-10 | 1-9 10-9999")]
+        [InlineData(5, "eventUI0/reward", "1-1000 1001-5000 | 100 300")]
+        [InlineData(6, "eventUI1/halloweenUIStatus/pointReward", "1-1 2-100 | True False")]
+        [InlineData(7, "eventUI2/christmasUIStatus/rewardList", "1-10 | 1-9 10-9999")]
         public void AnEventsRewardListGroupsItsRewardsByRange(int eventType, string button, string rewards)
         {
             OpenStatus(eventType, () => Me.Candy = 50);
-            Press(Part<Button>(button));
+            Press(Status + button);
             Game.Until(() => Active(Pages + "MultiRewardPage") && !UIManager.Instance.isUIChangingOrGuarding);
             var repo = UserDataRepository.Instance;
             string Ranges(System.Collections.Generic.IEnumerable<RewardListModel> l) => string.Join(" ", l.Select(r => r.Min + "-" + r.Max));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Player;
 using Sound;
 using UnityEngine;
@@ -24,34 +23,6 @@ namespace Tests
         private static GameServer.Player Server => Game.Server.Store.BySession(ObservableClient.headers["X-Session-Id"]);
         private static int Currency(int type) => Server.Currencies.First(c => c.Type == type).Num;
         private static int CardCount => Server.Cards.Sum(c => c.Num);
-        private static GameObject Part(string path) => GameObject.Find("PageUICanvas").transform.Find("PageUI/" + path).gameObject;
-
-        /// <summary>
-        /// Logs in to Home and adds the parts that the scene's prefabs hold: list rows, banner elements and, per layout,
-        /// two draw option groups (a ticket count in its own box, eight option looks, each option its own button).
-        /// </summary>
-        private static void Home()
-        {
-            Game.Home();
-            Part("GachaTopPage/_scroll/_itemPrototype").AddComponent<GachaTopPageBannerItem>();
-            Part("ShopContentPage/_scroll/_itemPrototype").AddComponent<ShopContentItem>();
-            Part("GachaContentPage/_pagingView/_elementPrototype").AddComponent<GachaContentBannerElement>();
-            foreach (var layout in new[] { "_gachas0", "_gachas1", "_gachas2", "_deck" })
-                for (var i = 0; i < 2; i++)
-                {
-                    var group = new GameObject("Group" + i);
-                    group.transform.SetParent(Part("GachaContentPage/" + layout).transform, false);
-                    group.AddComponent<GachaContentPageDetailItemGroup>();
-                    var box = new GameObject("TicketBox").transform;
-                    box.SetParent(group.transform, false);
-                    group.transform.Find("_ticket").SetParent(box, false);
-                    foreach (var s in group.GetComponentsInChildren<UI_SpriteSwitch>(true)) Set(s, "_sprites", new Sprite[8]);
-                    foreach (var d in group.GetComponentsInChildren<GachaContentPageDetailItem>(true)) Set(d, "_submit", d.gameObject.AddComponent<Button>());
-                }
-        }
-
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         /// <summary>Opens the gacha top from the footer's pack button, on a tab.</summary>
         private static void GachaTop(GachaTopPage.DisplayType tab)
@@ -80,7 +51,7 @@ namespace Tests
         [Fact]
         public void TheGachaTopListsPacksAndDecksOnTheirTabsAndARowOpensItsContents()
         {
-            Home();
+            Game.Home();
             GachaTop(GachaTopPage.DisplayType.Gacha);
             Assert.Equal("BuiltIn/BGM_21", SoundDevice.Playing["BGM"]);
             Assert.True(Active(Top + "_scroll/_itemPrototype1"));
@@ -104,12 +75,12 @@ namespace Tests
         [Fact]
         public void TheContentPageShowsTheDrawOptionsPickupCardsExampleAndContentsList()
         {
-            Home();
+            Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
             Assert.True(Active(Content + "_gachas0") && !Active(Content + "_gachas1") && !Active(Content + "_deck"));
-            Assert.Equal("30", Shown(Content + "_gachas0/Group0/_details0/Simple/Num"));
-            Assert.Equal("300", Shown(Content + "_gachas0/Group0/_details1/Multiple/Num"));
-            Assert.Equal("1500", Shown(Content + "_gachas0/Group1/_details1/Multiple/Num"));
+            Assert.Equal("30", Shown(Content + "_gachas0/GachaContentPageDetailItemGroup0/_details0/Simple/Num"));
+            Assert.Equal("300", Shown(Content + "_gachas0/GachaContentPageDetailItemGroup0/_details1/Multiple/Num"));
+            Assert.Equal("1500", Shown(Content + "_gachas0/GachaContentPageDetailItemGroup1/_details1/Multiple/Num"));
             Assert.Equal(2, Commands.Resolve(Content + "_pickupRoot").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
 
             Game.Tap(Content + "_list");
@@ -126,10 +97,10 @@ namespace Tests
         [Fact]
         public void ADrawTakesItsCostPlaysTheEffectAndShowsTheDrawnCards()
         {
-            Home();
+            Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
             var cards = CardCount;
-            Game.Tap(Content + "_gachas0/Group0/_details1");
+            Game.Tap(Content + "_gachas0/GachaContentPageDetailItemGroup0/_details1");
             Game.Until(() => Active(Double));
             Assert.Equal("所持数 1000 → 700\nガチャを引きますか？", Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -146,9 +117,9 @@ namespace Tests
         [Fact]
         public void TooFewGemsForADrawOffersTheShopAndDrawsNothing()
         {
-            Home();
+            Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
-            Game.Tap(Content + "_gachas0/Group1/_details1");
+            Game.Tap(Content + "_gachas0/GachaContentPageDetailItemGroup1/_details1");
             Game.Until(() => Active(Double));
             Assert.Equal(LangaugeManager.Instance.LocalizeText("DialogText_NotEnoughCurrency"), Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -159,13 +130,13 @@ namespace Tests
         [Fact]
         public void AThreeDigitGachaDrawsItsMaximumCountAndShowsItsTimeLimit()
         {
-            Home();
+            Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 1);
             Assert.True(Active(Content + "_gachas1") && !Active(Content + "_gachas0"));
             Assert.Equal($"終了まであと{(DateTime.Parse("2030-12-31 23:59:59") - DateTime.Now).Days}日", Shown(Content + "limit"));
-            Assert.Equal("5", Shown(Content + "_gachas1/Group0/_details0/Count"));
+            Assert.Equal("5", Shown(Content + "_gachas1/GachaContentPageDetailItemGroup0/_details0/Count"));
             var cards = CardCount;
-            Game.Tap(Content + "_gachas1/Group0/_details0");
+            Game.Tap(Content + "_gachas1/GachaContentPageDetailItemGroup0/_details0");
             Game.Until(() => Active(Double));
             Assert.Equal("所持数 100 → 50\nガチャを引きますか？", Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -177,14 +148,14 @@ namespace Tests
         [Fact]
         public void BuyingAPrebuiltDeckTakesTheGemsAddsTheDeckAndSetsItsSleeve()
         {
-            Home();
+            Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Deck, 0);
-            Assert.True(Active(Content + "_deck/Group0/_details0/Num"));
+            Assert.True(Active(Content + "_deck/GachaContentPageDetailItemGroup0/_details0/Num"));
             Game.Tap(Content + "_pagingView/_elementPrototype0/button");
             Game.Until(() => Active(Dialogs + "SleeveDetailDialog"));
             Answer(Dialogs + "SleeveDetailDialog/", "_cancel");
 
-            Game.Tap(Content + "_deck/Group0/_details0");
+            Game.Tap(Content + "_deck/GachaContentPageDetailItemGroup0/_details0");
             Game.Until(() => Active(Double));
             Assert.Equal("所持数：1000\n構築済みデッキを購入しますか？", Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -208,7 +179,7 @@ namespace Tests
         [Fact]
         public void TheShopAsksTheBirthdayOnceAndThenOpensTheGemShop()
         {
-            Home();
+            Game.Home();
             TapGem();
             Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
             Game.Until(() => Active(Dialogs + "AgeVerificationDialog"));
@@ -227,7 +198,7 @@ namespace Tests
         [Fact]
         public void AnEmptyShopListShowsTheServiceEndNoticeAndGoesNoFurther()
         {
-            Home();
+            Game.Home();
             var shops = Game.Server.Store.Shops;
             Game.Server.Store.Shops = new GameServer.ShopSeed[0];
             try { TapGem(); }
@@ -243,7 +214,7 @@ namespace Tests
         /// <summary>Opens the gem shop for a buyer with this birthday.</summary>
         private static void GemShop(string birthday, string route = "PageUICanvas/HeaderParts/_openGem")
         {
-            Home();
+            Game.Home();
             PlayerPrefs.SetString("prefix_playerprefs_birthday", birthday);
             TapGem(route);
             Game.Until(() => Active(Shop + "_scroll/_itemPrototype3"));

@@ -165,6 +165,7 @@ namespace Tests
         public void TheBannersInTheirWindowTurnEvery5SecondsAndANewStoryIsNoticed()
         {
             Game.Home();
+            Game.Until(() => Commands.Dump(Home + "/_notifyParent").Contains("\"" + LangaugeManager.Instance.LocalizeText("Home_NotifySoloText") + "\""));
             var page = Commands.Resolve(Home).GetComponent<HomePage>();
             Assert.Equal(new[] { 2, 1 }, page.model.Select(b => b.Id));
             int Shown() => Enumerable.Range(0, 2).Single(i => Commands.Resolve(Home + "/_pageParent/PageElement" + i).GetComponent<Toggle>().isOn);
@@ -175,6 +176,18 @@ namespace Tests
 
             Game.Tap(Home + "/_pagingView/_elementPrototype0/_submit");
             Game.Until(() => Active("PageUICanvas/PageUI/DeckTopPage"));
+        }
+
+        [Fact]
+        public void FullScreenHidesTheHeaderFooterAndPageButLeavesItsToggleAndATapBringsThemBack()
+        {
+            Game.Home();
+            Game.Tap(Home + "/_fullScreen");
+            Game.Until(() => !Active("PageUICanvas/HeaderParts") && !Active("PageUICanvas/FooterParts") && !Active(Home + "/_solo"));
+            Assert.False(Active(Home + "/_debug"));
+            Game.Tap(Home + "/_fullScreen");
+            Game.Until(() => Active("PageUICanvas/HeaderParts") && Active("PageUICanvas/FooterParts") && Active(Home + "/_solo"));
+            Assert.False(Active(Home + "/_debug"));
         }
 
         [Fact]

@@ -166,10 +166,7 @@ namespace Tests
             var manager = BattleTests.Manager.transform;
             BattleTests.Touch(Battle.BattleButton.Get("emoteButton"));
             Game.Until(() => Active("DialogUI/BattleEmoteDialog"));
-            // In the dialog's prefab the emote buttons sit in its frame; a button's click selects its emote.
-            var dialog = Object.FindObjectOfType<Battle.EmoteSelectDialog>();
-            foreach (var o in dialog.m_SelectObjTBL) o.transform.SetParent(dialog.m_Frame.transform, false);
-            dialog.m_SelectObjTBL[1].SelectEmote();
+            Game.Tap("DialogUI/BattleEmoteDialog/m_Frame/m_SelectObjTBL1/EmoteBtn");
             Game.Until(() => Heard(peer, "EmotePlay_2") && manager.Find("playerEmote").gameObject.activeSelf);
             PlayerPrefs.SetInt("prefix_playerprefs_emote", 1);
             Say(peer, "EmotePlay_3");
@@ -292,7 +289,6 @@ namespace Tests
                 friend ??= f;
             }
             const string page = Pages + "MultiRoomPage/";
-            GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRoomPage/_scroll/_itemPrototype").gameObject.AddComponent<MultiFriendItem>();
             Game.Tap(Top + "_friend/_button");
             Game.Until(() => Active(page + "_friendContent") && !UIManager.Instance.isUIChangingOrGuarding);
             Assert.Equal(new[] { friend.Common.PlayerId }, UserDataRepository.Instance.friends.Select(f => f.PlayerId));
@@ -314,7 +310,6 @@ namespace Tests
             var (peer, friend) = Other();
             friend.Follows.Add(Me);
             peer.Open(friend.Common.PlayerId + "_" + Me.Common.PlayerId, new RoomOptions { MaxPlayers = 2 });
-            GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRoomPage/_scroll/_itemPrototype").gameObject.AddComponent<MultiFriendItem>();
             Game.Tap(Top + "_friend/_button");
             Game.Until(() => Active(Pages + "MultiRoomPage/_friendContent") && !UIManager.Instance.isUIChangingOrGuarding);
             return (peer, friend);
@@ -384,16 +379,16 @@ namespace Tests
         {
             OpenRank(0);
             Me.RankMatch.Point = GameServer.Store.RankWinPoint;
-            // The row prefab's digit images (scene content) for the ranges' numbers.
-            var row = GameObject.Find("PageUICanvas").transform.Find("PageUI/MultiRewardPage/_rewardProto").gameObject.GetComponent<RankMatchRankRewardItem>();
-            foreach (var digits in new[] { "_rankTop", "_rankBottom" })
-                for (int i = 0; i < 3; i++) new GameObject("digit" + i).AddComponent<Image>().transform.SetParent(row.transform.Find(digits), false);
             Game.Tap(Pages + "MultiRankMatchPage/_rewardList");
             Game.Until(() => Active(Pages + "MultiRewardPage") && !UIManager.Instance.isUIChangingOrGuarding);
             var repo = UserDataRepository.Instance;
             Assert.Equal(new[] { true, false }, repo.rankMatchPointReward.Select(r => r.IsGet));
             Assert.Equal(new[] { (1, 1, 2), (2, 10, 1) }, repo.rankingRewardList.Select(r => (r.Min, r.Max, r.rewards.Length)));
             Assert.Equal(new[] { (1, 2), (3, 4) }, repo.titleRewardList.Select(r => (r.Min, r.Max)));
+            // A row per range; the range 2-10 shows its top number's digits and their suffix.
+            var rows = Commands.Resolve(Pages + "MultiRewardPage/_rewardParent").transform;
+            Game.Until(() => rows.childCount == 4);
+            Assert.Equal(new[] { "Image0", "Image1", "Image4" }, rows.GetChild(1).Find("_rankTop").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
         }
     
         [Fact]
@@ -405,9 +400,7 @@ namespace Tests
             Game.Tap(Pages + "MultiRankMatchPage/_bannerBtn");
             const string page = Pages + "MultiEventStatusPage/";
             Game.Until(() => Active(page) && !UIManager.Instance.isUIChangingOrGuarding);
-            // The homunculus panel's labels come after the halloween panel's of the same name.
-            var labels = Commands.Resolve(page).transform.Cast<Transform>();
-            Assert.Equal(new[] { total + "体", "3体", "120pt" }, new[] { "total", "self", "point" }.Select(f => labels.Last(t => t.name == f).GetComponent<Text>().text));
+            Assert.Equal(new[] { total + "体", "3体", "120pt" }, new[] { "total", "self", "point" }.Select(f => Shown(page + "eventUI0/" + f)));
         }
     }
 }

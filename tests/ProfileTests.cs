@@ -19,10 +19,6 @@ namespace Tests
         private static bool Active(string path) => Commands.Resolve(path) != null;
         private static string Text(string key) => LangaugeManager.Instance.LocalizeText(key);
 
-        /// <summary>Gives a list's row prototype its row component, as the prefab would.</summary>
-        private static void Rows<T>(string scroll) where T : Component =>
-            GameObject.Find(scroll.Split('/')[0]).transform.Find(scroll.Substring(scroll.IndexOf('/') + 1) + "/_itemPrototype").gameObject.AddComponent<T>();
-
         /// <summary>Logs in, loads Home and opens the menu from the footer.</summary>
         private static void Menu()
         {
@@ -52,14 +48,12 @@ namespace Tests
             Submit("InputDialog", "ミナト");
             Game.Until(() => Shown(profile + "_name") == "ミナト");
 
-            Rows<TitleItems>(Dialogs + "TitleDialog/_scroll");
             Game.Tap(profile + "_changeTitle");
             Game.Tap(Dialogs + "TitleDialog/_scroll/_itemPrototype0/_children1");
             Assert.Equal("Great ", Shown(Dialogs + "TitleDialog/_before"));
             Game.Tap(Dialogs + "TitleDialog/_submit");
             Game.Until(() => Shown(profile + "_title") == "Great Detective");
 
-            Rows<LevelRewardItem>(Pages + "LevelRewardPage/_scroll");
             Game.Tap(profile + "_levelDetail");
             Game.Until(() => Shown(Pages + "LevelTopPage/_exp") == "0/100");
             Assert.Equal("Lv.1", Shown(Pages + "LevelTopPage/_level"));
@@ -88,7 +82,6 @@ namespace Tests
         {
             var other = Game.Server.Store.Login(Game.Server.Store.NewPlayer("2")).Commons.PlayerId;
             Game.Home();
-            Rows<FriendItem>(Pages + "FriendListPage/_scroll");
             Game.Tap(Pages + "HomePage/_friend");
             Game.Tap(Pages + "FriendTopPage/_search");
             Game.Until(() => Shown(Dialogs + "FriendSearchDialog/_playerid") == "あなたのID  " + UserDataRepository.Instance.common.PlayerId);

@@ -24,15 +24,8 @@ namespace Tests
         static SoloTests() { Application.logMessageReceived += (text, stack, type) => { lock (Log) Log.Add(text); }; }
         private static bool Logged(string part) { lock (Log) return Log.Any(l => l.Contains(part)); }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         private static T Find<T>() where T : Component =>
             Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(t => t.GetComponentsInChildren<T>(true)).First();
-
-        /// <summary>The list rows that the page's prefab holds: the row class on the scroll's prototype.</summary>
-        private static void Rows<TPage, TRow>(string prototype = "_scroll/_itemPrototype") where TPage : Component where TRow : Component =>
-            Find<TPage>().transform.Find(prototype).gameObject.AddComponent<TRow>();
 
         /// <summary>The solo menu's button, from Home.</summary>
         private static void Solo(string button)
@@ -63,8 +56,6 @@ namespace Tests
         /// <summary>The story list of a chapter (1-based), reached through the main story's tile.</summary>
         private static void Chapter(int chapter)
         {
-            Rows<SoloMainStoryPage, ChapterItem>();
-            Rows<SoloStoryListPage, StoryItem>();
             Solo("_storyMain");
             Game.Tap(P + "SoloMainStoryPage/_scroll/_itemPrototype" + (chapter - 1) + "/_button");
             Game.Until(() => Active(P + "SoloStoryListPage/_scroll"));
@@ -85,7 +76,6 @@ namespace Tests
             Assert.Equal(new[] { 4 }, UserDataRepository.Instance.displayingStoryQuests.Select(q => q.QuestId));
 
             Game.Home(10);
-            Rows<SoloStoryListPage, StoryItem>();
             Solo("_storyPartner");
             Game.Until(() => Active(P + "SoloPartnerStoryPage/_itemPrototype1"));
             Assert.Equal("Partner 2", Shown(P + "SoloPartnerStoryPage/_itemPrototype1/_name"));
@@ -116,7 +106,8 @@ namespace Tests
             Game.Home(10);
             Cleared(1, 2, 3, 4);
             Chapter(2);
-            Assert.True(Active(P + "SoloStoryListPage/_multiObj"));
+            Game.Tap(P + "SoloStoryListPage/_multiObj/_multi");
+            Game.Until(() => Active(P + "MultiTopPage"));
         }
 
         [Fact]
@@ -142,7 +133,6 @@ namespace Tests
             Assert.True(UserDataRepository.Instance.isCleared);
 
             Game.Home(10);
-            Rows<SoloStoryListPage, StoryItem>();
             Solo("_storyPartner");
             Game.Tap(P + "SoloPartnerStoryPage/_itemPrototype0/_button");
             Game.Tap(P + "SoloStoryListPage/_scroll/_itemPrototype1/_button");
@@ -172,7 +162,6 @@ namespace Tests
         public void ALessonShowsItsStateAndInfoAndStartsItsBattleWithItsTutorialKey()
         {
             Game.Home(10);
-            Rows<SoloLessonPage, LessonItem>();
             Game.Tap(P + "HomePage/_lesson");
             var row = P + "SoloLessonPage/_scroll/_itemPrototype";
             Game.Until(() => Active(row + "1"));
@@ -201,7 +190,6 @@ namespace Tests
         public void APartnerAndCostumeChosenAreSavedAndShownOnHome()
         {
             Game.Home(10);
-            Rows<SoloPartnerPage, PartnerOrCostumeItem>();
             Solo("_partner");
             var row = P + "SoloPartnerPage/_scroll/_itemPrototype";
             Game.Until(() => Active(row + "1"));
@@ -220,22 +208,6 @@ namespace Tests
             Game.Until(() => L2DDraw.Instance.GetComponentInChildren<Animator>().GetCurrentAnimatorStateInfo(0).IsName("live2d_3"));
         }
 
-        /// <summary>The emote page's prefab: seven set slots in the set area, the list's cells in the list area.</summary>
-        private static void EmotePrefab()
-        {
-            var page = Find<SoloEmotePage>();
-            var deck = new GameObject("deck").AddComponent<EmoteDeckArea>();
-            deck.transform.SetParent(page.transform, false);
-            Set(page, "item", Enumerable.Range(0, 7).Select(i =>
-            {
-                var go = new GameObject("item" + i);
-                go.transform.SetParent(deck.transform, false);
-                return go.AddComponent<EmoteItem>();
-            }).ToArray());
-            page.transform.Find("_itemScroll").gameObject.AddComponent<EmoteListArea>();
-            Set(page.transform.Find("_itemScroll/_elementPrototype").gameObject.AddComponent<EmoteItem>(), "_openDisplayType", EmoteItem.OpenDisplayType.EmotoEditOut);
-        }
-
         /// <summary>Drags the emote at PATH vertically onto the set (deck) or the list, as a finger would.</summary>
         private static void Drag(string path, bool toDeck)
         {
@@ -244,21 +216,19 @@ namespace Tests
             ((UnityEngine.EventSystems.IPointerDownHandler)item.GetComponent<EmoteItem>()).OnPointerDown(data);
             ((UnityEngine.EventSystems.IBeginDragHandler)item.GetComponent<EmoteItem>()).OnBeginDrag(data);
             Engine.RunFrames(3);
-            var page = Find<SoloEmotePage>();
-            var area = (CardItemDropAreaBase)page.GetType().GetField(toDeck ? "_deckArea" : "_listArea", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+            var area = Commands.Resolve(P + "SoloEmotePage/" + (toDeck ? "_deckArea" : "_listArea")).GetComponent<CardItemDropAreaBase>();
             ((UnityEngine.EventSystems.IDropHandler)area.dropTrigger).OnDrop(data);
             ((UnityEngine.EventSystems.IEndDragHandler)item.GetComponent<EmoteItem>()).OnEndDrag(data);
             Engine.RunFor(0.5f);
         }
 
-        private const string Set0 = P + "SoloEmotePage/deck/item";
-        private const string List0 = P + "SoloEmotePage/_itemScroll/_elementPrototype";
+        private const string Set0 = P + "SoloEmotePage/EmoteDeckArea/item";
+        private const string List0 = P + "SoloEmotePage/EmoteListArea/_itemScroll/_elementPrototype";
 
         [Fact]
         public void TheEmoteSetTakesAnEmoteOutAndAnotherInPlaysItsVoiceAndIsSavedAndReadBack()
         {
             Game.Home(10);
-            EmotePrefab();
             Solo("_emote");
             Game.Until(() => Active(Set0 + "6") && Active(List0 + "1"));
             Game.Tap(Set0 + "0/_button");
@@ -278,7 +248,6 @@ namespace Tests
         public void TheEmoteSetTakesNoEighthAndIsNotSavedWithFewerThanSeven()
         {
             Game.Home(10);
-            EmotePrefab();
             Solo("_emote");
             Game.Until(() => Active(Set0 + "6") && Active(List0 + "1"));
             Drag(List0 + "0", toDeck: true);
