@@ -293,15 +293,13 @@ namespace Player
                 var target = dot < 0 ? c : Field(c, path.Substring(0, dot));
                 var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic);
                 var old = (Array)field.GetValue(target);
-                var type = old.GetType().GetElementType();
-                var grown = Array.CreateInstance(type, count);
+                var grown = Array.CreateInstance(old.GetType().GetElementType(), count);
                 old.CopyTo(grown, 0);
                 for (int i = old.Length; i < count; i++)
                 {
-                    var blank = typeof(Component).IsAssignableFrom(type)
-                        ? Box(Of(old.GetValue(0)).parent, field.Name + i).gameObject.AddComponent(type) : (Object)Activator.CreateInstance(type, true);
-                    blank.name = field.Name + i;
-                    grown.SetValue(blank, i);
+                    var copy = old.GetValue(0) is Component first ? Object.Instantiate(first, first.transform.parent) : Object.Instantiate((Object)old.GetValue(0));
+                    copy.name = field.Name + i;
+                    grown.SetValue(copy, i);
                 }
                 field.SetValue(target, grown);
             }
