@@ -166,6 +166,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TheHomunculusStatusOpensWithoutAnErrorAndShowsItsPoints()
+        {
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) lock (errors) errors.Add(text); };
+            Application.logMessageReceived += log;
+            try
+            {
+                // The christmas tab the page selects while it starts stays silent: its status is never loaded here.
+                OpenStatus(5, () => (Me.HomuSelf, Me.HomuPoint) = (2, 300));
+                Assert.Equal(new[] { "2体", "300pt" }, new[] { "self", "point" }.Select(f => Shown(Status + "eventUI0/" + f)));
+                Engine.RunFrames(3);
+                lock (errors) Assert.Empty(errors);
+            }
+            finally { Application.logMessageReceived -= log; }
+        }
+
+        [Fact]
         public void TheHalloweenStatusShowsTheCandyAndRankAndItsChocolateRewardIsClaimedOnce()
         {
             OpenStatus(6, () => (Me.Candy, Me.Choco, Me.Common.Name) = (10000, 4, "Top"));
