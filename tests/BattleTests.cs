@@ -317,24 +317,23 @@ namespace Tests
             var battle = UserDataRepository.Instance.battleId;
             // The hand's cards 1 and 2, as dump names them: the first and third copies of the card (the CPU's come between).
             const string Card1 = "CardManager/_cardPrefab(Clone)#0", Card2 = "CardManager/_cardPrefab(Clone)#2";
+            void EndTurnAndAttack()
+            {
+                Tap("btn_turnend");
+                Game.Until(() => !Manager.IsSelfTurn);
+                Idle();
+                Tap("field_101");
+                Tap("field_200");
+                Idle();
+            }
             Assert.Equal("dragged " + Card1 + " to field_101", Player.Commands.Drag(Card1, "field_101"));
             Idle();
-            Tap("btn_turnend");
-            Game.Until(() => !Manager.IsSelfTurn);
-            Idle();
-            Tap("field_101");
-            Tap("field_200");
-            Idle();
+            EndTurnAndAttack();
             Tap(Card2);
             Tap(Card2);
             Tap("field_102");
             Idle();
-            Tap("btn_turnend");
-            Game.Until(() => !Manager.IsSelfTurn);
-            Idle();
-            Tap("field_101");
-            Tap("field_200");
-            Idle();
+            EndTurnAndAttack();
             Tap("field_102");
             Tap("field_200");
             Game.Until(() => Shown("PageUI/BattleResultStoryPage/rewardName") == "ゴールド\u3000×1000", 60);
