@@ -107,10 +107,12 @@ namespace Tests
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
             Game.Until(() => Active("PageUI/BattleResultRankupPage"));
             Assert.Equal("B", UserDataRepository.Instance.rankMatchResultModel.AfterMultiData.Rank);
+            // The partner cheers the new title (ROOKIE to HOPE) with its own voice.
+            Assert.Contains(Sound.SoundDevice.History, h => h.EndsWith("/Lank_up2"));
             Game.Tap("PageUI/BattleResultRankupPage/_next");
             Game.Until(() => Shown("PageUI/BattleResultRankmatchPage/rankupPtSliderMax") == "300");
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
-            Game.Until(() => Commands.Resolve("PageUI/BattleResultMultiPage/banner")?.GetComponent<Image>().sprite?.name == "silver");
+            Game.Until(() => Commands.Resolve("PageUI/BattleResultMultiPage/banner")?.GetComponent<Image>().sprite?.name == "hope");
             Next("BattleResultMulti", "BattleResultCampaign");
             Assert.Equal((120, 2), (Me.RankMatch.Point, Me.CampaignRest));
         }

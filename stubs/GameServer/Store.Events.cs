@@ -126,7 +126,7 @@ namespace GameServer
             MyRank = Rank(p, value),
             Rankers = Ranked(value).Take(max).Select((q, i) => new EventHalloweenRankerModel
             {
-                PlayerId = q.Common.PlayerId, Ranking = i + 1, Candy = value(q), Name = q.Common.Name, Exp = q.Common.Exp, Rank = q.RankMatch?.Rank ?? "C", Title = q.RankMatch?.Title ?? "bronze",
+                PlayerId = q.Common.PlayerId, Ranking = i + 1, Candy = value(q), Name = q.Common.Name, Exp = q.Common.Exp, Rank = q.RankMatch?.Rank ?? "C", Title = q.RankMatch?.Title ?? "ROOKIE",
                 LeaderCardId = q.Common.LeaderCardId, PartnerId = q.Common.PartnerId, CostumeId = q.Common.CostumeId, BeforeTitleId = q.Common.BeforeTitleId, AfterTitleId = q.Common.AfterTitleId,
             }).ToArray(),
         };
