@@ -109,8 +109,13 @@ namespace Tests
             Assert.Equal("B", UserDataRepository.Instance.rankMatchResultModel.AfterMultiData.Rank);
             // The partner cheers the new title (ROOKIE to HOPE) with its own voice.
             Assert.Contains(Sound.SoundDevice.History, h => h.EndsWith("/Lank_up2"));
-            Game.Tap("PageUI/BattleResultRankupPage/_next");
-            Game.Until(() => Shown("PageUI/BattleResultRankmatchPage/rankupPtSliderMax") == "300");
+            // Leaving the page kills its banner sequences, made only when the reward went up.
+            WithoutExceptions(() =>
+            {
+                Game.Tap("PageUI/BattleResultRankupPage/_next");
+                Game.Until(() => Shown("PageUI/BattleResultRankmatchPage/rankupPtSliderMax") == "300");
+                Engine.RunFor(1);
+            });
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
             Game.Until(() => Commands.Resolve("PageUI/BattleResultMultiPage/banner")?.GetComponent<Image>().sprite?.name == "hope");
             Next("BattleResultMulti", "BattleResultCampaign");
@@ -170,17 +175,21 @@ namespace Tests
         [Fact]
         public void TheHomunculusStatusOpensWithoutAnErrorAndShowsItsPoints()
         {
-            var errors = new System.Collections.Generic.List<string>();
-            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) lock (errors) errors.Add(text); };
-            Application.logMessageReceived += log;
-            try
+            WithoutExceptions(() =>
             {
                 // The christmas tab the page selects while it starts stays silent: its status is never loaded here.
                 OpenStatus(5, () => (Me.HomuSelf, Me.HomuPoint) = (2, 300));
                 Assert.Equal(new[] { "2体", "300pt" }, new[] { "self", "point" }.Select(f => Shown(Status + "eventUI0/" + f)));
                 Engine.RunFrames(3);
-                lock (errors) Assert.Empty(errors);
-            }
+            });
+        }
+
+        static void WithoutExceptions(System.Action act)
+        {
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) lock (errors) errors.Add(text); };
+            Application.logMessageReceived += log;
+            try { act(); lock (errors) Assert.Empty(errors); }
             finally { Application.logMessageReceived -= log; }
         }
 

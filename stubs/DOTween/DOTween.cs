@@ -59,10 +59,10 @@ namespace DG.Tweening
             return t;
         }
         public static T Pause<T>(this T t) where T : Tween { if (t.active) t.isPlaying = false; return t; }
-        /// <summary>Kills the tween; with complete it is first sent to its end (OnComplete fires, OnStart does not).</summary>
+        /// <summary>Kills the tween (none: nothing happens); with complete it is first sent to its end (OnComplete fires, OnStart does not).</summary>
         public static void Kill(this Tween t, bool complete = false)
         {
-            if (!t.active || t.isSequenced) return;
+            if (t == null || !t.active || t.isSequenced) return;
             if (complete && TweenManager.Complete(t) && t.autoKill) return;
             TweenManager.Kill(t);
         }
