@@ -54,19 +54,53 @@ namespace Player
         {
             var go = Resolve(path);
             if (go == null) return "no active object at " + path;
-            if (go.GetComponents<IEventSystemHandler>().Length == 0)
-            {
-                Press(go.transform.position);
-                Input.Release();
-                Engine.RunFrames(2);
-                return "tapped " + path;
-            }
+            Down(go);
+            return Up(go) ? "tapped " + path : "nothing to tap at " + path;
+        }
+
+        /// <summary>The object that the finger holds down (hold), until release.</summary>
+        private static GameObject _held;
+
+        /// <summary>The finger goes down on the object at PATH and stays there, through wait and dump, until release.</summary>
+        public static string Hold(string path)
+        {
+            var go = Resolve(path);
+            if (go == null) return "no active object at " + path;
+            Down(_held = go);
+            return "holding " + path;
+        }
+
+        /// <summary>The held finger leaves the screen.</summary>
+        public static string Release()
+        {
+            if (_held == null) return "nothing held";
+            Up(_held);
+            _held = null;
+            return "released";
+        }
+
+        /// <summary>The finger goes down on the object: through its pointer handlers, or where it is shown when it has none.</summary>
+        private static void Down(GameObject go)
+        {
+            if (go.GetComponents<IEventSystemHandler>().Length == 0) Press(go.transform.position);
             var data = new PointerEventData(EventSystem.current) { pointerPress = go, position = Vector2.zero };
             foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+        }
+
+        /// <summary>The finger leaves the object, clicking it; false when nothing takes the click.</summary>
+        private static bool Up(GameObject go)
+        {
+            if (go.GetComponents<IEventSystemHandler>().Length == 0)
+            {
+                Input.Release();
+                Engine.RunFrames(2);
+                return true;
+            }
+            var data = new PointerEventData(EventSystem.current) { pointerPress = go, position = Vector2.zero };
             foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
             var clicks = go.GetComponents<IPointerClickHandler>();
             foreach (var h in clicks) h.OnPointerClick(data);
-            return clicks.Length == 0 ? "nothing to tap at " + path : "tapped " + path;
+            return clicks.Length > 0;
         }
 
         /// <summary>The finger touches the screen at the point (or moves there) and stays for two frames.</summary>

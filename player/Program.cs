@@ -7,7 +7,7 @@ namespace Player
 {
     /// <summary>
     /// Starts the game: loads the Title scene and runs the frame loop, taking commands from standard input
-    /// (tap PATH, drag FROM TO [down], text PATH VALUE, back, wait SECONDS, dump [PATH], quit) until quit or the end of input.
+    /// (tap PATH, hold PATH, release, drag FROM TO [down], text PATH VALUE, back, wait SECONDS, dump [PATH], quit) until quit or the end of input.
     /// </summary>
     public static class Program
     {
@@ -55,6 +55,8 @@ namespace Player
             switch (parts[0])
             {
                 case "tap": return Commands.Tap(arg ?? "");
+                case "hold": return Commands.Hold(arg ?? "");
+                case "release": return Commands.Release();
                 case "text":
                     var pv = (arg ?? "").Split(' ', 2);
                     return Commands.Text(pv[0], pv.Length > 1 ? pv[1] : "");

@@ -267,9 +267,9 @@ namespace Tests
             Game.Until(() => Player.Commands.Resolve("DialogUI/BattleLogDialog") == null);
 
             Engine.RunFor(0.5f);
-            UnityEngine.Input.Press(Cards.GetPlayerCard(1).transform.position);
+            Assert.StartsWith("holding", Player.Commands.Hold(Player.Commands.PathOf(Cards.GetPlayerCard(1))));
             Engine.RunFor(1);
-            UnityEngine.Input.Release();
+            Assert.Equal("released", Player.Commands.Release());
             Game.Until(() => Player.Commands.Resolve("DialogUI/BattleCardDetailDialog") != null);
 
             // The settings page lies over the board, which takes no input meanwhile.

@@ -95,6 +95,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AHeldHelpIconShowsItsHelpUntilReleased()
+        {
+            Game.Home();
+            OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
+            const string Help = Content + "_gachas0/GachaContentPageDetailItemGroup0/_help/";
+            Assert.Equal("holding " + Help + "_icon", Commands.Hold(Help + "_icon"));
+            Engine.RunFor(1f);
+            Assert.Equal("最大10回まで引けます。", Shown(Help + "_helpObjectProto(Clone)/_text"));
+            Assert.Equal("released", Commands.Release());
+            Assert.False(Active(Help + "_helpObjectProto(Clone)"));
+        }
+
+        [Fact]
         public void ADrawTakesItsCostPlaysTheEffectAndShowsTheDrawnCards()
         {
             Game.Home();
