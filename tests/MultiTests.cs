@@ -242,6 +242,9 @@ namespace Tests
             Game.Tap("DialogUI/BattleSingleDialog/_ok");
             Game.Until(() => Requests("multibattle/rankmatch/battle_result/101/" + battle) == 1);
             Assert.Equal(GameServer.Store.RankWinPoint, Me.RankMatch.Point);
+            // The first win reaches the 30pt reward: the result shows it and the player holds it.
+            Game.Until(() => Shown("PageUI/BattleResultRankmatchPage/rewardName") == "Stone　×10");
+            Assert.Equal(10, Me.Currencies.Single(c => c.Type == 1).Num);
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
             Game.Tap("PageUI/BattleResultMultiPage/_next");
             Game.Until(() => Shown("PageUI/BattleResultCampaignPage/rewardText") == "ゴールド　×100");

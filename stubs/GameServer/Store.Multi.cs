@@ -112,12 +112,17 @@ namespace GameServer
                 s.WinningStreak = won ? s.WinningStreak + 1 : 0;
                 s.MaxWinningStreak = Math.Max(s.MaxWinningStreak, s.WinningStreak);
             }
+            // The point rewards the battle's points crossed, granted as it is counted, and the next one to aim for.
+            var got = _multi.PointRewards.Where(r => before.Point < r.Point && r.Point <= s.Point).Select(Item).ToArray();
+            foreach (var x in got) Grant(p, x.ItemType, x.ItemId, x.ItemNum);
             return new MultiBattleRankMatchResultResponse { RankMatchResult = WithRank(new MultiBattleRankMatchResultModel
             {
-                BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = new UserRewardItem[0], MultiStartRewardItems = Campaign(p, battleId, out var rest), MultiStartRewardRest = rest, MultiPlayRewardItems = new UserRewardItem[0],
+                BeforeMultiData = before, AfterMultiData = RankStatus(p, eventId).Status, PointRewardItems = got, NextPointRewardItem = Item(_multi.PointRewards.FirstOrDefault(r => r.Point > s.Point)), MultiStartRewardItems = Campaign(p, battleId, out var rest), MultiStartRewardRest = rest, MultiPlayRewardItems = new UserRewardItem[0],
                 BeforeLevel = Level(p), AfterLevel = Level(p), BeforeExp = p.Common.Exp, AfterExp = p.Common.Exp,
             }) };
         }
+
+        private static UserRewardItem Item(MultiBattleRankMatchPointRewardModel r) => r == null ? null : new UserRewardItem { ItemType = r.ItemType, ItemId = r.ItemId, ItemName = r.ItemName, ItemNum = r.Num };
 
         /// <summary>The result's banner and rank bar, by the player's tier after the battle: its points and the next tier's (its own at the top).</summary>
         private MultiBattleRankMatchResultModel WithRank(MultiBattleRankMatchResultModel r)
