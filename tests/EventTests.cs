@@ -52,8 +52,15 @@ namespace Tests
             Game.Tap("PageUI/BattleResultMultiPage/_next");
             Game.Until(() => Active("PageUI/BattleResultHomuPage"));
             Assert.Equal("100pt", Shown("PageUI/BattleResultHomuPage/HomuGetPt"));
+            // Won at the battle's third turn, within the homunculus's five: a speed clear.
+            Assert.Equal(1, UserDataRepository.Instance.rankMatchResultModel.Homu_IsSpeedClear);
             Next("BattleResultHomu");
             Assert.Equal((1, 100, 0), (Me.HomuSelf, Me.HomuPoint, Me.HomuRate));
+            // A win after those turns is none.
+            var slow = Game.Server.Store.CreateBattle(Me, BattleType.CPU, 3);
+            slow.Turn = 6;
+            slow.End(slow.First, 0);
+            Assert.Equal(0, Game.Server.Store.EventResult(Me, 5, 501, slow.Id).RankMatchResult.Homu_IsSpeedClear);
         }
 
         [Fact]
@@ -106,6 +113,7 @@ namespace Tests
             Assert.Equal(("30pt", "100"), (Shown("PageUI/BattleResultRankmatchPage/rankmatchPt"), Shown("PageUI/BattleResultRankmatchPage/rankupPtSliderMax")));
             Game.Tap("PageUI/BattleResultRankmatchPage/_next");
             Game.Until(() => Active("PageUI/BattleResultRankupPage"));
+            Assert.Equal("<color=#FF2DE8>GOD S到達</color>で\n報酬がさらにアップします！", Shown("PageUI/BattleResultRankupPage/rewardupText"));
             Assert.Equal("B", UserDataRepository.Instance.rankMatchResultModel.AfterMultiData.Rank);
             // The partner cheers the new title (ROOKIE to HOPE) with its own voice.
             Assert.Contains(Sound.SoundDevice.History, h => h.EndsWith("/Lank_up2"));

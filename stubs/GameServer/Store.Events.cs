@@ -70,6 +70,8 @@ namespace GameServer
                 before = p.HomuPoint;
                 after = p.HomuPoint += won ? Events.HomuWinPoint : 0;
                 p.HomuSelf += won ? 1 : 0;
+                // A win within the homunculus's turns, as the battle counts them, is a speed clear.
+                r.Homu_IsSpeedClear = won && b.Turn <= Events.Homunculus.TurnOfSpeed ? 1 : 0;
                 r.Homu_RewardItems = rewards.Where(x => before < x.Point && x.Point <= after).ToArray();
                 (r.Homu_BeforePoint, r.Homu_AfterPoint) = (before, after);
                 (r.Homu_BeforePointReward, r.Homu_NowPointReward, r.Homu_NextPointReward) =
