@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AStoryWithoutABattleIsReadToHomeAndClearedWithItsRewardOnce()
+        public void AStoryWithoutABattleIsReadToHomeAndClearedWithItsRewardOnceAndTheNextPlaysToItsBattle()
         {
             Game.Login(10);
             Server.QuestStates[3] = 0;
@@ -84,6 +84,11 @@ namespace Tests
             Game.Run(again);
             Assert.Empty(again.Result.BattleResult.Result.ClearReward);
             Assert.Equal((50, 500), (Server.Common.Exp, Server.Currencies.Single(c => c.Type == 4).Num));
+
+            // Its clear opens quest 4 (chapter 2), which plays its story to its battle.
+            PlayQuest(4);
+            Game.Until(() => SoundDevice.History.Contains("BGM:BuiltIn/BGM_05") && Scene == "Battle");
+            Assert.Equal(4, Server.StoryBattles[UserDataRepository.Instance.battleId]);
         }
 
         [Fact]
