@@ -250,13 +250,13 @@ namespace Player
 
         /// <summary>
         /// Parts that a part holds as children of a class, as many as its layout has: the draw option groups of each
-        /// gacha layout, the deck dialog's stat texts, a rank reward row's digit images, a Home notice's text and button.
+        /// gacha layout, the deck dialog's stat texts (costs 0 to 6), a rank reward row's digit images, a Home notice's text and button.
         /// </summary>
         private static readonly (string Owner, string Field, string Part, int Count)[] Parts =
         {
             ("GachaContentPage", "_gachas", "GachaContentPageDetailItemGroup", 2),
             ("GachaContentPage", "_deck", "GachaContentPageDetailItemGroup", 2),
-            ("DeckDialog", "_costParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
+            ("DeckDialog", "_costParent", "UnityEngine.UI.Text", 7),
             ("DeckDialog", "_raceParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
             ("DeckDialog", "_elementParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
             ("RankMatchRankRewardItem", "_rankTop", "UnityEngine.UI.Image", Engine.PlaceholderCount),
@@ -277,10 +277,11 @@ namespace Player
             }
         }
 
-        /// <summary>Arrays the code reads past the blank few entries: the emote set's seven slots, a draw option's eight looks.</summary>
+        /// <summary>Arrays the code reads past the blank few entries: the emote set's seven slots (also in the battle's dialog), a draw option's eight looks.</summary>
         private static readonly (string Owner, string Field, int Count)[] Counts =
         {
             ("SoloEmotePage", "item", 7),
+            ("EmoteSelectDialog", "m_SelectObjTBL", 7),
             ("GachaContentPageDetailItem", "_main._sprites", 8),
         };
 
@@ -291,7 +292,7 @@ namespace Player
             {
                 var dot = path.LastIndexOf('.');
                 var target = dot < 0 ? c : Field(c, path.Substring(0, dot));
-                var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic);
+                var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                 var old = (Array)field.GetValue(target);
                 var grown = Array.CreateInstance(old.GetType().GetElementType(), count);
                 old.CopyTo(grown, 0);

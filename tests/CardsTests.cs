@@ -125,9 +125,9 @@ namespace Tests
             Game.Tap(Pages + "DeckTopPage/_scroll/_itemPrototype0/_setup");
             Game.Until(() => Active(Dialogs + "DeckDialog") && !UIManager.Instance.isUIChangingOrGuarding);
             Assert.Equal("Sleeve 1", Shown(Dialogs + "DeckDialog/_cardSleeveName"));
-            // The deck's card counts by cost (from 0), race and element (from 1).
-            Assert.Equal("0 4 4 4 4|8 6 6 0 0|6 6 4 4 0", string.Join("|", new[] { "_costParent", "_raceParent", "_elementParent" }
-                .Select(p => string.Join(" ", Enumerable.Range(0, 5).Select(i => Shown(Dialogs + "DeckDialog/" + p + "/Text" + i))))));
+            // The deck's card counts by cost (0 to 6), race and element (from 1).
+            Assert.Equal("0 4 4 4 4 2 2|8 6 6 0 0|6 6 4 4 0", string.Join("|", new[] { ("_costParent", 7), ("_raceParent", 5), ("_elementParent", 5) }
+                .Select(p => string.Join(" ", Enumerable.Range(0, p.Item2).Select(i => Shown(Dialogs + "DeckDialog/" + p.Item1 + "/Text" + i))))));
             Game.Tap(Dialogs + "DeckDialog/_scroll/_itemPrototype1/_submit");
             Game.Until(() => Shown(Dialogs + "DeckDialog/_cardSleeveName") == "Sleeve 2");
             Assert.Equal(2, ServerDeck(1).SleeveId);

@@ -166,10 +166,15 @@ namespace Tests
             var (peer, other) = RankMatched();
             BattleTests.Idle();
             var manager = BattleTests.Manager.transform;
-            BattleTests.Touch(Battle.BattleButton.Get("emoteButton"));
-            Game.Until(() => Active("DialogUI/BattleEmoteDialog"));
-            Game.Tap("DialogUI/BattleEmoteDialog/m_Frame/m_SelectObjTBL1/EmoteBtn");
-            Game.Until(() => Heard(peer, "EmotePlay_2") && manager.Find("playerEmote").gameObject.activeSelf);
+            // Each of the set's seven emotes is sent once the last one has played.
+            for (int i = 0; i < 7; i++)
+            {
+                Game.Until(() => !manager.Find("playerEmote").gameObject.activeSelf && !Active("DialogUI/BattleEmoteDialog"));
+                BattleTests.Touch(Battle.BattleButton.Get("emoteButton"));
+                Game.Until(() => Active("DialogUI/BattleEmoteDialog"));
+                Game.Tap("DialogUI/BattleEmoteDialog/m_Frame/m_SelectObjTBL" + i + "/EmoteBtn");
+                Game.Until(() => Heard(peer, "EmotePlay_" + (i + 1)) && manager.Find("playerEmote").gameObject.activeSelf);
+            }
             // The opponent's emotes show once the settings page's switch is on; the page closes over the battle.
             Say(peer, "EmotePlay_3");
             Engine.RunFor(1);
