@@ -173,6 +173,7 @@ namespace Player
         private static readonly Dictionary<string, string[]> Framed = new Dictionary<string, string[]>
         {
             ["PresentBoxPage"] = new[] { "_badge" },
+            ["HomePage"] = new[] { "_newsNum", "_presentNum", "_missionNum" },
             ["MissionPage"] = new[] { "_tabNormalBadge", "_tabDailyBadge", "_tabEventBadge" },
             ["MissionItem"] = new[] { "_dateTime" },
             ["SpecialStoreContentItem"] = new[] { "_num" },

@@ -20,7 +20,7 @@ namespace Tests
             Game.Home();
             Assert.Equal("BuiltIn/BGM_02", SoundDevice.Playing["BGM"]);
             // The box's three seeded presents and the day's login bonus; the two cleared missions.
-            Assert.Equal(("4", "2"), (Shown(Home + "/_presentNum"), Shown(Home + "/_missionNum")));
+            Assert.Equal(("4", "2"), (Shown(Home + "/_presentNumFrame/_presentNum"), Shown(Home + "/_missionNumFrame/_missionNum")));
             Assert.True(Active(Home + "/_stone") && Active(Home + "/_store") && Active(Home + "/_lesson") && Active(Home + "/_panel"));
             Assert.False(Active(Home + "/_debug"));
             Assert.Equal("1", Shown("PageUICanvas/HeaderParts/_rankText1"));
@@ -154,7 +154,7 @@ namespace Tests
         public void TheNewsBadgeCountsTheUnreadNoticesAndTheSecondRowOpensItsBody()
         {
             Game.Home(10, true, () => PlayerPrefs.SetString("OpenNewsID", "{\"IdList\":[2]}"));
-            Assert.Equal("1", Shown(Home + "/_newsNum"));
+            Assert.Equal("1", Shown(Home + "/_newsNumFrame/_newsNum"));
             Game.Tap(Home + "/_notice");
             // The rows (Maintenance, then Welcome) are copies of one prototype: dump names the second "_proto(Clone)#1".
             Game.Until(() => Commands.Dump(Dialog("Notification")).Contains("_proto(Clone)#1"));

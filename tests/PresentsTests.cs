@@ -64,7 +64,7 @@ namespace Tests
             Assert.Equal(10, Held(11));
             Assert.Equal(new[] { 2, 3, 5 }, Me.Presents.Where(x => x.State == 1).Select(x => x.Id));
             Game.Back();
-            Game.Until(() => Shown(Pages + "HomePage/_presentNum") == "3" && !UIManager.Instance.isUIChangingOrGuarding);
+            Game.Until(() => Shown(Pages + "HomePage/_presentNumFrame/_presentNum") == "3" && !UIManager.Instance.isUIChangingOrGuarding);
 
             Game.Tap(Pages + "HomePage/_present");
             Game.Tap(page + "_allReceive");
@@ -74,6 +74,10 @@ namespace Tests
             Assert.DoesNotContain(Me.Presents, x => x.State == 1);
             Assert.False(Active(page + "_badgeFrame") || Active(rows + "/_itemPrototype0"));
             Assert.Equal(15, UserDataRepository.Instance.currencies.Single(c => c.Type == 11).Num);
+            // An emptied box leaves no count on Home.
+            Game.Back();
+            Game.Until(() => Active(Pages + "HomePage/_present") && !UIManager.Instance.isUIChangingOrGuarding);
+            Assert.False(Active(Pages + "HomePage/_presentNumFrame"));
         }
 
         [Fact]
