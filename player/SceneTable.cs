@@ -95,6 +95,9 @@ namespace Player
             ("SoloEmotePage", "_itemScroll", "EmoteItem", null, "EmotoEditOut"),
             ("MultiRewardPage", "_rewardProto", "RankMatchRankRewardItem", null, null),
             ("MultiEventStatusPage", "halloweenUI.halloweenUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("MultiEventStatusPage", "christmasUI.christmasUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("MultiEventStatusPage", "valentineUI.valentineUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("GachaTopPage", "_pagingView", "GachaBannerElement", null, null),
         };
 
         private const int RowSlots = 5;
@@ -209,6 +212,7 @@ namespace Player
         private static readonly (string Owner, string Field, string Holder)[] Inside =
         {
             ("SoloStoryListPage", "_multi", "_multiObj"),
+            ("GachaContentPage", "_gachas", "_gacha"),
             ("SoloEmotePage", "item", "EmoteDeckArea"),
             ("SoloEmotePage", "_itemScroll", "EmoteListArea"),
             ("EmoteSelectDialog", "m_SelectObjTBL", "m_Frame"),

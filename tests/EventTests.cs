@@ -201,10 +201,14 @@ namespace Tests
             Assert.Equal(card + 1, Card());
         }
 
+        /// <summary>The player id and rank that the ranking's first row shows.</summary>
+        private static string[] Ranked(string ranking) => new[] { "_playerId", "_ranking" }.Select(f => Shown(Status + ranking + "/scroll/_itemPrototype0/" + f)).ToArray();
+
         [Fact]
         public void TheChristmasSockOfTheLastDaysToysIsGotOnceFromItsStatus()
         {
-            OpenStatus(7, () => (Me.SockReward, Me.SockToys) = (1, 12));
+            OpenStatus(7, () => (Me.SockReward, Me.SockToys, Me.Toys[701]) = (1, 12, (10000, 0, System.DateTime.Today)));
+            Assert.Equal(new[] { "ID:" + Me.Common.PlayerId, "1位" }, Ranked("eventUI2/christmasUIRanking"));
             const string status = Status + "eventUI2/christmasUIStatus/";
             Press(status + "getFrame/get");
             Game.Until(() => Active(Dialogs + "EventChristmasDialog"));
@@ -224,6 +228,7 @@ namespace Tests
                 UserDataRepository.Instance.multiBattleHomeModel.Schedule = UserDataRepository.Instance.multiBattleHomeModel.Schedule.Where(s => s.EventId != 701).ToArray();
                 Me.Toys[204] = (3, 0, System.DateTime.Today);
             });
+            Assert.Equal(new[] { "ID:" + Me.Common.PlayerId, "1位" }, Ranked("eventUI3/valentineUIRanking"));
             Press(Status + "eventUI3/tab/_tabs2");
             Press(Status + "eventUI3/valentineUIProgress/getReward");
             Game.Until(() => SceneManager.GetActiveScene().name == "Adventure");

@@ -61,6 +61,8 @@ namespace Tests
             // One banner page per gacha with a rotating banner image.
             Assert.True(Active(Top + "_pageParent/PageElement1"));
             Assert.False(Active(Top + "_pageParent/PageElement2"));
+            // Each banner page's row loads its gacha's banner image.
+            Game.Until(() => new[] { 0, 1 }.All(i => Commands.Resolve(Top + "_pagingView/_elementPrototype" + i + "/img")?.GetComponent<Image>().sprite != null));
 
             Game.Tap(Top + "_tabGroup/_tabs1");
             Assert.Equal(GachaTopPage.DisplayType.Deck, UserDataRepository.Instance.gachaTopPageDisplayType);
@@ -77,10 +79,10 @@ namespace Tests
         {
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
-            Assert.True(Active(Content + "_gachas0") && !Active(Content + "_gachas1") && !Active(Content + "_deck"));
-            Assert.Equal("30", Shown(Content + "_gachas0/GachaContentPageDetailItemGroup0/_details0/Simple/Num"));
-            Assert.Equal("300", Shown(Content + "_gachas0/GachaContentPageDetailItemGroup0/_details1/Multiple/Num"));
-            Assert.Equal("1500", Shown(Content + "_gachas0/GachaContentPageDetailItemGroup1/_details1/Multiple/Num"));
+            Assert.True(Active(Content + "_gacha/_gachas0") && !Active(Content + "_gacha/_gachas1") && !Active(Content + "_deck"));
+            Assert.Equal("30", Shown(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_details0/Simple/Num"));
+            Assert.Equal("300", Shown(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_details1/Multiple/Num"));
+            Assert.Equal("1500", Shown(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup1/_details1/Multiple/Num"));
             Assert.Equal(2, Commands.Resolve(Content + "_pickupRoot").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
 
             Game.Tap(Content + "_list");
@@ -100,7 +102,7 @@ namespace Tests
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
             var cards = CardCount;
-            Game.Tap(Content + "_gachas0/GachaContentPageDetailItemGroup0/_details1");
+            Game.Tap(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_details1");
             Game.Until(() => Active(Double));
             Assert.Equal("所持数 1000 → 700\nガチャを引きますか？", Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -119,7 +121,7 @@ namespace Tests
         {
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
-            Game.Tap(Content + "_gachas0/GachaContentPageDetailItemGroup1/_details1");
+            Game.Tap(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup1/_details1");
             Game.Until(() => Active(Double));
             Assert.Equal(LangaugeManager.Instance.LocalizeText("DialogText_NotEnoughCurrency"), Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -132,11 +134,11 @@ namespace Tests
         {
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 1);
-            Assert.True(Active(Content + "_gachas1") && !Active(Content + "_gachas0"));
+            Assert.True(Active(Content + "_gacha/_gachas1") && !Active(Content + "_gacha/_gachas0"));
             Assert.Equal($"終了まであと{(DateTime.Parse("2030-12-31 23:59:59") - DateTime.Now).Days}日", Shown(Content + "limit"));
-            Assert.Equal("5", Shown(Content + "_gachas1/GachaContentPageDetailItemGroup0/_details0/Count"));
+            Assert.Equal("5", Shown(Content + "_gacha/_gachas1/GachaContentPageDetailItemGroup0/_details0/Count"));
             var cards = CardCount;
-            Game.Tap(Content + "_gachas1/GachaContentPageDetailItemGroup0/_details0");
+            Game.Tap(Content + "_gacha/_gachas1/GachaContentPageDetailItemGroup0/_details0");
             Game.Until(() => Active(Double));
             Assert.Equal("所持数 100 → 50\nガチャを引きますか？", Shown(Double + "_content"));
             Answer(Double, "_submit");
@@ -151,6 +153,7 @@ namespace Tests
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Deck, 0);
             Assert.True(Active(Content + "_deck/GachaContentPageDetailItemGroup0/_details0/Num"));
+            Assert.DoesNotContain("_gachas", Commands.Dump(Content));
             Game.Tap(Content + "_pagingView/_elementPrototype0/button");
             Game.Until(() => Active(Dialogs + "SleeveDetailDialog"));
             Answer(Dialogs + "SleeveDetailDialog/", "_cancel");
