@@ -95,6 +95,9 @@ namespace Player
             ("SoloEmotePage", "_itemScroll", "EmoteItem", null, "EmotoEditOut"),
             ("MultiRewardPage", "_rewardProto", "RankMatchRankRewardItem", null, null),
             ("MultiEventStatusPage", "halloweenUI.halloweenUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("MultiEventStatusPage", "christmasUI.christmasUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("MultiEventStatusPage", "valentineUI.valentineUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("GachaTopPage", "_pagingView", "GachaBannerElement", null, null),
         };
 
         private const int RowSlots = 5;
@@ -173,6 +176,7 @@ namespace Player
         private static readonly Dictionary<string, string[]> Framed = new Dictionary<string, string[]>
         {
             ["PresentBoxPage"] = new[] { "_badge" },
+            ["HomePage"] = new[] { "_newsNum", "_presentNum", "_missionNum" },
             ["MissionPage"] = new[] { "_tabNormalBadge", "_tabDailyBadge", "_tabEventBadge" },
             ["MissionItem"] = new[] { "_dateTime" },
             ["SpecialStoreContentItem"] = new[] { "_num" },
@@ -208,6 +212,7 @@ namespace Player
         private static readonly (string Owner, string Field, string Holder)[] Inside =
         {
             ("SoloStoryListPage", "_multi", "_multiObj"),
+            ("GachaContentPage", "_gachas", "_gacha"),
             ("SoloEmotePage", "item", "EmoteDeckArea"),
             ("SoloEmotePage", "_itemScroll", "EmoteListArea"),
             ("EmoteSelectDialog", "m_SelectObjTBL", "m_Frame"),
@@ -250,13 +255,13 @@ namespace Player
 
         /// <summary>
         /// Parts that a part holds as children of a class, as many as its layout has: the draw option groups of each
-        /// gacha layout, the deck dialog's stat texts, a rank reward row's digit images, a Home notice's text and button.
+        /// gacha layout, the deck dialog's stat texts (costs 0 to 6), a rank reward row's digit images, a Home notice's text and button.
         /// </summary>
         private static readonly (string Owner, string Field, string Part, int Count)[] Parts =
         {
             ("GachaContentPage", "_gachas", "GachaContentPageDetailItemGroup", 2),
             ("GachaContentPage", "_deck", "GachaContentPageDetailItemGroup", 2),
-            ("DeckDialog", "_costParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
+            ("DeckDialog", "_costParent", "UnityEngine.UI.Text", 7),
             ("DeckDialog", "_raceParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
             ("DeckDialog", "_elementParent", "UnityEngine.UI.Text", Engine.PlaceholderCount),
             ("RankMatchRankRewardItem", "_rankTop", "UnityEngine.UI.Image", Engine.PlaceholderCount),
@@ -277,10 +282,11 @@ namespace Player
             }
         }
 
-        /// <summary>Arrays the code reads past the blank few entries: the emote set's seven slots, a draw option's eight looks.</summary>
+        /// <summary>Arrays the code reads past the blank few entries: the emote set's seven slots (also in the battle's dialog), a draw option's eight looks.</summary>
         private static readonly (string Owner, string Field, int Count)[] Counts =
         {
             ("SoloEmotePage", "item", 7),
+            ("EmoteSelectDialog", "m_SelectObjTBL", 7),
             ("GachaContentPageDetailItem", "_main._sprites", 8),
         };
 
@@ -291,7 +297,7 @@ namespace Player
             {
                 var dot = path.LastIndexOf('.');
                 var target = dot < 0 ? c : Field(c, path.Substring(0, dot));
-                var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic);
+                var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                 var old = (Array)field.GetValue(target);
                 var grown = Array.CreateInstance(old.GetType().GetElementType(), count);
                 old.CopyTo(grown, 0);
