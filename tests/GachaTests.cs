@@ -51,7 +51,7 @@ namespace Tests
         [Fact]
         public void TheGachaTopListsPacksAndDecksOnTheirTabsAndARowOpensItsContents()
         {
-            Game.Home();
+            Game.Home(before: () => Game.Run(AssetBundleManager.Instance.Download()));
             GachaTop(GachaTopPage.DisplayType.Gacha);
             Assert.Equal("BuiltIn/BGM_21", SoundDevice.Playing["BGM"]);
             Assert.True(Active(Top + "_scroll/_itemPrototype1"));
@@ -62,7 +62,8 @@ namespace Tests
             Assert.True(Active(Top + "_pageParent/PageElement1"));
             Assert.False(Active(Top + "_pageParent/PageElement2"));
             // Each banner page's row loads its gacha's banner image.
-            Game.Until(() => new[] { 0, 1 }.All(i => Commands.Resolve(Top + "_pagingView/_elementPrototype" + i + "/img")?.GetComponent<Image>().sprite != null));
+            string[] Banners() => new[] { 0, 1 }.Select(i => Commands.Resolve(Top + "_pagingView/_elementPrototype" + i + "/img")?.GetComponent<Image>().sprite?.name).OrderBy(n => n).ToArray();
+            Game.Until(() => Banners().SequenceEqual(new[] { "main_10001", "main_20001" }));
 
             Game.Tap(Top + "_tabGroup/_tabs1");
             Assert.Equal(GachaTopPage.DisplayType.Deck, UserDataRepository.Instance.gachaTopPageDisplayType);
@@ -101,7 +102,7 @@ namespace Tests
         {
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Gacha, 0);
-            const string Help = Content + "_gachas0/GachaContentPageDetailItemGroup0/_help/";
+            const string Help = Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_help/";
             Assert.Equal("holding " + Help + "_icon", Commands.Hold(Help + "_icon"));
             Engine.RunFor(1f);
             Assert.Equal("最大10回まで引けます。", Shown(Help + "_helpObjectProto(Clone)/_text"));
