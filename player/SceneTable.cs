@@ -95,8 +95,8 @@ namespace Player
             ("SoloEmotePage", "_itemScroll", "EmoteItem", null, "EmotoEditOut"),
             ("MultiRewardPage", "_rewardProto", "RankMatchRankRewardItem", null, null),
             ("MultiEventStatusPage", "halloweenUI.halloweenUIRanking.scroll", "EventHalloweenRankingItem", null, null),
-            ("MultiEventStatusPage", "christmasUI.christmasUIRanking.scroll", "EventHalloweenRankingItem", null, null),
-            ("MultiEventStatusPage", "valentineUI.valentineUIRanking.scroll", "EventHalloweenRankingItem", null, null),
+            ("MultiEventStatusPage", "christmasUI.christmasUIRanking.scroll", "EventChristmasRankingItem", null, null),
+            ("MultiEventStatusPage", "valentineUI.valentineUIRanking.scroll", "EventChristmasRankingItem", null, null),
             ("GachaTopPage", "_pagingView", "GachaBannerElement", null, null),
         };
 
@@ -282,25 +282,35 @@ namespace Player
             }
         }
 
-        /// <summary>Arrays the code reads past the blank few entries: the emote set's seven slots (also in the battle's dialog), a draw option's eight looks.</summary>
+        /// <summary>
+        /// Arrays whose length the layout sets, past or short of the blank few entries: the emote set's seven slots (also in
+        /// the battle's dialog), a draw option's eight looks, and a draw option group's options by its layout (the owner's
+        /// parent before a slash): a single and a ten draw in the normal layout, one purchase in the others.
+        /// </summary>
         private static readonly (string Owner, string Field, int Count)[] Counts =
         {
             ("SoloEmotePage", "item", 7),
             ("EmoteSelectDialog", "m_SelectObjTBL", 7),
             ("GachaContentPageDetailItem", "_main._sprites", 8),
+            ("_gachas0/GachaContentPageDetailItemGroup", "_details", 2),
+            ("_gachas1/GachaContentPageDetailItemGroup", "_details", 1),
+            ("_gachas2/GachaContentPageDetailItemGroup", "_details", 1),
+            ("_deck/GachaContentPageDetailItemGroup", "_details", 1),
         };
 
         private static void Grow()
         {
             foreach (var c in Scene())
-            foreach (var (_, path, count) in Counts.Where(x => x.Owner == c.GetType().Name))
+            foreach (var (_, path, count) in Counts.Where(x => x.Owner == c.GetType().Name || x.Owner == c.transform.parent?.name + "/" + c.GetType().Name))
             {
                 var dot = path.LastIndexOf('.');
                 var target = dot < 0 ? c : Field(c, path.Substring(0, dot));
                 var field = target.GetType().GetField(path.Substring(dot + 1), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                 var old = (Array)field.GetValue(target);
                 var grown = Array.CreateInstance(old.GetType().GetElementType(), count);
-                old.CopyTo(grown, 0);
+                Array.Copy(old, grown, Math.Min(old.Length, count));
+                for (int i = count; i < old.Length; i++)
+                    if (old.GetValue(i) is Component extra) Object.Destroy(extra.gameObject);
                 for (int i = old.Length; i < count; i++)
                 {
                     var copy = old.GetValue(0) is Component first ? Object.Instantiate(first, first.transform.parent) : Object.Instantiate((Object)old.GetValue(0));

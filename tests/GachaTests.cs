@@ -84,6 +84,7 @@ namespace Tests
             Assert.Equal("30", Shown(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_details0/Simple/Num"));
             Assert.Equal("300", Shown(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_details1/Multiple/Num"));
             Assert.Equal("1500", Shown(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup1/_details1/Multiple/Num"));
+            Assert.False(Active(Content + "_gacha/_gachas0/GachaContentPageDetailItemGroup0/_details2"));
             Assert.Equal(2, Commands.Resolve(Content + "_pickupRoot").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
 
             Game.Tap(Content + "_list");
@@ -166,7 +167,7 @@ namespace Tests
         {
             Game.Home();
             OpenGacha(GachaTopPage.DisplayType.Deck, 0);
-            Assert.True(Active(Content + "_deck/GachaContentPageDetailItemGroup0/_details0/Num"));
+            Assert.True(Active(Content + "_deck/GachaContentPageDetailItemGroup0/_details0/Num") && !Active(Content + "_deck/GachaContentPageDetailItemGroup0/_details1"));
             Assert.DoesNotContain("_gachas", Commands.Dump(Content));
             Game.Tap(Content + "_pagingView/_elementPrototype0/button");
             Game.Until(() => Active(Dialogs + "SleeveDetailDialog"));
