@@ -281,8 +281,18 @@ public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager>
                         File.WriteAllBytes(path + "/" + fileName, www.bytes);
                         break;
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        Debug.LogError(e.Message + "\nPath = " + path + "/" + fileName);
+                        if (i == retryCount - 1)
+                        {
+                            if (callback != null)
+                            {
+                                var message = Configs.IsDevelop ? string.Format("「{0}」\nダウンロードに失敗しました。", patch.key) : "ダウンロードに失敗しました。";
+                                callback(message);
+                            }
+                            yield break;
+                        }
                         continue;
                     }
                 }
