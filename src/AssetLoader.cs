@@ -121,7 +121,7 @@ public class AssetLoader : SingletonMonoBehaviour<AssetLoader>
             SetColor(image, Color.black);
             yield return CoLoadTexture(fileName);
         }
-        if (_waitingImageComponents.ContainsKey(image) && _waitingImageComponents[image] == fileName)
+        if (_textureCache.ContainsKey(fileName) && _waitingImageComponents.ContainsKey(image) && _waitingImageComponents[image] == fileName)
         {
             SetTexture(image, _textureCache[fileName]);
             SetColor(image, Color.white);
