@@ -207,11 +207,9 @@ namespace Battle
                     break;
                 case BattleCommand.LOCK:
                     StartCoroutine(Lock(action));
-                    NextCommand();
                     break;
                 case BattleCommand.UNLOCK:
                     StartCoroutine(Unlock(action));
-                    NextCommand();
                     break;
                 case BattleCommand.TRIGGER_USED:
                     StartCoroutine(TriggerUsed(action));
@@ -916,6 +914,7 @@ namespace Battle
             if (card == null)
             {
                 Debug.LogError("[PermTrigger] card is null. select_id: " + action.selectId);
+                NextCommand();
                 yield break;
             }
 
