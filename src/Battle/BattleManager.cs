@@ -918,8 +918,8 @@ namespace Battle
             enemyHp.Set(enemyData.hp, enemyData.maxHP);
             playerEnergy.Set(playerData.AvailableEnergyCount);
             enemyEnergy.Set(enemyData.AvailableEnergyCount);
-            playerDeck.Set(playerData.stock.Count);
-            enemyDeck.Set(enemyData.stock.Count);
+            playerDeck.Set(playerData.stock.Count + playerData.hands.Count);
+            enemyDeck.Set(enemyData.stock.Count + enemyData.hands.Count);
         }
 
 
@@ -955,7 +955,7 @@ namespace Battle
             bool isSelf = SingletonMonoBehaviour<BattleManager>.Instance.IsUserSelf(cardStatus.userId);
 
             // Every card dealt to a hand takes one card off that side's deck counter, so the deck
-            // display has to be set from the stock count before the hands are laid out.
+            // display has to be set from the stock count plus the hand count before the hands are laid out.
             SingletonMonoBehaviour<BattleManager>.Instance.GetDeck(isSelf).Remove();
 
             BattleCardItem battleCard = SingletonMonoBehaviour<CardManager>.Instance.GetCard(cardStatus.selectId, isSelf);
