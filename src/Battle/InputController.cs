@@ -400,6 +400,11 @@ namespace Battle
             bWaitSkip = true;
             while (!CanOperate)
             {
+                if (!SingletonMonoBehaviour<BattleManager>.Instance.IsSelfTurn)
+                {
+                    bWaitSkip = false;
+                    yield break;
+                }
                 yield return null;
             }
             bWaitSkip = false;
