@@ -151,6 +151,15 @@ public class BattleResultHomuPage : PagePresenter
         // shown at once.
         if(m_Result.Homu_RewardItems[iIDX].Point == m_iPoint_ST) {
             SetRewardItemINFO(iIDX, true);
+            if(m_Result.Homu_RewardItems.Length > iIDX + 1) {
+                m_iPoint_ED = m_Result.Homu_RewardItems[iIDX + 1].Point;
+                m_iPoint_TRG = m_iPoint_ED;
+            } else if(m_Result.Homu_NextPointReward != null) {
+                m_iPoint_ED = m_Result.Homu_NextPointReward.Point;
+                m_iPoint_TRG = m_Result.Homu_AfterPoint;
+            } else {
+                m_iPoint_TRG = -1;
+            }
             _next.gameObject.SetActive(true);
             return true;
         }
