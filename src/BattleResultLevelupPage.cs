@@ -57,7 +57,7 @@ public class BattleResultLevelupPage : PagePresenter, IDataReceiver
 
         if(UserDataRepository.Instance.IsPlayingQuest()) {
             UserStoryBattleResultModel storyResult = UserDataRepository.Instance.storyBattleResult;
-            if(storyResult.Result.BeforeLevel + currentLevelIndex < afterLevel) {
+            if(storyResult != null && storyResult.Result.BeforeLevel + currentLevelIndex < afterLevel) {
                 SetRewardItemInfo(storyResult);
                 return;
             }
@@ -65,7 +65,7 @@ public class BattleResultLevelupPage : PagePresenter, IDataReceiver
             UIManager.Instance.ShowPage(Page.BattleResultStory, false, new BattleResultStoryPageData(){winner = winner, alreadyLevelup = true});
         } else {
             MultiBattleRankMatchResultModel rankMatchResult = UserDataRepository.Instance.rankMatchResultModel;
-            if(rankMatchResult.BeforeLevel + currentLevelIndex < afterLevel) {
+            if(rankMatchResult != null && rankMatchResult.BeforeLevel + currentLevelIndex < afterLevel) {
                 SetRewardItemInfo(rankMatchResult);
                 return;
             }
