@@ -137,9 +137,11 @@ public class BattleResultMultiPage : PagePresenter, IDataReceiver
     IEnumerator ExpUpAnim()
     {
         // Nothing runs when experience did not rise or the slider has no range. In that case the
-        // level-up page is never opened automatically.
-        if(beforeExp >= afterExp || resultUI.expSlider.maxValue == 0f)
+        // level-up page is not opened automatically; the next button is shown instead.
+        if(beforeExp >= afterExp || resultUI.expSlider.maxValue == 0f) {
+            _next.gameObject.SetActive(true);
             yield break;
+        }
 
         SingletonMonoBehaviour<Assets.CRISoundPlayer>.Instance.PlaySe("SE_31");
 
