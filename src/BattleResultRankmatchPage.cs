@@ -74,7 +74,7 @@ public class BattleResultRankmatchPage : PagePresenter, IDataReceiver
 		pointRewardIndex++;
 		if (rankMatchResultModel.PointRewardItems != null && pointRewardIndex < rankMatchResultModel.PointRewardItems.Length)
 		{
-			SetRankmatchReward(rankMatchResultModel.PointRewardItems, rankMatchResultModel.NextPointRewardItem);
+			SetRewardItem(rankMatchResultModel.PointRewardItems[pointRewardIndex]);
 			StartCoroutine(RankmatchRewardAnim());
 			return;
 		}
