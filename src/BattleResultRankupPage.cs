@@ -131,15 +131,14 @@ public class BattleResultRankupPage : PagePresenter, IDataReceiver
 			int hierarchy = GetRankHierarchy(rankMatchResultModel.AfterMultiData.Title, rankMatchResultModel.AfterMultiData.Rank);
 			int rankingRewardIndex = CheckHierarchyRewardIndex(hierarchy);
 			int eventID = (from x in UserDataRepository.Instance.multiBattleHomeModel.Schedule where x.EventType == 1 select x).FirstOrDefault().EventId;
-			MasterRankMatchHierarchyRewardModel[] hierarchyMaster = SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterRankMatchHierarchyRewards;
+			MasterRankMatchHierarchyRewardModel[] hierarchyMaster = (from x in SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterRankMatchHierarchyRewards where x.EventId == eventID select x).ToArray();
 			MasterRankMatchRankModel[] rankMaster = SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterRankMatchRanks;
 
 			string title = string.Empty;
 			string rewardRank = string.Empty;
 
-			// hierarchyMaster is the unfiltered table, but its index comes from the event-filtered
-			// list in CheckHierarchyRewardIndex, so the two only line up when the table holds this
-			// event's rows alone.
+			// hierarchyMaster is filtered by event the same way as the list in
+			// CheckHierarchyRewardIndex, so its index lines up with this table.
 			if (0 <= rankingRewardIndex - 1 && rankingRewardIndex - 1 < hierarchyMaster.Length)
 			{
 				foreach (var x in rankMaster)
