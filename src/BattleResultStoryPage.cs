@@ -101,7 +101,7 @@ public class BattleResultStoryPage : PagePresenter, IDataReceiver
 
 			// No level gained: no level-up page follows, so this visit counts as the final one and
 			// "next" is shown.
-			if (resultModel.Result.AfterLevel <= resultModel.Result.BeforeLevel)
+			if (resultModel == null || resultModel.Result.AfterLevel <= resultModel.Result.BeforeLevel)
 			{
 				alreadyLevelup = true;
 				_next.gameObject.SetActive(true);
@@ -193,6 +193,7 @@ public class BattleResultStoryPage : PagePresenter, IDataReceiver
 		// Skips the tween when exp did not rise, or when the bar maximum is 0 at the level cap.
 		if (beforeExp >= afterExp || resultUI.expSlider.maxValue == 0)
 		{
+			_next.gameObject.SetActive(true);
 			yield break;
 		}
 		SingletonMonoBehaviour<Assets.CRISoundPlayer>.Instance.PlaySe("SE_31");
