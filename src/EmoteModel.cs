@@ -19,21 +19,21 @@ public class EmoteModel {
     public int Slot;
 
     /// <summary>
-    /// Uses the first master emote, in master order, whose id is at or below EmoteId. It throws if
+    /// Uses the first master emote, in master order, whose id equals EmoteId. It throws if
     /// none matches.
     /// </summary>
     public string GetImagePath() {
-        return SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterEmotes.FirstOrDefault(it => it.EmoteId <= EmoteId).ImgPath;
+        return SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterEmotes.FirstOrDefault(it => it.EmoteId == EmoteId).ImgPath;
     }
 
     /// <summary>
     /// A voice counts as present only when the Voice string is neither null nor empty.
     /// </summary>
     public bool IsVoice() {
-        return !string.IsNullOrEmpty(SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterEmotes.FirstOrDefault(it => it.EmoteId <= EmoteId).Voice);
+        return !string.IsNullOrEmpty(SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterEmotes.FirstOrDefault(it => it.EmoteId == EmoteId).Voice);
     }
 
     public string GetVoicePath() {
-        return SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterEmotes.FirstOrDefault(it => it.EmoteId <= EmoteId).ImgPath;
+        return SingletonMonoBehaviour<MasterDataRepository>.Instance.master.MasterEmotes.FirstOrDefault(it => it.EmoteId == EmoteId).Voice;
     }
 }
