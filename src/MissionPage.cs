@@ -98,8 +98,11 @@ public class MissionPage : PagePresenter, IRightNavigationParts, IHelpParts, IBa
 	{
 		var api = ObservableClient.Get<MissionResponse>("missions");
 		yield return api;
-		// The result is read without checking HasError.
-		SingletonMonoBehaviour<UserDataRepository>.Instance.missions = api.Result.Missions;
+		// The result is stored only when the request succeeded.
+		if (!api.HasError)
+		{
+			SingletonMonoBehaviour<UserDataRepository>.Instance.missions = api.Result.Missions;
+		}
 		this.RefreshBadge();
 	}
 
