@@ -232,9 +232,14 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 			case 5:
 				{
 					// Homunculus (type 5) makes a single status request and reads its result
-					// without an error check, unlike the other event types.
+					// after an error check, like the other event types.
 					var api = ObservableClient.Get<EventHomunculusStatusResponse>(string.Format("multibattle/homunculus/status/{0}", _eventId));
 					yield return api;
+					yield return ObservableClient.DialogHandler(api, false);
+					if (api.HasError)
+					{
+						yield break;
+					}
 
 					homunculusModel = api.Result.Status;
 				}
@@ -275,6 +280,11 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 					// ranking scroll is sized from that count.
 					var api = ObservableClient.Get<EventHalloweenRankingResponse>(string.Format("multibattle/halloween/ranking/{0}/500", _eventId));
 					yield return api;
+					yield return ObservableClient.DialogHandler(api, false);
+					if (api.HasError)
+					{
+						yield break;
+					}
 					halloweenRankingModel = api.Result.Ranking;
 				}
 
@@ -319,6 +329,11 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 				{
 					var api = ObservableClient.Get<EventChristmasRankingResponse>(string.Format("multibattle/xmas/ranking/{0}/500", _eventId));
 					yield return api;
+					yield return ObservableClient.DialogHandler(api, false);
+					if (api.HasError)
+					{
+						yield break;
+					}
 					if (_eventId == 204)
                     {
 						valentineRankingModel = api.Result.Ranking;
@@ -415,9 +430,9 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 			case 6:
 				// The shared tab cache is reset so the first tab change on the next show is not
 				// skipped as a duplicate.
-				_indexCache = -1;
 				ClearListView();
 				halloweenUI.tab.Change(0);
+				_indexCache = -1;
 				break;
 			case 7:
 				if (_eventId == 204)
@@ -469,7 +484,7 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 	void ChristmasStart()
 	{
 		christmasUI.tab.OnTabChanged += (index, tab) => OnTabChanged_Christmas(index);
-		if (_eventId != 204) christmasUI.tab.Change(1);
+		if (_eventType == 7 && _eventId != 204) christmasUI.tab.Change(1);
 
 		christmasUI.info.OnClickAsObservable()
 			.Subscribe(_ =>
@@ -487,13 +502,12 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 			.Subscribe(_ =>
 			{
 				// Both the event-type check and the scene choice read homeEventModel. The scene
-				// actually played is the first entry that has any StartAdv, not necessarily the
-				// type-7 one.
+				// played is the StartAdv of the type-7 entry.
 				if(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.Any(x => x.EventType == 7))
 				{
 					if(!string.IsNullOrEmpty(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7).StartAdv))
 					{
-						var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => !string.IsNullOrEmpty(x.StartAdv));
+						var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7);
                         var nextScene = string.Format("{0}_{1}", model.EventId, model.EventType);
 						SingletonMonoBehaviour<UserDataRepository>.Instance.playingEventAdv = model.StartAdv;
 						SceneManager.LoadScene(Scene.Adventure.ToString());
@@ -987,7 +1001,7 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 				// one exists, unlike the Christmas handler.
 				if (!string.IsNullOrEmpty(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 6).StartAdv))
 				{
-					var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => !string.IsNullOrEmpty(x.StartAdv));
+					var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 6);
 					var nextScene = string.Format("{0}_{1}", model.EventId, model.EventType);
 					SingletonMonoBehaviour<UserDataRepository>.Instance.playingEventAdv = model.StartAdv;
 					SceneManager.LoadScene(Scene.Adventure.ToString());
@@ -1276,7 +1290,7 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
                 {
 					if (!string.IsNullOrEmpty(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7).StartAdv))
 					{
-						var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => !string.IsNullOrEmpty(x.StartAdv));
+						var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7);
 						SingletonMonoBehaviour<UserDataRepository>.Instance.playingEventAdv = model.StartAdv;
 						SceneManager.LoadScene(Scene.Adventure.ToString());
 					}
