@@ -152,7 +152,7 @@ public class MultiMatchingDialog : DialogPresenter, IBackButton
 
         var CansleObj = gameObject.transform.Find("Bg").Find("Cancel").gameObject;
         CansleObj.GetComponent<Image>().color = new Color(153.0f / 255.0f, 153.0f / 255.0f, 153.0f / 255.0f, 153.0f / 255.0f);
-        CancelDispose.Dispose();
+        CancelDispose?.Dispose();
         CancelDispose = null;
     }
 
@@ -171,7 +171,7 @@ public class MultiMatchingDialog : DialogPresenter, IBackButton
 
         var CansleObj = gameObject.transform.Find("Bg").Find("Cancel").gameObject;
         CansleObj.GetComponent<Image>().color = new Color(153.0f / 255.0f, 153.0f / 255.0f, 153.0f / 255.0f, 153.0f / 255.0f);
-        CancelDispose.Dispose();
+        CancelDispose?.Dispose();
         CancelDispose = null;
     }
 
