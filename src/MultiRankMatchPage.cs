@@ -584,7 +584,7 @@ public class MultiRankMatchPage : PagePresenter, IRightNavigationParts, IHelpPar
         yield return lotteryApi;
         _christmasLotteryModel = lotteryApi.Result.Lottery;
         yield return AssetLoader.Instance.SetTextureAsObservable(_christmasLotteryModel.Santa.ImagePath, banner: _cutIn)
-            .Subscribe();
+            .ToYieldInstruction();
         var rect = _cutIn.GetComponent<RectTransform>();
         // The cut-in image is sized to its texture's pixel size after the load completes. Reading
         // mainTexture any earlier would give the old image.
@@ -625,7 +625,7 @@ public class MultiRankMatchPage : PagePresenter, IRightNavigationParts, IHelpPar
                 {
                     yield return AssetLoader.Instance
                         .SetTextureAsObservable(_christmasLotteryModel.Santa.ImagePath, banner: _cutIn)
-                        .Subscribe();
+                        .ToYieldInstruction();
                     var rect = _cutIn.GetComponent<RectTransform>();
                     rect.sizeDelta = new Vector2(_cutIn.mainTexture.width,_cutIn.mainTexture.height);
                 }
@@ -762,7 +762,7 @@ public class MultiRankMatchPage : PagePresenter, IRightNavigationParts, IHelpPar
         yield return lotteryApi;
         _homunculusLotteryModel = lotteryApi.Result.Lottery;
         yield return AssetLoader.Instance.SetTextureAsObservable(_homunculusLotteryModel.Homunculus.ImagePath, banner: _cutIn)
-            .Subscribe();
+            .ToYieldInstruction();
         var rect = _cutIn.GetComponent<RectTransform>();
         rect.sizeDelta = new Vector2(_cutIn.mainTexture.width,_cutIn.mainTexture.height);
         using (GetGuardDisposable())
@@ -807,7 +807,7 @@ public class MultiRankMatchPage : PagePresenter, IRightNavigationParts, IHelpPar
             // On a hit, Homunculus is read here without the null check used above.
             yield return AssetLoader.Instance
                 .SetTextureAsObservable(lotteryApi.Result.Lottery.Homunculus.ImagePath, banner: _cutIn)
-                .Subscribe();
+                .ToYieldInstruction();
             var rect = _cutIn.GetComponent<RectTransform>();
             rect.sizeDelta = new Vector2(_cutIn.mainTexture.width,_cutIn.mainTexture.height);
             Debug.Log("カットイン");
@@ -866,9 +866,12 @@ public class MultiRankMatchPage : PagePresenter, IRightNavigationParts, IHelpPar
                         var homuRateApi =
                             ObservableClient.Get<EventHomunculusRateResponse>(
                                 string.Format("multibattle/homunculus/rate/{0}",UserDataRepository.Instance.multiBattleHomeModel.Schedule
-                                    .FirstOrDefault(x => x.EventType == 5).EventId), true);
+                                    .FirstOrDefault(x => x.EventType == 5).EventId));
                         yield return homuRateApi;
-                        _rateModel = homuRateApi.Result;
+                        if (!homuRateApi.HasError)
+                        {
+                            _rateModel = homuRateApi.Result;
+                        }
                         battleType = BattleType.None;
                         DisplayRate();
                         isTask = false;
