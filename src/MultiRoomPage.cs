@@ -201,6 +201,12 @@ public class MultiRoomPage : PagePresenter, IRightNavigationParts, IHelpParts, I
 
 		yield return api;
 
+		if (api.HasError)
+		{
+			yield return ObservableClient.DialogHandler(api);
+			yield break;
+		}
+
 		SingletonMonoBehaviour<UserDataRepository>.Instance.common = api.Result.Commons;
 
 		switch (_displayType)
@@ -214,6 +220,12 @@ public class MultiRoomPage : PagePresenter, IRightNavigationParts, IHelpParts, I
 					var roomMatchApi = ObservableClient.Get<MultiRoomMatchStatusResponse>("multibattle/roommatch/status/");
 					yield return roomMatchApi;
 
+					if (roomMatchApi.HasError)
+					{
+						yield return ObservableClient.DialogHandler(roomMatchApi);
+						yield break;
+					}
+
 					SingletonMonoBehaviour<UserDataRepository>.Instance.multiStatusModel = roomMatchApi.Result.Status;
 					statusDiaplayType = ReuseProfile.ProfileType.RoomMatch;
 				}
@@ -224,6 +236,12 @@ public class MultiRoomPage : PagePresenter, IRightNavigationParts, IHelpParts, I
 
 					var friendMatchApi = ObservableClient.Get<MultiFriendMatchStatusResponse>("multibattle/friendmatch/status/");
 					yield return friendMatchApi;
+
+					if (friendMatchApi.HasError)
+					{
+						yield return ObservableClient.DialogHandler(friendMatchApi);
+						yield break;
+					}
 
 					SingletonMonoBehaviour<UserDataRepository>.Instance.multiStatusModel = friendMatchApi.Result.Status;
 					statusDiaplayType = ReuseProfile.ProfileType.FriendMatch;
