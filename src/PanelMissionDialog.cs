@@ -222,9 +222,13 @@ public class PanelMissionDialog : DialogPresenter, IBackButton, IDataReceiver
                 using (SingletonMonoBehaviour<LoadingManager>.Instance.GetLoadingDisposable())
                 {
                     yield return panelMissionApi;
-                    models = panelMissionApi.Result.Missions;
-                    SingletonMonoBehaviour<UserDataRepository>.Instance.panelMIssionModel = models;
+                    if (!panelMissionApi.HasError)
+                    {
+                        models = panelMissionApi.Result.Missions;
+                        SingletonMonoBehaviour<UserDataRepository>.Instance.panelMIssionModel = models;
+                    }
                 }
+                yield return ObservableClient.DialogHandler(panelMissionApi);
                 _content.localPosition = Vector3.up;
             }
 
