@@ -57,7 +57,7 @@ public class SingleDialog : DialogPresenter, IBackButton, IDataReceiver
                 #elif UNITY_IPHONE
                 deviceModel = SystemInfo.deviceModel;
                 #endif
-                var url = string.Format("http://support.example/webview/support/?user_id={0}&app_version={1}&device_model={2}&os={3}", SingletonMonoBehaviour<UserDataRepository>.Instance.common.PlayerId, Application.version, deviceModel ,SystemInfo.operatingSystem);
+                var url = string.Format("http://support.example/webview/support/?user_id={0}&app_version={1}&device_model={2}&os={3}", SingletonMonoBehaviour<UserDataRepository>.Instance.common.PlayerId, System.Uri.EscapeDataString(Application.version), System.Uri.EscapeDataString(deviceModel), System.Uri.EscapeDataString(SystemInfo.operatingSystem));
 
                 OpenWebView(url);
             }).AddTo(gameObject);
