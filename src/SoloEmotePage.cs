@@ -207,15 +207,23 @@ public class SoloEmotePage : PagePresenter, IRightNavigationParts, IHelpParts, I
             {
                 yield return api;
 
-                yield return new WaitForSeconds(1);
+                if (!api.HasError)
+                {
+                    yield return new WaitForSeconds(1);
 
-                var emoteApi = ObservableClient.Get<EmoteResponse>("emote", true);
+                    var emoteApi = ObservableClient.Get<EmoteResponse>("emote", true);
 
-                yield return emoteApi;
+                    yield return emoteApi;
 
-                UserDataRepository.Instance.emoteModel = emoteApi.Result.Emotes;
-                UserDataRepository.Instance.emoteDeck = emoteApi.Result.Emotes.Where(x => x.Slot != 0).Select(x => x.EmoteId).ToArray();
+                    UserDataRepository.Instance.emoteModel = emoteApi.Result.Emotes;
+                    UserDataRepository.Instance.emoteDeck = emoteApi.Result.Emotes.Where(x => x.Slot != 0).Select(x => x.EmoteId).ToArray();
+                }
             }
+        }
+        if (api.HasError)
+        {
+            yield return ObservableClient.DialogHandler(api);
+            yield break;
         }
         {
             // 成功ダイアログ(OKのみ)
