@@ -170,7 +170,7 @@ public class SpecialStorePage : PagePresenter, IRightNavigationParts, IHelpParts
             var buyModels = api.Result.Boxgachas;
 
             yield return SingletonMonoBehaviour<AssetLoader>.Instance.SetTextureAsObservable(model.CutinImaPath, ImageSize.UnSpecified, _cutIn)
-                .Subscribe();
+                .ToYieldInstruction();
 
             RectTransform rect = _cutIn.GetComponent<RectTransform>();
             // The cut-in is sized to the loaded texture, so the texture must be set before this
