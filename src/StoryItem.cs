@@ -72,6 +72,9 @@ public class StoryItem : MonoBehaviour, IScrollItem
                     SingletonMonoBehaviour<UserDataRepository>.Instance.viewAdvMode = true;
                     OnQuestStartTask(true);
                     break;
+                case 3:
+                    // Locked quests ignore taps here as well.
+                    break;
                 default:
                     // 共通処理
                     SingletonMonoBehaviour<UserDataRepository>.Instance.viewAdvMode = false;

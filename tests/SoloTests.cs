@@ -193,7 +193,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ALockedStoryTakesNoTapAndTheServerRefusesItThroughTheReplayButton()
+        public void ALockedStoryTakesNoTapOnEitherButton()
         {
             Game.Home(10);
             Chapter(1);
@@ -202,10 +202,8 @@ namespace Tests
             Engine.RunFor(1f);
             Assert.False(Active(D + "StoryDialog"));
             Game.Tap(locked + "_advOnly");
-            Game.Tap(D + "StoryDialog/_battleStart");
-            Game.Until(() => Active(D + "SingleDialog"));
-            Assert.Contains("このクエストは開始できません。", Shown(D + "SingleDialog/_content"));
-            Assert.Equal("Home", SceneManager.GetActiveScene().name);
+            Engine.RunFor(1f);
+            Assert.False(Active(D + "StoryDialog"));
         }
 
         [Fact]
