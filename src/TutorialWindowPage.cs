@@ -86,6 +86,11 @@ public class TutorialWindowPage : PagePresenter,IDataReceiver
 		var mainStoryApi = ObservableClient.Get<QuestResponse>("story/main");
 
 		yield return mainStoryApi;
+		yield return ObservableClient.DialogHandler(mainStoryApi);
+		if (mainStoryApi.HasError)
+		{
+			yield break;
+		}
 		UserDataRepository.Instance.quests = mainStoryApi.Result.Quests;
 
 		// The chapter is looked up by quest id 2; if the list lacks it, quest is null and the
