@@ -224,17 +224,21 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
                     }
                 }
 
+                yield return SafeCallEnumerator(newTopPage.OnShowAwake(), obj => _flg = obj);
+                if (_flg == false)
+                {
+                    if (oldTopPage != null)
+                    {
+                        oldTopPage.Show(true);
+                    }
+                    yield break;
+                }
+
                 // A non-additive show drops the previous stack, so back cannot return to those
                 // pages.
                 if (isAdditive == false)
                 {
                     _displayPages.Clear();
-                }
-
-                yield return SafeCallEnumerator(newTopPage.OnShowAwake(), obj => _flg = obj);
-                if (_flg == false)
-                {
-                    yield break;
                 }
 
                 _displayPages.Add(newTopPage);
@@ -255,10 +259,9 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
         }
 
         var oldTopPage = _displayPages.LastOrDefault();
-        // The top page is removed before any step can fail, so a failed OnPreShow or OnHideAwake
-        // leaves it on screen but off the stack.
-        _displayPages.Remove(oldTopPage);
-        var newTopPage = _displayPages.LastOrDefault();
+        // The top page is removed only once it is hidden, so a failed OnPreShow or OnHideAwake
+        // leaves it on screen and on the stack.
+        var newTopPage = _displayPages.Count >= 2 ? _displayPages[_displayPages.Count - 2] : null;
 
         _isPageChanging = true;
         using (Disposable.Create(() => _isPageChanging = false))
@@ -281,6 +284,7 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
                 }
 
                 oldTopPage.Hide(true);
+                _displayPages.Remove(oldTopPage);
 
                 if (newTopPage != null)
                 {
@@ -406,7 +410,7 @@ public class UIManager : SingletonMonoBehaviour<UIManager>
                         hideFlag = false;
                     }
                 }
-                else if (First_Dialog.isOverlay)
+                else if (First_Dialog.isOverlay && First_Dialog == _displayDialogs.Last())
                 {
                     First_Dialog.Hide(true);
                     _displayDialogs.Remove(First_Dialog);
