@@ -77,7 +77,7 @@ public class UI_Button : Button
     /// </summary>
     public bool ChkHiLight()
     {
-        if ((image != null) && (image.material != null))
+        if ((image != null) && (image.material != image.defaultMaterial))
         {
             return true;
         }

@@ -29,7 +29,10 @@ namespace UnityEngine.UI
         [SerializeField] protected Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public bool raycastTarget = true;
-        public virtual Material material { get; set; }
+        private static readonly Material s_DefaultMaterial = new Material();
+        private Material m_Material;
+        public virtual Material defaultMaterial => s_DefaultMaterial;
+        public virtual Material material { get => m_Material ?? defaultMaterial; set => m_Material = value; }
         public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform ?? (RectTransform)gameObject.AddComponent(typeof(RectTransform));
         public Canvas canvas => GetComponentInParent<Canvas>();
