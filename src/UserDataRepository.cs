@@ -276,7 +276,10 @@ public class UserDataRepository : SingletonMonoBehaviour<UserDataRepository>
 
             // The uuid is persisted before the shared error checks, so later logins take the GET
             // path.
-            PlayerPrefs.SetString("prefix_playerprefs_uuid", api.Result.Auth.Uuid);
+            if (!api.HasError)
+            {
+                PlayerPrefs.SetString("prefix_playerprefs_uuid", api.Result.Auth.Uuid);
+            }
         }
         else
         {
