@@ -66,12 +66,15 @@ namespace awsS3
                         (new FileInfo(storeFile)).Length == c.Size)
                     {
                         // Keys are file names without extension, so two keys with the same name in
-                        // different folders cause Add to throw.
-                        ret.Add(Path.GetFileNameWithoutExtension(c.Key),true);
+                        // different folders share one entry, which stays false if either is stale.
+                        if (!ret.ContainsKey(Path.GetFileNameWithoutExtension(c.Key)))
+                        {
+                            ret.Add(Path.GetFileNameWithoutExtension(c.Key), true);
+                        }
                     }
                     else
                     {
-                        ret.Add(Path.GetFileNameWithoutExtension(c.Key), false);
+                        ret[Path.GetFileNameWithoutExtension(c.Key)] = false;
                     }
                 }
             }
@@ -154,7 +157,7 @@ namespace awsS3
                     int retryCount = 5;
                     // Up to five attempts are made, with 2 seconds between exception failures. A
                     // non-2xx status without an exception retries immediately, and if all five
-                    // attempts give bad status the file is left as is, with no error.
+                    // attempts give bad status OnError is reported and loading stops.
                     for (int i = 0; i < retryCount; i++) {
 
                         var req2 = new HTTPRequest(new Uri(Path.Combine(inS3Bucket, c.Key)));
@@ -175,9 +178,9 @@ namespace awsS3
                                     errorCode = 0,
                                 }, false);
                                 yield return dialog.WaitForDecide();
-                                // This waits while the choice is Yes, then always returns to the
+                                // This waits until the choice is Yes, then always returns to the
                                 // title scene and stops loading.
-                                yield return new WaitWhile(() => dialog.decisionType == DecisionType.Yes);
+                                yield return new WaitWhile(() => dialog.decisionType != DecisionType.Yes);
                                 SingletonMonoBehaviour<UIManager>.Instance.HideDialog();
                                 SceneManager.LoadScene(Scene.Title.ToString());
                                 yield break;
@@ -203,6 +206,11 @@ namespace awsS3
                                 observer.OnError(ex);
                             }
                             break;
+
+                        } else if (i == retryCount - 1) {
+
+                            observer.OnError(new IOException(req2.Response == null ? "サーバー接続エラー" : "ロードエラー code:" + req2.Response.StatusCode));
+                            yield break;
 
                         }
 
