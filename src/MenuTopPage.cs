@@ -79,7 +79,7 @@ public class MenuTopPage : PagePresenter, IRightNavigationParts, IHelpParts, IBg
 				deviceModel = SystemInfo.deviceModel;
 				string url = string.Format("https://game-site.example/webview/support/?user_id={0}&app_version={1}&device_model={2}&os={3}",
 					SingletonMonoBehaviour<UserDataRepository>.Instance.common.PlayerId,
-					Application.version, deviceModel, SystemInfo.operatingSystem);
+					System.Uri.EscapeDataString(Application.version), System.Uri.EscapeDataString(deviceModel), System.Uri.EscapeDataString(SystemInfo.operatingSystem));
 				this.OpenWebView(url);
 			}).AddTo(this.gameObject);
 
