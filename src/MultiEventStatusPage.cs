@@ -508,7 +508,6 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 					if(!string.IsNullOrEmpty(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7).StartAdv))
 					{
 						var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7);
-                        var nextScene = string.Format("{0}_{1}", model.EventId, model.EventType);
 						SingletonMonoBehaviour<UserDataRepository>.Instance.playingEventAdv = model.StartAdv;
 						SceneManager.LoadScene(Scene.Adventure.ToString());
 					} else if (string.IsNullOrEmpty(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 7).StartAdv))
@@ -1002,7 +1001,6 @@ public class MultiEventStatusPage : PagePresenter,IRightNavigationParts,IHelpPar
 				if (!string.IsNullOrEmpty(SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 6).StartAdv))
 				{
 					var model = SingletonMonoBehaviour<UserDataRepository>.Instance.homeEventModel.FirstOrDefault(x => x.EventType == 6);
-					var nextScene = string.Format("{0}_{1}", model.EventId, model.EventType);
 					SingletonMonoBehaviour<UserDataRepository>.Instance.playingEventAdv = model.StartAdv;
 					SceneManager.LoadScene(Scene.Adventure.ToString());
 				}
