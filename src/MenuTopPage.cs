@@ -75,8 +75,7 @@ public class MenuTopPage : PagePresenter, IRightNavigationParts, IHelpParts, IBg
 			{
 				// The support URL carries the player id, app version, device model and OS as query
 				// parameters.
-				var deviceModel = string.Empty;
-				deviceModel = SystemInfo.deviceModel;
+				var deviceModel = SystemInfo.deviceModel;
 				string url = string.Format("https://game-site.example/webview/support/?user_id={0}&app_version={1}&device_model={2}&os={3}",
 					SingletonMonoBehaviour<UserDataRepository>.Instance.common.PlayerId,
 					System.Uri.EscapeDataString(Application.version), System.Uri.EscapeDataString(deviceModel), System.Uri.EscapeDataString(SystemInfo.operatingSystem));

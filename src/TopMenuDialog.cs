@@ -44,8 +44,7 @@ public class TopMenuDialog : DialogPresenter, IBackButton, IDataReceiver
             .AddTo(gameObject);
         _contact.OnClickAsObservable()
             .Subscribe(_ => {
-                var model = string.Empty;
-                model = SystemInfo.deviceModel;
+                var model = SystemInfo.deviceModel;
                 // The support page gets the saved player id, or an empty value if none, plus the
                 // app version, device model and OS as query values.
                 var url = $"https://support.example/webview/support/?user_id={System.Uri.EscapeDataString(PlayerPrefs.GetString("prefix_playerprefs_playerid", string.Empty))}&app_version={System.Uri.EscapeDataString(Application.version)}&device_model={System.Uri.EscapeDataString(model)}&os={System.Uri.EscapeDataString(SystemInfo.operatingSystem)}";
