@@ -57,6 +57,7 @@ namespace awsS3
                     // Stored files are checked under persistentDataPath here, while LoadFileList
                     // saves under inStoreDir; the two only agree when those paths match.
                     var storeFile = Path.Combine(Application.persistentDataPath, c.Key);
+                    var name = Path.GetFileNameWithoutExtension(c.Key);
 
                     // A file counts as current only when the old listing has it, the file exists,
                     // and both its size and LastModified match.
@@ -67,14 +68,14 @@ namespace awsS3
                     {
                         // Keys are file names without extension, so two keys with the same name in
                         // different folders share one entry, which stays false if either is stale.
-                        if (!ret.ContainsKey(Path.GetFileNameWithoutExtension(c.Key)))
+                        if (!ret.ContainsKey(name))
                         {
-                            ret.Add(Path.GetFileNameWithoutExtension(c.Key), true);
+                            ret.Add(name, true);
                         }
                     }
                     else
                     {
-                        ret[Path.GetFileNameWithoutExtension(c.Key)] = false;
+                        ret[name] = false;
                     }
                 }
             }
