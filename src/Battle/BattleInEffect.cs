@@ -68,7 +68,7 @@ namespace Battle
 
         public ParticleSystem GetParticle(GameObject obj)
         {
-            return obj.GetComponentInChildren<ParticleSystem>();
+            return obj.GetComponentInChildren<ParticleSystem>(true);
         }
     }
 }
